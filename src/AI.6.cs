@@ -1,0 +1,15 @@
+using System.Collections;
+using UnityEngine;
+
+public partial class AI : MonoBehaviour
+{
+    /// <summary>
+    /// Coroutine: the unit acts only after a scaled delay.
+    /// </summary>
+    private IEnumerator HandleAI(Unit AIUnit)
+    {
+        // Multiplier scales the delay; zero skips it.
+        yield return new WaitForSeconds(GlobalVariables.DelayBeforeAITurnStart * ql.WaitMultiplier);
+        ql.HandleAIAction(AIUnit);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// ReSharper disable once CheckNamespace
+
+public partial class AttackManager : MonoBehaviour
+{
+}
