@@ -224,7 +224,7 @@ public partial class AI : MonoBehaviour
 			switch (interaction)
 			{
 			case SkillSpecialInteraction.SpawnDynamicTilesAroundTarget:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: true, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: true);
 				tileChance = (float)skill.ChanceToSpawnTile;
 				foreach (Unit unit in affectedUnits)
 				{
@@ -233,9 +233,7 @@ public partial class AI : MonoBehaviour
 				}
 				break;
 			case SkillSpecialInteraction.SpawnDynamicTilesAroundTarget_AndOnCenter:
-				// The IncludeCenter flag is the reverse of what the case name suggests; this is
-				// carried through unchanged.
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: false, IncludeObjects: true, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: false, ExcludeObjects: true);
 				tileChance = (float)skill.ChanceToSpawnTile;
 				foreach (Unit unit in affectedUnits)
 				{
@@ -244,7 +242,7 @@ public partial class AI : MonoBehaviour
 				}
 				break;
 			case SkillSpecialInteraction.SpawnDynamicTilesNextToTarget:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: true, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: true);
 				// Scales the spawn chance by SpecialEffectStrength out of the 8 neighbouring
 				// tiles.
 				tileChance = (float)skill.ChanceToSpawnTile * ((float)skill.SpecialEffectStrength / 8f);
@@ -255,7 +253,7 @@ public partial class AI : MonoBehaviour
 				}
 				break;
 			case SkillSpecialInteraction.KnockbackUnitsAroundTarget:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: false);
 				foreach (Unit unit in affectedUnits)
 				{
 					// Knockback value is used as is, with no team adjustment or unit weighting
@@ -270,9 +268,8 @@ public partial class AI : MonoBehaviour
 				{
 					break;
 				}
-				// IncludeCenter is false for AoEDamage and true for AoEDamage_IgnoreCenter, the
-				// reverse of the names; the main target is scored by the caller.
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: false, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				// AoEDamage hits the centre too; AoEDamage_IgnoreCenter leaves it out.
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: false, ExcludeObjects: false);
 				foreach (Unit unit in affectedUnits)
 				{
 					unitValue = EstimateDamageValueAgainstTarget(skill, unit, ThisIsFromAOEEffect: true);
@@ -286,7 +283,7 @@ public partial class AI : MonoBehaviour
 				{
 					break;
 				}
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: false);
 				foreach (Unit unit in affectedUnits)
 				{
 					unitValue = EstimateDamageValueAgainstTarget(skill, unit, ThisIsFromAOEEffect: true);
@@ -299,7 +296,7 @@ public partial class AI : MonoBehaviour
 				foreach (Unit unit in affectedUnits)
 				{
 					unitValue = EstimateDamageValueAgainstTarget(skill, unit, ThisIsFromAOEEffect: true);
-					unitValue += EstimateValueFromSkillEffectsOnTarget(skill, unit, ThisIsFromAOEEffect: true);
+					unitValue += EstimateValueFromSkillEffectsOnTarget(skill, unit, EstimateKBValue: true);
 					effectsvalue += AdjustValueBasedOnTeam(unit, unitValue) * unit.EstimateUnitValue(Current_Team);
 				}
 				break;
@@ -309,7 +306,7 @@ public partial class AI : MonoBehaviour
 				{
 					break;
 				}
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: false, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: false, ExcludeObjects: false);
 				// The caster cannot be picked as a random target, so it is removed before the
 				// count is used.
 				affectedUnits.Remove(Current_ControlledAIUnit);
@@ -343,10 +340,10 @@ public partial class AI : MonoBehaviour
 					}
 				}
 				// Spreads only when the target's debuffs add up to a positive value; that value is
-				// split evenly across the units within one tile, the target included.
+				// split evenly across the non-object units within one tile around the target.
 				if (!(debuffValue <= 0f))
 				{
-					affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, 1, IncludeCenter: true, IncludeObjects: true, IncludeOutOfMapDeaths: true);
+					affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, 1, ExcludeCenter: true, ExcludeObjects: true);
 					float valuePerUnit = debuffValue / (float)affectedUnits.Count;
 					foreach (Unit unit in affectedUnits)
 					{
@@ -357,7 +354,7 @@ public partial class AI : MonoBehaviour
 				break;
 			}
 			case SkillSpecialInteraction.RandomDebuffToAllSurrounding:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: false);
 				foreach (Unit unit in affectedUnits)
 				{
 					// Debuff values here are team-adjusted but not weighted by unit value, unlike
@@ -367,7 +364,7 @@ public partial class AI : MonoBehaviour
 				}
 				break;
 			case SkillSpecialInteraction.DebuffToSurroundingUnits:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: false);
 				foreach (Unit unit in affectedUnits)
 				{
 					unitValue = EstimateValueFromDebuffOrFlippedValueFromBuff(skill.CausesBuffOnTarget, unit);
@@ -375,7 +372,7 @@ public partial class AI : MonoBehaviour
 				}
 				break;
 			case SkillSpecialInteraction.AoEBuff:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: false, IncludeObjects: true, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: false, ExcludeObjects: true);
 				foreach (Unit unit in affectedUnits)
 				{
 					unitValue = EstimateValueFromDebuffOrFlippedValueFromBuff(skill.CausesBuffOnTarget, unit);
@@ -383,7 +380,7 @@ public partial class AI : MonoBehaviour
 				}
 				break;
 			case SkillSpecialInteraction.DebuffToSurroundingEnemies:
-				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, IncludeCenter: true, IncludeObjects: false, IncludeOutOfMapDeaths: true);
+				affectedUnits = GetUnitsWithinAOE(EffectActivationLocation, skill.AOERange, ExcludeCenter: true, ExcludeObjects: false);
 				foreach (Unit unit in affectedUnits)
 				{
 					if (unit.Team != Current_Team)

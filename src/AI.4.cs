@@ -383,7 +383,7 @@ public partial class AI : MonoBehaviour
         return value;
     }
 
-    public List<(Unit, float)> GetOrderedListOfPreferableTargets()
+    public List<(Unit TargetUnit, float ActionValue)> GetOrderedListOfPreferableTargets()
     {
         List<(Unit, float)> OrderedListOfPreferableTargets = new List<(Unit, float)>();
 
@@ -609,8 +609,8 @@ public partial class AI : MonoBehaviour
 
 
 
-        if(Current_AIHasPercentualCollisionBonus)
-            CollisionDamage += Mathf.RoundToInt(UnitToKnockback.CharacterDetails.MaxHP.GetValue() * 0.07f);
+        if(Current_AIHasPercentualCollisionBonus && CollisionDamage > 0)
+            DynamicTileValue += Mathf.RoundToInt(UnitToKnockback.CharacterDetails.MaxHP.GetValue() * 0.07f);
 
 
         value += DynamicTileValue * multiplydamageforknockbackedunit;
@@ -826,6 +826,9 @@ public partial class AI : MonoBehaviour
         }
 
 
+        if (duration < 0)
+            duration = buff.DefaultDuration;
+
         if (!buff.Debuff)
         {
             if (Target.CharacterDetails.DoesCharacterHaveThisSpeciality(CharacterSpeciality.BuffsLastTwiceAsLong))
@@ -836,7 +839,7 @@ public partial class AI : MonoBehaviour
         else
         {
             if (Target.CharacterDetails.DoesCharacterHaveThisSpeciality(CharacterSpeciality.DebuffsLastHalfAsLong))
-                duration = duration / 2;
+                duration = Mathf.Clamp(duration / 2, 1, int.MaxValue);
 
             if (buff.BuffType == BuffEffect.DoT || buff.BuffType == BuffEffect.DoTPercentualOfMaxHP)
             {
@@ -849,9 +852,6 @@ public partial class AI : MonoBehaviour
         }
 
         //Prolonged Buffs are MUCH better than short bad buffs
-        if (duration < 0)
-            duration = buff.DefaultDuration;
-
         int UsualDuration = buff.Duration;
 
         if (UsualDuration == 0)

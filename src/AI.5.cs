@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using PixelCrushers.DialogueSystem;
 using DG.Tweening;
-using PixelCrushers;
 using static UnityEngine.GraphicsBuffer;
 using Febucci.UI.Core;
-using SmallHedge.SoundManager;
 using UnityEngine.Rendering;
 using UnityEngine.InputSystem;
 

@@ -9,7 +9,7 @@ public partial class AI : MonoBehaviour
     private IEnumerator HandleAI(Unit AIUnit)
     {
         // Multiplier scales the delay; zero skips it.
-        yield return new WaitForSeconds(GlobalVariables.DelayBeforeAITurnStart * ql.WaitMultiplier);
-        ql.HandleAIAction(AIUnit);
+        yield return new WaitForSeconds(GlobalVariables.DelayBeforeAITurnStart * WaitMultiplier);
+        HandleAIAction(AIUnit);
     }
 }

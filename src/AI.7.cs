@@ -157,6 +157,7 @@ public partial class AI : MonoBehaviour
 			// No decision-making once the battle is flagged to end.
 			if (TurnHandler.instance.GameShouldEnd > 0)
 			{
+				this.AIProcessRunning = false;
 				yield break;
 			}
 
@@ -314,7 +315,7 @@ public partial class AI : MonoBehaviour
 
 
 								//we check if use a situational skill
-								var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, preferable_skill: PossibleAIskill, preferable_target: skillstarget);
+								var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, AboutToUseSkill: PossibleAIskill, CurrentTarget: skillstarget);
 								//if the situational skill is worth it sufficiently, then we interrupt the selfmovement
 								if (opportunityvalue.situationalvalue > OrderedPreferrableSkills[CurrentAIActionID].PerceivedFinalValue)
 								{
@@ -458,7 +459,7 @@ public partial class AI : MonoBehaviour
 						}
 							
 							
-						preferablelocations = GetListOfPotentiaLocationsForUsingSkill(Current_ControlledAIUnit.CurrentLocation, PossibleUsePosition, PossibleAIskill, supplementaryskillmovenumber2 + supplementaryskillmovenumber, meanttomove: true);
+						preferablelocations = GetListOfPotentiaLocationsForUsingSkill(Current_ControlledAIUnit.CurrentLocation, PossibleUsePosition, PossibleAIskill, supplementaryskillmovenumber2 + supplementaryskillmovenumber, IgnoreRooted: true);
 
 						if (preferablelocations != null && preferablelocations.Count > 0)
 						{
@@ -582,7 +583,7 @@ public partial class AI : MonoBehaviour
 						if (preferredposition == Current_ControlledAIUnit.CurrentLocation)
 						{
 							//we check if use a situational skill
-							var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, preferable_skill: PossibleAIskill, preferable_target: skillstarget);
+							var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, AboutToUseSkill: PossibleAIskill, CurrentTarget: skillstarget);
 							//if the situational skill is worth it sufficiently, then we interrupt the selfmovement
 							if (opportunityvalue.situationalvalue > OrderedPreferrableSkills[CurrentAIActionID].PerceivedFinalValue)
 							{
@@ -685,7 +686,7 @@ public partial class AI : MonoBehaviour
 							#endregion
 
 							//we check if use a situational skill
-							var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, preferable_skill: PossibleAIskill, preferable_target: skillstarget);
+							var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, AboutToUseSkill: PossibleAIskill, CurrentTarget: skillstarget);
 							//if the situational skill is worth it sufficiently, then we interrupt the selfmovement
 							if (opportunityvalue.situationalvalue > OrderedPreferrableSkills[CurrentAIActionID].PerceivedFinalValue)
 							{
@@ -816,7 +817,7 @@ public partial class AI : MonoBehaviour
 
 
 				//we check if use a situational skill
-				var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, preferable_skill: preferableskillbackup.Skill, preferable_target: preferableskillbackup.Target);
+				var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, AboutToUseSkill: preferableskillbackup.Skill, CurrentTarget: preferableskillbackup.Target);
 				//if the situational skill is worth it sufficiently, then we interrupt the selfmovement
 				if (opportunityvalue.situationalvalue > preferableskillbackup.Value)
 				{
@@ -987,6 +988,12 @@ public partial class AI : MonoBehaviour
 				break;
 			}
 		}
+		// A hazardous backup path is still used when the last target gave no route.
+		if (Unit_TargetPath == null && preferablebackuppath.preferablemovepathbackup_Path != null)
+		{
+			Unit_TargetPath = preferablebackuppath.preferablemovepathbackup_Path;
+			targetpathissue = preferablebackuppath.preferablemovepathbackup_PathIssue;
+		}
 		#endregion
 
 
@@ -1051,7 +1058,7 @@ public partial class AI : MonoBehaviour
 				#region check for high value skills (distant)
 
 				//if we find a situational skill that deals very high direct damage from afar, we interrupt the movement, and use the skill instead
-				var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, preferable_skill: null, preferable_target: null);
+				var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, AboutToUseSkill: null, CurrentTarget: null);
 				// While moving without a skill, only opportunities above the fixed
 				// ValueLimitForSituationalOpportunity interrupt movement.
 				if (opportunityvalue.situationalvalue > AIValues.ValueLimitForSituationalOpportunity)
@@ -1200,7 +1207,7 @@ public partial class AI : MonoBehaviour
 			#region check for high value skills (distant)
 
 			//if we find a situational skill that deals very high direct damage from afar, we interrupt the movement, and use the skill instead
-			var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, preferable_skill: null, preferable_target: null);
+			var opportunityvalue = CheckForSituationalOpportunities(AvailableSituationalSkills, AboutToUseSkill: null, CurrentTarget: null);
 			if (opportunityvalue.situationalvalue > AIValues.ValueLimitForSituationalOpportunity)
 			{
 				if (AIDebugLogging == true)

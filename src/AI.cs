@@ -5,7 +5,7 @@ using DG.Tweening;
 public partial class AI : MonoBehaviour
 {
     //LEVEL 1 - CHECKERS
-    private (Skill, Unit, Vector2Int?, float) CheckForSituationalOpportunities(List<Skill> SituationalSkills, Skill AboutToUseSkill = null, Unit CurrentTarget = null)
+    private (Skill skill, Unit user, Vector2Int? skill_user_position_tile, float situationalvalue) CheckForSituationalOpportunities(List<Skill> SituationalSkills, Skill AboutToUseSkill = null, Unit CurrentTarget = null)
     {
         bool CanThisSituationalSkillTargetThisUnit(Unit Target, Skill skill)
         {

@@ -26,7 +26,7 @@ public class AI_INT_Tooltip : MonoBehaviour, IPointerEnterHandler, IEventSystemH
         // The <NUMBER> placeholder in the localized text is replaced with the AI level.
         string translation = LocalizationManager.GetTranslation("GENERAL/AI_INT").Replace("<NUMBER>", CurrentAI_Level.ToString());
         TooltipManager.instance.Extras.InitializeSpecialTooltip("", 0, null, translation);
-        TooltipManager.instance.ShowTooltip(this, TooltipManager.instance.Extras, base.transform.position, isitemorability: false, 1f, 1f, ThisBelongsToCharacterTooltip, add_mana: true);
+        TooltipManager.instance.ShowTooltip(this, TooltipManager.instance.Extras, base.transform.position, false, 1f, 1f, ThisBelongsToCharacterTooltip, true);
     }
 
     public void OnPointerExit(PointerEventData eventData)

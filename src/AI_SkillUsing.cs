@@ -5,7 +5,7 @@ using System;
 
 public partial class AI : MonoBehaviour
 {
-    public List<(Skill, Vector2Int, float, Unit)> GetOrderedListOfPreferableSkills()
+    public List<(Skill ActualSkill, Vector2Int UseLocation, float PerceivedFinalValue, Unit target)> GetOrderedListOfPreferableSkills()
     {
         List<(Skill, Vector2Int, float, Unit)> returnable = new List<(Skill, Vector2Int, float, Unit)>();
 

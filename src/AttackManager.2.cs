@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using TeltaTor.EnumDefinitions;
-using Logic.Library;
-using CommandTerminal;
 using LeTai.TrueShadow;
 using I2.Loc;
 using DG.Tweening;
-using TextBox;     
 using Febucci.UI;
 
 
@@ -1751,10 +1747,6 @@ public partial class AttackManager : MonoBehaviour
                             List<Unit> allEnemies2 = new List<Unit>();
                             foreach (Unit unitie in UnitBattleManager.instance.AliveUnitsInGame)
                             {
-                                //Cutoff
-                                if (idx >= desired_MaxAmount)
-                                    break;
-
                                 //Objectz do not count.
                                 if (unitie.Dead == false && unitie.Object == false && unitie.Team != attack.AttackingUnit.Team)
                                 {
@@ -1764,6 +1756,10 @@ public partial class AttackManager : MonoBehaviour
 
                             foreach (Unit tarkko in allEnemies2)
                             {
+                                //Cutoff
+                                if (idx >= desired_MaxAmount)
+                                    break;
+
                                 float customWitchCraftHPBonus = 0.0001f;
 
                                 Unit dupUnit = UnitBattleManager.instance.SummonSpecterOfUnit(tarkko, attack.AttackingUnit.Team, Vector2Int.RoundToInt(tarkko.transform.position), attack.AttackingUnit.CharacterDetails, customWitchCraftHPBonus);
@@ -2808,7 +2804,8 @@ public partial class AttackManager : MonoBehaviour
 
                                 if (healthAmount > 0)
                                 {
-                                    attack.AttackingUnit.ShowHitAnimation(attack.BasedOnSkill.ImpactVFX);
+                                    amountOfHealings++;
+                                    aTarget.ShowHitAnimation(attack.BasedOnSkill.ImpactVFX);
                                 }
                             }
 
@@ -2898,20 +2895,20 @@ public partial class AttackManager : MonoBehaviour
                     }
                 }
 
-                // After-phase only. The next step runs after SpecialInteractionDelay seconds, or
-                // right away when the delay is 0.
-                if (PreActionPhase == false)
-                {
-                    if (attack.SpecialInteractionDelay > 0)
-                    {
-                        td.StartCoroutine(waitsec(attack.SpecialInteractionDelay, () => AfterSpecialInteractionStep()));
-                    }
-                    else
-                    {
-                        AfterSpecialInteractionStep();
-                    }
-                }
+            }
 
+            // After-phase only. The next step runs after SpecialInteractionDelay seconds, or
+            // right away when the delay is 0.
+            if (PreActionPhase == false)
+            {
+                if (attack.SpecialInteractionDelay > 0)
+                {
+                    td.StartCoroutine(waitsec(attack.SpecialInteractionDelay, () => AfterSpecialInteractionStep()));
+                }
+                else
+                {
+                    AfterSpecialInteractionStep();
+                }
             }
 
         }

@@ -412,7 +412,7 @@ public partial class AttackManager : MonoBehaviour
         MissilePool.Enqueue(Missile);
     }
 
-    public IEnumerator GrowAndShrinkBeam(Unit Attacker, Unit Defender, float scaleSpeed, float duration, SpriteRenderer Beam, AttackDetails attack, bool UpdateAngleAndDistance, UnityAction callbackOnCompletion = null)
+    private IEnumerator GrowAndShrinkBeam(Unit Attacker, Unit Defender, float scaleSpeed, float duration, SpriteRenderer Beam, BeamShot attack, bool UpdateAngleAndDistance, UnityAction callbackOnCompletion = null)
     {
         float distance = Vector2.Distance(Attacker.transform.position, Defender.transform.position);
         // Dividing by the y scale turns world distance into sprite size, so the scaled beam
@@ -429,11 +429,6 @@ public partial class AttackManager : MonoBehaviour
 
         Animator BeamAnimator = Beam.gameObject.GetComponentInChildren<Animator>();
         Material BeamMaterial = Beam.GetComponentInChildren<SpriteRenderer>().material;
-
-        // Animation and UV scroll are reset so a pooled beam does not carry over state from its
-        // last use.
-        BeamAnimator.SetInteger("AnimationID", 0);
-        BeamMaterial.SetVector(this.UVScrollSpeedInt, new Vector2(0f, 0f));
 
         float t = 0;
         // Grows the beam from zero to full length; at scaleSpeed 2, t goes from 0 to 1 in about

@@ -341,6 +341,10 @@ public partial class AttackManager : MonoBehaviour
                     PlayMissileAnimation(attack.AttackingUnit.transform.position, attack.SpecialLocation);
                     return;
                 }
+                else
+                {
+                    DealRawDamageToCharacters(CheckForStatusIncreasesBasedOnTiles);
+                }
             }
             else if (attack.ChargeAttack && Distance > 1.9f)
             {
@@ -362,6 +366,48 @@ public partial class AttackManager : MonoBehaviour
             }
 
             return damage;
+        }
+
+        // The rest of the attack runs in AttackProcess, AttackResolution and AttackAnimationContext,
+        // which share one AttackRun holding this call's values as they are when the step starts.
+        AttackRun NewRun()
+        {
+            return new AttackRun(this, attack, PreActionPhase, DamageToBeDone, BonusDistanceToKB, AttachTheseToTarget, CallThisAfterDamage, CombatLogCreated, CalculateCrit);
+        }
+
+        // Runs the skill's immediate interactions before the damage roll, or the other interactions
+        // after the hit, which then resolve the attack.
+        void CheckForStatusIncreasesBasedOnTiles()
+        {
+            NewRun().Process.HandleSpecialSkillInteraction();
+        }
+
+        // The hit lands when the lunge reaches its peak.
+        void PlayCoolMeleeAnimation(Unit Attacker, Unit Defender)
+        {
+            AttackRun run = NewRun();
+            run.Resolution.PerformMeleeAttackAnimation(Attacker, Defender);
+            StartCoroutine(DelayDamage(GlobalVariables.MeleeAttackDuration, run.Animation.ApplyAttackResults));
+        }
+
+        void PlayBeamAnimation(Unit Attacker, Unit Defender)
+        {
+            NewRun().Animation.ShowBeam(Attacker, Defender);
+        }
+
+        void PlayMissileAnimation(Vector2 StartLocation, Vector2 TargetLocation)
+        {
+            NewRun().Animation.ShowMissile(StartLocation, TargetLocation);
+        }
+
+        void ChargeAttack(Unit Attacker, Unit Defender)
+        {
+            NewRun().Animation.ShowCharge(Attacker, Defender);
+        }
+
+        void DealRawDamageToCharacters(UnityAction NextAction)
+        {
+            NewRun().Resolution.ProcessHitRelatedThings(NextAction);
         }
     }
 

@@ -248,6 +248,12 @@ public class AudioManager : MonoBehaviour
         PlayEffect(effect, volumemultiplier);
     }
 
+    // Effects are one-shots on the one EffectPlayer, so stopping it stops every effect still playing.
+    public void StopEffect(string effect)
+    {
+        EffectPlayer.Stop();
+    }
+
     public void PlayEffect(string effect, float volumemultiplier = 1)
     {
         AudioClip clip = null;

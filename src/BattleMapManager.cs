@@ -658,7 +658,7 @@ public class BattleMapManager : MonoBehaviour
     /// 1 always passes. Existing tiles are still layered inside TryToSpawnDynamicTile unless
     /// AvoidExistingDynamicTiles is set.
     /// </summary>
-    public void TryToSpawnDynamicTileInEveryFreeTile(DynamicTileType type, float chance, bool AvoidUnits, bool AvoidExistingDynamicTiles, Character CreatedBy = null, int duration = -1, int ExtraVariable = 0, bool ForceSpreading = false, bool ForceMoving = false) 
+    public void TryToSpawnDynamicTileInEveryFreeTile(DynamicTileType type, float chance = 0.1f, bool AvoidUnits = true, bool AvoidExistingDynamicTiles = true, Character CreatedBy = null, int duration = -1, int ExtraVariable = 0, bool ForceSpreading = false, bool ForceMoving = false) 
     {
         int SpawnedTilesCount = 0;
         for (int i = BottomLeftWallCorner.x+1; i < TopRightWallCorner.x; i++)
@@ -1188,7 +1188,7 @@ public class BattleMapManager : MonoBehaviour
                     AdjustDynamictileSprite(existingtile);
                 }
 
-                existingtile.ActivateScalingAnimation(DynamicTile.DynamicTileAnimation.RefreshScaling, 0.5f, AddAnimationStartDelay, true);
+                existingtile.ActivateScalingAnimation(global::DynamicTile.DynamicTileAnimation.RefreshScaling, 0.5f, AddAnimationStartDelay, true);
                 return;
             }
 
@@ -1304,7 +1304,7 @@ public class BattleMapManager : MonoBehaviour
                     existingtile.ExtraVariable = randomvariable;
                     AdjustDynamictileSprite(existingtile);
                     existingtile.AffectDuration(duration);
-                    existingtile.ActivateScalingAnimation(DynamicTile.DynamicTileAnimation.RefreshScaling, 0.5f, AddAnimationStartDelay, true);
+                    existingtile.ActivateScalingAnimation(global::DynamicTile.DynamicTileAnimation.RefreshScaling, 0.5f, AddAnimationStartDelay, true);
                     if (CreatedBy != null)
                     {
                         existingtile.CreatedBy = CreatedBy;
@@ -1846,7 +1846,7 @@ public class BattleMapManager : MonoBehaviour
 
                         // The tornado runs special skill -1000 as its attack and ignores the buff
                         // immunity.
-                        TempAttack = SkillController.instance.CreateNonTraditionalAttackOutOfSkill(GlobalSkillList.instance.GetSpecialSkill_NonInstantiated(-1000));
+                        TempAttack = SkillController.instance.CreateNonTraditionalAttackOutOfSkill(GlobalSkillList.instance.GetSpecialSkill_NonInstantiated(-1000), null);
                         TempAttack.UseTileAsAttacker = tile;
                         TempAttack.TargetUnit = unit;
                         AttackManager.instance.HandleAttack(TempAttack);

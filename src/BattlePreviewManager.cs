@@ -156,7 +156,7 @@ public class BattlePreviewManager : MonoBehaviour
             }
             else
             {
-                TauntType tauntToUse = Random.value < 0.5f ? TauntType.Lobby : TauntType.Lobby_Strong;
+                TauntType tauntToUse = Random.value < 0.5f ? TauntType.Lobby_Weak : TauntType.Lobby_Strong;
 
                 int TauntTranslationNameAdjustment = 0;
                 if (tauntToUse == TauntType.Lobby_Insult)

@@ -129,7 +129,7 @@ public class BattleSceneManager : MonoBehaviour
             {
                 if (character == null)
                     continue;
-                Buff debuffToApply = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff(applyToFriendlies: true);
+                Buff debuffToApply = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff();
                 character.ThisUnit.ApplyBuff(debuffToApply, null, 10, true);
             }
         }
@@ -143,7 +143,7 @@ public class BattleSceneManager : MonoBehaviour
         {
             // ExtraChallengeValue is read as a percentage; 25 gives a 0.25 reduction, so a unit
             // with 80 max HP loses 20.
-            float hpReduction = ProgressManager.instance.ExtraChallengeValue / 100;
+            float hpReduction = ProgressManager.instance.ExtraChallengeValue / 100f;
             foreach (var character in ProgressManager.instance.PlayerTeam)
             {
                 if (character == null)
@@ -169,7 +169,7 @@ public class BattleSceneManager : MonoBehaviour
             {
                 if (character == null)
                     continue;
-                Buff debuffToApply = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff(applyToFriendlies: true);
+                Buff debuffToApply = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff();
                 character.ThisUnit.ApplyBuff(debuffToApply, null, 10, true);
             }
         }
@@ -190,12 +190,11 @@ public class BattleSceneManager : MonoBehaviour
                     randomMember.ThisUnit.AdjustHP(-Mathf.RoundToInt(randomMember.MaxHP.GetValue() * effect.value / 100));
                     break;
                 case FightStartEffecType.RandomEnemy_LessHP:
-                    // The enemy is picked at random, but the HP loss is sized from the random
-                    // player unit's max HP, not the enemy's.
-                    ProgressManager.instance.EnemyTeam[UnityEngine.Random.Range(0, ProgressManager.instance.EnemyTeam.Count)].ThisUnit.AdjustHP(-Mathf.RoundToInt(randomMember.MaxHP.GetValue() * effect.value / 100));
+                    Character randomEnemy = ProgressManager.instance.EnemyTeam[UnityEngine.Random.Range(0, ProgressManager.instance.EnemyTeam.Count)];
+                    randomEnemy.ThisUnit.AdjustHP(-Mathf.RoundToInt(randomEnemy.MaxHP.GetValue() * effect.value / 100));
                     break;
                 case FightStartEffecType.RandomUnit_Debuff:
-                    Buff debuffToApply = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff(applyToFriendlies: true);
+                    Buff debuffToApply = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff();
                     randomMember.ThisUnit.ApplyBuff(debuffToApply);
                     break;
                 case FightStartEffecType.Team_LessHP:
@@ -211,7 +210,7 @@ public class BattleSceneManager : MonoBehaviour
                     {
                         if (character == null)
                             continue;
-                        Buff debuffToApply2 = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff(applyToFriendlies: true);
+                        Buff debuffToApply2 = GlobalBuffDatabase.instance.GetRandomNonDramaticDebuff();
                         character.ThisUnit.ApplyBuff(debuffToApply2);
                     }
                     break;
@@ -266,7 +265,7 @@ public class BattleSceneManager : MonoBehaviour
                 case FightStartEffecType.HostileCloneFromPlayerTeam:
                     Character randomCharacter = ProgressManager.instance.GetRandomTeamMember();
                     // Race 0 is passed because the clone details decide what is spawned.
-                    SpawnUnit(1, null, 0, effect.value, new CopyOfExistingUnitDetails(randomCharacter), false);
+                    SpawnUnit(1, null, 0, effect.value, new CopyOfExistingUnitDetails(randomCharacter, false, true), false);
                     break;
                 default:
                     break;
@@ -379,7 +378,7 @@ public class BattleSceneManager : MonoBehaviour
         }
 
         // Spawn random objects in valid locations
-        if (ProgressManager.instance.CurrentFightObjectScenario != ObjectScenario.None && !ProgressManager.instance.DontSpawnObjectsAtBattleStart)
+        if (ProgressManager.instance.CurrentFightObjectScenario != ObjectStartupScenario.None && !ProgressManager.instance.DontSpawnObjectsAtBattleStart)
         {
             BattleMapManager.instance.TryToSpawnNeutralObjectInEveryFreeTile(ProgressManager.instance.CurrentFightObjectScenario, ProgressManager.instance.ObjectStartupSeverityMultiplier);
             TutorialManager.instance.ShowTutorialTip_IfViable(new Vector2(0.17f, 0.95f), TutorialCategory.Battle, 20, 2);
@@ -415,13 +414,13 @@ public class BattleSceneManager : MonoBehaviour
                     Buff newBuff = GlobalBuffDatabase.instance.GetBuff(3);
                     // Passed as non-removable so normal cleansing leaves it; 99 turns makes it
                     // last the whole fight in practice.
-                    characterDetails.ThisUnit.ApplyBuff(newBuff, null, 99, applyImmediately: true, dontRemoveNormally: true);
+                    characterDetails.ThisUnit.ApplyBuff(newBuff, null, 99, MakeUnremovable: true);
                 }
 
                 if (characterDetails.DoesCharacterHaveThisSpeciality(CharacterSpeciality.StartBattleWithUndying))
                 {
                     Buff newBuff = GlobalBuffDatabase.instance.GetBuff(499);
-                    characterDetails.ThisUnit.ApplyBuff(newBuff, null, 7, applyImmediately: true, dontRemoveNormally: true);
+                    characterDetails.ThisUnit.ApplyBuff(newBuff, null, 7, MakeUnremovable: true);
                 }
 
                 // Only a player-team unit with this speciality sets the flag; it is never cleared
@@ -551,7 +550,7 @@ public class BattleSceneManager : MonoBehaviour
 
             float multiplier = 1;
 
-            if (ProgressManager.instance.ActiveBattleChallenge != BattleChallengeType.NoChallenge)
+            if (ProgressManager.instance.ActiveBattleChallenge != BattleChallengeType.None)
             {
                 multiplier += 0.1f;
             }

@@ -321,7 +321,7 @@ public class CharDetailsUI : MonoBehaviour {
         AudioManager.instance.PlayEffect("RetireCharacter");
         AudioManager.instance.PlayEffect("Sell");
         PlayerProgressUI.instance.PlaySellingParticlesOnCharacterSlot(CurrentCharacter);
-        ProgressManager.instance.RemoveFromPlayerTeamOrRoster(CurrentCharacter);
+        ProgressManager.instance.RemoveFromPlayerTeamOrRoster(CurrentCharacter, true);
         CloseGearMenu();
         PlayerProgressUI.instance.UpdateProgressVisuals();
         // A level-up reward window left open could refer to the retired character, so it is

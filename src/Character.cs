@@ -726,10 +726,10 @@ public class Character : ScriptableObject, ITooltippable
             SkillCategory PreferredCategory = SkillCategory.Unspecified;
             float PerkCategoryVariable = Random.value;
             // 70% of picks (or the first pick on an empty list) follow the unit role. Ranged
-            // prefers Magic, melee prefers Melee. 20% prefer Support and 10% stay Unspecified.
+            // prefers Magic, melee prefers Physical. 20% prefer Support and 10% stay Unspecified.
             if (PerkCategoryVariable > 0.3f || Skills.Count == 0)
             {
-                PreferredCategory = (UnitRole == RoughUnitRoleClassification.Ranged) ? SkillCategory.Magic : SkillCategory.Melee;
+                PreferredCategory = (UnitRole == RoughUnitRoleClassification.Ranged) ? SkillCategory.Magic : SkillCategory.Physical;
             }
             else if (PerkCategoryVariable > 0.1f)
             {

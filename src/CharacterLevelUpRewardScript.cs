@@ -360,7 +360,7 @@ public class CharacterLevelUpRewardScript : MonoBehaviour
 
                             if(randomSkill > 0.25f)
                             {
-                                sc = c.UnitRole == RoughUnitRoleClassification.Ranged ? SkillCategory.Ranged : SkillCategory.Melee;
+                                sc = c.UnitRole == RoughUnitRoleClassification.Ranged ? SkillCategory.Magic : SkillCategory.Physical;
                             }
                             else if (randomSkill > 0.05f)
                             {

@@ -6,7 +6,6 @@ using TMPro;
 using I2.Loc; 
 
 #if !UNITY_IOS || UNITY_EDITOR
-using Facepunch.Steamworks;
 #endif 
 
 public class CharacterSelection : MonoBehaviour

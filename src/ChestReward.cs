@@ -247,7 +247,7 @@ public class ChestReward : MonoBehaviour
             BrightnessIncrease += 2.0f;
             SineGlowFrequency += 0.3f;
         }
-        else if (rarity == Rarity.Red)
+        else if (rarity == Rarity.Cursed)
         {
             BorderColor = new Color(1f, 0.15f, 0.15f);
         }

@@ -1,3 +1,4 @@
+using DG.Tweening;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
@@ -211,56 +212,6 @@ public class DEBUGTOOLS1 : MonoBehaviour
 
     public void DebugTeleportToDot(MapDot dot)
     {
-
-        int GetRandomNormalMap()
-        {
-            int max_normalID = GlobalMapDatabase.instance.NormalMaps_NoRoyalty.Count + GlobalMapDatabase.instance.NormalMaps_Royalty.Count;
-            int rnd = UnityEngine.Random.Range(0, max_normalID);
-            if (rnd >= GlobalMapDatabase.instance.NormalMaps_NoRoyalty.Count)
-            {
-                return 100 + (rnd - GlobalMapDatabase.instance.NormalMaps_NoRoyalty.Count);
-            }
-            else
-            {
-                return rnd;
-            }
-        }
-
-        int GetRandomMapForBossFight()
-        {
-            int rnd = 100;
-
-            do
-            {
-                rnd = 100 + UnityEngine.Random.Range(0, GlobalMapDatabase.instance.NormalMaps_Royalty.Count);
-
-            } while (GlobalVariables.PreventPitsInBossFights && DoesMapHavePit(rnd));
-
-            return rnd;
-        }
-
-        bool DoesMapHavePit(int ID)
-        {
-            if (ID >= 10000)
-            {
-                return GlobalMapDatabase.instance.SpecifiedMaps[ID - 10000].ContainsPit;
-            }
-            else if (ID >= 1000)
-            {
-                return GlobalMapDatabase.instance.SpecialMaps[ID - 1000].ContainsPit;
-            }
-            else if (ID >= 100)
-            {
-                return GlobalMapDatabase.instance.NormalMaps_Royalty[ID - 100].ContainsPit;
-            }
-            else if (ID >= 0)
-            {
-                return GlobalMapDatabase.instance.NormalMaps_NoRoyalty[ID].ContainsPit;
-            }
-            // Negative IDs report no pit.
-            return false;
-        }
-
         // Marks the dot visited both on the dot and in the saved progress list.
         dot.Visited = true;
 
@@ -293,25 +244,25 @@ public class DEBUGTOOLS1 : MonoBehaviour
         switch (dot.DotType)
         {
             case MapDotType.Fight:
-                ProgressManager.instance.CurrentBattleMap = GetRandomNormalMap();
+                ProgressManager.instance.CurrentBattleMap = MapSceneManager.instance.GetRandomNormalMap();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Normal);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Normal);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.EliteFight:
-                ProgressManager.instance.CurrentBattleMap = GetRandomNormalMap();
+                ProgressManager.instance.CurrentBattleMap = MapSceneManager.instance.GetRandomNormalMap();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Elite);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Elite);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.BossFight:
-                ProgressManager.instance.CurrentBattleMap = GetRandomMapForBossFight();
+                ProgressManager.instance.CurrentBattleMap = MapSceneManager.instance.GetRandomMapForBossFight();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Boss);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Boss);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.Event:
-                MapEventManager.instance.ShowEvent();
+                MapEventManager.instance.ShowEvent(-1);
                 break;
             case MapDotType.Treasure:
                 MapTreasureSection.instance.InitializeTreasureNode();
@@ -420,7 +371,7 @@ public class DEBUGTOOLS1 : MonoBehaviour
         TreasureChest.instance.ClearRewardLists();
         // The chest index is passed as i + 1, so i is zero-based.
         TreasureChest.instance.CreateExtraRewards(TreasureChest.instance.DecideSpecialCaseRewardDetails(SpecialCaseReward.MapNodeTreasure, i + 1));
-        TreasureChest.instance.SpawnChestAtLocation(loc: loc, i: i + 1);
+        TreasureChest.instance.SpawnChestAtLocation(loc: loc, ChestType: i + 1);
     }
 
     public void test2()

@@ -643,7 +643,7 @@ public class DynamicTile : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
         {
             toReturn.Add(TooltipMiniIconType.HasMovingAtDuration);
         }
-        if(details.SpawnTypeOnDurationEnd != DynamicTileType.NoType)
+        if(details.SpawnTypeOnDurationEnd != DynamicTileType.None)
         {
             toReturn.Add(TooltipMiniIconType.SpawnTileWhenDurationEnds);
         }

@@ -1,4 +1,157 @@
 using System;
+public enum Accountant_Occasions
+{
+	RandomFact
+}
+public enum ActivationOccasion
+{
+	EnterTile,
+	LeaveTile,
+	StartOfTurn,
+	EndOfPlayerTurn
+}
+public enum ActiveScene
+{
+	MainMenu,
+	Map,
+	Battle
+}
+/// <summary>
+/// In the order glory levels add them (ProgressManager.GetNewGloryEffectsForLevel).
+/// </summary>
+public enum AdditionalGloryEffect
+{
+	BetterAI,
+	RecoverLessHP,
+	HealingPotionsInShops,
+	BetterElites,
+	EnemiesGetPerk,
+	BetterBosses,
+	MoreBeasts,
+	TougherEnemies,
+	FatalKnockouts,
+	EnemiesBuffed,
+	TeamDebuffed,
+	NoLosses,
+	NoDeaths
+}
+public enum AIOperationalNotes
+{
+	MultiplyValueBy10,
+	ValueIsDividedByDistanceFromNearestEnemy,
+	IncreaseValueBy10IfWithin5TilesOfEnemyOtherwiseNegative,
+	PreventUseIfNotDamagedRecentlyAndNotAttackingThisTurn,
+	GeneralPositionalValueCheck,
+	GeneralValueCheckOnSelf,
+	CheckForKnockbackValue,
+	ValueFromNearbyBlood_Self_BuffDuration,
+	ValueFromNearbyBlood_Self_SpecialNumberHealing,
+	UseOnlyBelow30PercentHP,
+	Summons_OnlyBelow4Moves_UseOnSafeTileCloseToEnemy,
+	Summons_UseOnSafeTileFarFromEnemy,
+	Summons_UseOnSafeTileCloseToEnemy,
+	CheckFoInstantBarrelCreationOpportunity,
+	InceaseValueIfNoViableSkills,
+	Instant_Self_UseBeforeAttackScalingFromSTRorPDMG,
+	Instant_Self_UseBeforeAttackScalingFromAP,
+	Instant_Self_UseBeforeDealingDamage,
+	Summons_OnlyWhenCanAttack_FarthestViableAttackLocation,
+	ForceUseAboveTurn2KitsuneRacial,
+	AoETargeting_ExtraValueForUnits_1,
+	AoETargeting_ForceRange_1,
+	FreeformTargeting_ClosestSquareToEnemy_FROMLIMITEDLIST,
+	Special_HeroicLeap,
+	NeverUseOnTopOfLiquid,
+	UseFreeformTargeting,
+	InstantMovementBasedOnRange,
+	NormalMovementBasedOnEffectStrength
+}
+public enum AnimationType
+{
+	Movement,
+	Attack,
+	Knockback,
+	Missile,
+	AttackEffect,
+	DeathEffect,
+	SpecialDeath,
+	Resurrection
+}
+/// <summary>
+/// None (0) is the default: the skill shows no extra area.
+/// </summary>
+public enum AoEVisualization
+{
+	None = 0,
+	MatchAOERange,
+	MatchAOERange_OnCaster,
+	MatchSpecialEffectStrength_NOTINUSE,
+	One_NOTINUSE
+}
+/// <summary>
+/// The values are the codes of UnitBattleManager.SpawnObjectUnit(int) and GetIntTypeOfObject; a
+/// random barrel is drawn from 1 up to the member count, so None and these five must stay exactly.
+/// </summary>
+public enum BarrelType
+{
+	None = 0,
+	Explosive = 1,
+	Fire = 2,
+	Knockback = 3,
+	RandomDynamicTile = 4,
+	Disease = 5
+}
+/// <summary>
+/// None (0) means no challenge, the value of a fresh ActiveBattleChallenge.
+/// </summary>
+public enum BattleChallengeType
+{
+	None = 0,
+	ExtraUnits,
+	TougherEnemies,
+	AddBeast,
+	EnemyStartsWithUnremovableBuff,
+	PlayerStartsWithUnremovableDebuff,
+	PlayerStartsWithLessHP,
+	StunOneFriendly,
+	SmarterAI,
+	CloneAlly
+}
+/// <summary>
+/// None (0) is the default of a buff that only changes stats.
+/// </summary>
+public enum BuffEffect
+{
+	None = 0,
+	ActivateSkill,
+	ActivateSkillOnExpirationNotRemoval,
+	Berserk,
+	Bleed,
+	BlockDebuff,
+	CautiousStart,
+	DefyDeath,
+	DoT,
+	DoTPercentualOfMaxHP,
+	Doomed,
+	HealOnMove,
+	HigherDamage_1Turn,
+	HoT,
+	HoTPercentual,
+	IgnoreDTileDamageAndDebuffs,
+	MeleeAttackerGetsBleeding,
+	MeleeSpawnsAcid,
+	MeleeSpawnsFire,
+	NextSkillDoesNotConsumeTurn,
+	OneAPPerTurn,
+	PiercingAttack,
+	PiercingAttack_Half,
+	Rooted,
+	Sneaking,
+	Stun,
+	SwitchTeam,
+	Undying,
+	Unsteady
+}
 /// <summary>
 /// Members after EquipAnything take implicit values, each one more than the previous. Unity
 /// serializes enum fields by their integer value, so inserting, removing or reordering a member
@@ -184,6 +337,21 @@ public enum CharacterSpeciality
 	StartOfTurnHealIfLowHP
 }
 /// <summary>
+/// Tutorial ids of TutorialCategory.Characters. Id 3 is taken by a literal (UIBattleEndScreen), so
+/// the values are explicit.
+/// </summary>
+public enum CharacterTutorialTip
+{
+	BaseStatsExplanation = 0,
+	Skills = 1,
+	Equipment = 2,
+	Inventory = 4,
+	InventoryConsumableItems = 5,
+	Perk = 6,
+	LevelUp = 7,
+	GainLevelUpPoint = 8
+}
+/// <summary>
 /// This is not a [Flags] enum. OmitTargetAndDamage (3) equals OmitDamage | OmitTarget numerically,
 /// but the values are distinct cases, so compare with equality rather than bit tests.
 /// </summary>
@@ -210,6 +378,13 @@ public enum CursorType
 public enum DescAddition
 {
 	AvoidHarmfulTiles
+}
+/// <summary>
+/// Codes of UnitBattleManager.MoveCommandGivenForUnit(int): clockwise from Left, 8 passes the turn.
+/// </summary>
+public static class Direction
+{
+	public const int Left = 0, LeftUp = 1, Up = 2, RightUp = 3, Right = 4, RightDown = 5, Down = 6, LeftDown = 7, PassTurn = 8;
 }
 /// <summary>
 /// Values are explicit, so EMPTY holds slot 2 and the numbers of the later tile types do not depend
@@ -400,6 +575,15 @@ public enum GamePlatform
 	Steam,
 	GOG
 }
+/// <summary>
+/// Tutorial ids of TutorialCategory.General. Ids 0, 1, 2, 20, 30 and 40 are taken by literals, so
+/// the values are explicit.
+/// </summary>
+public enum GameplayTutorialTip
+{
+	CharactersTab = 3,
+	CrimeWave = 4
+}
 public enum GoblinNPC_Types
 {
 	Sponsor,
@@ -461,6 +645,13 @@ public enum InteractionPolarity
 	Positive = 0,
 	Negative = 1,
 	Neutral = 2
+}
+/// <summary>
+/// Indexes of Character.GetEquippedItemSkill(int), from 0.
+/// </summary>
+public static class InventoryIndexReference
+{
+	public const int Item1 = 0, Item2 = 1, Item3 = 2, Item4 = 3;
 }
 public enum ItemType
 {
@@ -770,7 +961,16 @@ public enum SkillSpecialInteraction
 	Create1HPSpecterOfAllEnemies = 137,
 	GainBuffOnSelfIfTargetDies = 138,
 	AttackAllEnemiesWithinLineOfSightFromCaster = 139,
-	JumpToTile_PerformSkillOnNextTileInDirectionAfter = 140
+	JumpToTile_PerformSkillOnNextTileInDirectionAfter = 140,
+	DoubleDamageIfXDebuffs = 141
+}
+/// <summary>
+/// Codes of DragDropSlot.SlotType (an int): OnDrop treats 5 as the inventory and 10 as the roster.
+/// </summary>
+public enum SlotType
+{
+	PlayerInventory = 5,
+	Roster = 10
 }
 public enum SpecialCaseReward
 {
@@ -914,6 +1114,13 @@ public enum TauntType
 	Lobby_Strong = 2,
 	Lobby_Insult = 3,
 	Emperor = 4
+}
+/// <summary>
+/// Values of Unit.Team (an int): 0 the player's, 1 the enemy's, 2 objects and neutrals.
+/// </summary>
+public static class Team
+{
+	public const int PlayerCharacter = 0, EnemyCharacter = 1, NeutralObject = 2;
 }
 /// <summary>
 /// Describe what a unit should do when the temporary effect ends.

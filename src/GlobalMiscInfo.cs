@@ -93,7 +93,7 @@ public class GlobalMiscInfo : MonoBehaviour
         // The two templates use different placeholders: "<+NUMBER>" carries the signed colored
         // value, and "<NUMBER>" is always green and has no sign. Any other effect type returns an
         // empty string.
-        if (type == StatEffectType.battle_long)
+        if (type == StatEffectType.adjust)
         {
             stringToReturn = LocalizationManager.GetTranslation("GENERAL/StatIncreaseSimple");
             stringToReturn = stringToReturn.Replace("<+NUMBER>", valueString).Replace("<STAT>", statString);

@@ -176,6 +176,7 @@ public static class GlobalVariables
     public static int HighestGloryLevel = 15;
     public static int KnockbackDivider = 3;
     public static float CritMultiplier = 2f;
+    public static float FORGOTTEN_CREATOR_DAMAGE_BUFF = 5f; // % of the target's current HP added to its skills' damage
 
     // TOOLTIP DATA
     public static float TooltipDefaultSize = 1.5f;

@@ -184,9 +184,9 @@ public class GoblinNPC : MonoBehaviour
         }
         if(ActiveSponsorSequence != null)
         {
-            // A casino proposal interrupts a line already playing; every other occasion is dropped
+            // A newcomer line interrupts a line already playing; every other occasion is dropped
             // while one is playing.
-            if(occasion == Sponsor_Occasions.CasinoPropose)
+            if(occasion == Sponsor_Occasions.Newcomer)
             {
                 //We discard all other sponsor texts...
                 ActiveSponsorSequence.Kill();
@@ -220,9 +220,9 @@ public class GoblinNPC : MonoBehaviour
         {
             switch(occasion)
             {
-            case Sponsor_Occasions.CasinoPropose:
+            case Sponsor_Occasions.Newcomer:
             {
-                // Casino proposals use a caller-chosen line id; the other occasions pick one at
+                // Newcomer lines use a caller-chosen line id; the other occasions pick one at
                 // random. Random.Range with ints excludes the upper bound, so (0,12) yields 0 to
                 // 11 and must match the keys that exist.
                 TextToShow = I2.Loc.LocalizationManager.GetTranslation("NPC/Sponsor_" + occasion.ToString() + "_" + specificID.ToString());

@@ -812,7 +812,7 @@ public class Item : ScriptableObject, ITooltippable
                 string s = "";
                 description = description.Replace("<RELATEDBUFF>", RelatedBuff.GetName() + s);
             }
-            if(RelatedDynamicTile != DynamicTileType.Unassigned)
+            if(RelatedDynamicTile != DynamicTileType.None)
             {
                 DynamicTileDetails dt = GlobalDynamicTileDatabase.instance.GetDetailsForDynamicTileType(RelatedDynamicTile);
                 description = description.Replace("<RELATEDTILE>", dt.GetName());
@@ -960,7 +960,7 @@ public class Item : ScriptableObject, ITooltippable
             toReturn.Add(RelatedBuff);
         }
 
-        if(RelatedDynamicTile != DynamicTileType.Unassigned)
+        if(RelatedDynamicTile != DynamicTileType.None)
         {
             // Blood and Water tiles get no child tooltip here. Other tiles add their details plus
             // their own children, without duplicates.

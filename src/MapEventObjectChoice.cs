@@ -33,7 +33,7 @@ public class MapEventObjectChoice : MonoBehaviour, ITooltipOpener, IPointerEnter
         MaterialInitialized = true;
     }
 
-    public void InitializeThisChoice(Item item, Character character, Perk perk)
+    public void InitializeThisChoice(Item item = null, Character character = null, Perk perk = null)
     {
         // The copy is made only once per component, so re-initialising a pooled choice doesn't
         // create a new material each time.

@@ -1243,13 +1243,13 @@ public class MapSceneManager : MonoBehaviour
         for (int i = 0; i < 4; i++)
         {
             Character character = GlobalCharacterData.instance.GetRandomInstantiatedCharacter(0.5f);
-            character.InitializeCharacter(DoNotApplyStartingPerks: false, IsResummon: false, IsPlayerCharacter: true);
+            character.InitializeCharacter();
             character.Team = 0;
 
-            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill(AllowMonsterSkills: false));
-            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill(AllowMonsterSkills: false));
-            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill(AllowMonsterSkills: false));
-            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill(AllowMonsterSkills: false));
+            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill());
+            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill());
+            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill());
+            character.Skills.Add(GlobalSkillList.instance.GetCompletelyRandomInstantiatedSkill());
             ProgressManager.instance.AddToTeamOrRoster(character);
         }
 
@@ -1281,7 +1281,7 @@ public class MapSceneManager : MonoBehaviour
             List<TMP_Dropdown.OptionData> data = new List<TMP_Dropdown.OptionData>();
             foreach (Skill sk in GlobalSkillList.instance.AllSkills)
             {
-                TMP_Dropdown.OptionData option = new TMP_Dropdown.OptionData(sk.GetTranslatedName(UsePluralForm: false));
+                TMP_Dropdown.OptionData option = new TMP_Dropdown.OptionData(sk.GetTranslatedName());
                 data.Add(option);
             }
             DebugSkillSelection.AddOptions(data);
@@ -1610,7 +1610,7 @@ public class MapSceneManager : MonoBehaviour
                     // STATISTICS!
                     PlayerProfile.instance.BonusForReachingFirstBossAvailable = true;
 
-                    if (ProgressManager.instance.GameMode == GameMode.Tournament)
+                    if (ProgressManager.instance.GameMode == GameMode.Traditional)
                     {
                         if (ProgressManager.instance.CurrentTournamentLevel == 1)
                         {

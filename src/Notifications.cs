@@ -40,13 +40,13 @@ public class Notifications : MonoBehaviour
             NotificationQueue.Enqueue(n);
         }
     }
-    public void ShowNotification(Vector2 position, string text, int size)
+    public void ShowNotification(Vector2 position, string text, int size = 0)
     {
         // Dequeue throws when all four pooled texts are still showing.
         TextMeshProUGUI NewNotification = NotificationQueue.Dequeue();
         CanvasGroup Alpha = NewNotification.GetComponent<CanvasGroup>();
         Alpha.alpha = 0;
-        NewNotification.SetText("<size="+size+">"+text);
+        NewNotification.SetText(size > 0 ? "<size="+size+">"+text : text);
         NewNotification.transform.position = position;
 
         StartCoroutine(DelayHacker());

@@ -421,7 +421,7 @@ public class OptionsMenu : MonoBehaviour
 				Fullscreen.SetIsOnWithoutNotify(PlayerPreferences.instance.LatestFullscreenSetting);
 				
 				Debug.LogWarning($"ISSUE WITH RESOLUTION SETTING - Reverting to 1080");
-				LogWriter.instance.AddToLog($"ISSUE WITH RESOLUTION SETTING - Reverting to 1080", OnlySaveInProductionBuild: true);
+				LogWriter.instance.AddToLog($"ISSUE WITH RESOLUTION SETTING - Reverting to 1080");
 
 				break;
 			}

@@ -190,8 +190,8 @@ public class PlayerProfile : MonoBehaviour // this facilitates saving all data, 
 
        for(int i = 0; i < NumberOfChallenges; i++)
        {
-            // Rush and Ascension are skipped when the game duration can be adjusted.
-            if(GlobalVariables.PlayerCanAdjustGameDuration && (i == (int)RunModifier.Rush || i == (int)RunModifier.Ascension)) 
+            // ShortTournament and LongTournament are skipped when the game duration can be adjusted.
+            if(GlobalVariables.PlayerCanAdjustGameDuration && (i == (int)RunModifier.ShortTournament || i == (int)RunModifier.LongTournament)) 
             {
                 // can ignore this one since he can adjust game duration
                 continue; 

@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
-using Facepunch.Steamworks;
 using UnityEngine.Rendering;
 
 /// <summary>
@@ -684,7 +683,7 @@ public class PlayerProgressUI : MonoBehaviour
             bool toggleBool = false;
             for (int i = 2; i <= ProgressManager.instance.GloryLevel; i++)
             {
-                string[] TextToDisplay = ProgressManager.instance.GetTextForGloryLevelDescription(i);
+                var TextToDisplay = ProgressManager.instance.GetTextForGloryLevelDescription(i);
                 foreach (string s in TextToDisplay)
                 {
                     string ColorText = toggleBool ? "<color=#F1CD8E>" : "<color=#FFECA8>";

@@ -2287,7 +2287,7 @@ public class ProgressManager : MonoBehaviour
                 float odds = UnityEngine.Random.value;
 
                 if (odds > 0.375f) {
-                    testcategory = character.UnitRole == RoughUnitRoleClassification.Ranged ? SkillCategory.Cast : SkillCategory.Slash;
+                    testcategory = character.UnitRole == RoughUnitRoleClassification.Ranged ? SkillCategory.Magic : SkillCategory.Physical;
                 } else if (odds > 0.125f) {
                     testcategory = SkillCategory.Support;
                 }

@@ -34,7 +34,7 @@ public class RewardSlot : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
     /// Any of the four values may be given; the sprite is chosen in this order of precedence:
     /// discovery, item, character, gold. If none is given, the slot hides itself.
     /// </summary>
-    public void InitializeSlot(Item item, Character character, RewardDetails Discovery = null, int GoldReward = 0)
+    public void InitializeSlot(Item item, Character character = null, RewardDetails Discovery = null, int GoldReward = 0)
     {
         // Resets the values left by an earlier fade animation, so a pooled slot that was faded out
         // shows up fully again.

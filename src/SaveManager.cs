@@ -774,7 +774,7 @@ public class SaveManager : MonoBehaviour
                                 // The counter is reset for each ware type, so every WareCounts
                                 // entry counts only its own type.
                                 templength = 0;
-                                for (int i = 0; i < ShopManager.instance.ShopSlots_Weapons.Length; i++)
+                                for (int i = 0; i < ShopManager.instance.ShopSlots_Weapons.Count; i++)
                                 {
                                     if (ShopManager.instance.ShopSlots_Weapons[i].SlotBought == false)
                                     {
@@ -789,7 +789,7 @@ public class SaveManager : MonoBehaviour
                                 break;
                             case ShopWareTypes.Armor:
                                 templength = 0;
-                                for (int i = 0; i < ShopManager.instance.ShopSlots_Armor.Length; i++)
+                                for (int i = 0; i < ShopManager.instance.ShopSlots_Armor.Count; i++)
                                 {
                                     if (ShopManager.instance.ShopSlots_Armor[i].SlotBought == false)
                                     {
@@ -804,7 +804,7 @@ public class SaveManager : MonoBehaviour
                                 break;
                             case ShopWareTypes.Accessories:
                                 templength = 0;
-                                for (int i = 0; i < ShopManager.instance.ShopSlots_Accessories.Length; i++)
+                                for (int i = 0; i < ShopManager.instance.ShopSlots_Accessories.Count; i++)
                                 {
                                     if (ShopManager.instance.ShopSlots_Accessories[i].SlotBought == false)
                                     {
@@ -819,7 +819,7 @@ public class SaveManager : MonoBehaviour
                                 break;
                             case ShopWareTypes.Spellbooks:
                                 templength = 0;
-                                for (int i = 0; i < ShopManager.instance.ShopSlots_Spells.Length; i++)
+                                for (int i = 0; i < ShopManager.instance.ShopSlots_Spells.Count; i++)
                                 {
                                     if (ShopManager.instance.ShopSlots_Spells[i].SlotBought == false)
                                     {
@@ -834,7 +834,7 @@ public class SaveManager : MonoBehaviour
                                 break;
                             case ShopWareTypes.Statboosts:
                                 templength = 0;
-                                for (int i = 0; i < ShopManager.instance.ShopSlots_StatBoosts.Length; i++)
+                                for (int i = 0; i < ShopManager.instance.ShopSlots_StatBoosts.Count; i++)
                                 {
                                     if (ShopManager.instance.ShopSlots_StatBoosts[i].SlotBought == false)
                                     {
@@ -849,7 +849,7 @@ public class SaveManager : MonoBehaviour
                                 break;
                             case ShopWareTypes.Characters:
                                 templength = 0;
-                                for (int i = 0; i < ShopManager.instance.ShopSlots_Recruitment.Length; i++)
+                                for (int i = 0; i < ShopManager.instance.ShopSlots_Recruitment.Count; i++)
                                 {
                                     if (ShopManager.instance.ShopSlots_Recruitment[i].SlotBought == false)
                                     {

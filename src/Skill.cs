@@ -31,9 +31,9 @@ public class Skill : ScriptableObject, ITooltippable
         {
             returnable.Add(CausesBuffOnSelf);
         }
-        // Default means no tile is spawned; Blood and Water tiles are also given no tooltip. Any
+        // None means no tile is spawned; Blood and Water tiles are also given no tooltip. Any
         // other tile adds its details and then its own child tooltips, with duplicates removed.
-        if (SpawnThisTile != DynamicTileType.Default && SpawnThisTile != DynamicTileType.Blood && SpawnThisTile != DynamicTileType.Water)
+        if (SpawnThisTile != DynamicTileType.None && SpawnThisTile != DynamicTileType.Blood && SpawnThisTile != DynamicTileType.Water)
         {
             DynamicTileDetails dynamicTileDetails;
             dynamicTileDetails = GlobalDynamicTileDatabase.instance.GetDetailsForDynamicTileType(SpawnThisTile);
@@ -489,7 +489,7 @@ public class Skill : ScriptableObject, ITooltippable
         }
 
         // Spawn extra things
-        if (SpawnThisTile != DynamicTileType.Default)
+        if (SpawnThisTile != DynamicTileType.None)
         {
             if (DynamicTileSpawnsWithMoving)
             {

@@ -1743,7 +1743,7 @@ public class TreasureChest : MonoBehaviour
                 // The ring radius grows with the reward count. Example: 8 rewards sit 3 + 2 = 5
                 // units from the chest, 45 degrees apart, rotated by a random 1 to 44 degree
                 // offset.
-                RewardSlots[shuffledslots[i]].transform.position = originpoint + Quaternion.Euler(0, 0, i * rotationspace + randomrot) * Vector3.right * (3 + totalRewards * 0.25f);
+                RewardSlots[shuffledslots[i]].transform.position = (Vector3)originpoint + Quaternion.Euler(0, 0, i * rotationspace + randomrot) * Vector3.right * (3 + totalRewards * 0.25f);
                 RewardSlots[shuffledslots[i]].ToggleVisibility(true);
             }
         }
@@ -1794,11 +1794,11 @@ public class TreasureChest : MonoBehaviour
 
             case ItemType.Equippable:
 
-                if (item.EquippableSlot == EquipmentSlot.WeaponSlot)
+                if (item.EquippableSlot == 0)
                 {
                     newreward.type = RewardType.DiscoverableWeapon;
                 }
-                else if (item.EquippableSlot == EquipmentSlot.ArmorSlot)
+                else if (item.EquippableSlot == 1)
                 {
                     newreward.type = RewardType.DiscoverableArmor;
                 }
@@ -1819,11 +1819,11 @@ public class TreasureChest : MonoBehaviour
 
             case ItemType.SpecialEquippable:
 
-                if (item.EquippableSlot == EquipmentSlot.WeaponSlot)
+                if (item.EquippableSlot == 0)
                 {
                     newreward.type = RewardType.DiscoverableWeapon;
                 }
-                else if (item.EquippableSlot == EquipmentSlot.ArmorSlot)
+                else if (item.EquippableSlot == 1)
                 {
                     newreward.type = RewardType.DiscoverableArmor;
                 }

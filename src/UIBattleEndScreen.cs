@@ -83,7 +83,7 @@ public class UIBattleEndScreen : MonoBehaviour
             EndLeaveButton.gameObject.SetActive(true);
         }
 
-        if (ProgressManager.instance.ActiveBattleChallenge != ExtraChallengeType.None) ExtraChallengeBadge.SetActive(true);
+        if (ProgressManager.instance.ActiveBattleChallenge != BattleChallengeType.None) ExtraChallengeBadge.SetActive(true);
         else ExtraChallengeBadge.SetActive(false);
 
         // XP bars and portraits are matched to PlayerTeam by index, so both lists need at least as

@@ -665,7 +665,7 @@ public class UIBattleSceneManager : MonoBehaviour
         {
             Item item = unit.CharacterDetails.EquippedItems[i];
 
-            if (item && item.GivesSpecialEffect != RelicEffect.None)
+            if (item && item.GivesSpecialEffect != CharacterSpeciality.None)
             {
                 itemslot.UpdateItemSlot(unit.CharacterDetails.EquippedItems[i], false);
             }

@@ -1013,7 +1013,7 @@ public class Unit : MonoBehaviour, ITooltipOpener, IPointerClickHandler, IPointe
 
   /// ANIMATIONS
   #region ANIMATIONS
-  public void ShowHitAnimation(int i, Color? ImageColor, float AddColorLevel, Color? AddColor)
+  public void ShowHitAnimation(int i, Color? ImageColor = null, float AddColorLevel = 0f, Color? AddColor = null)
   {
     if (ImageColor == null)
     {
@@ -1441,7 +1441,7 @@ public class Unit : MonoBehaviour, ITooltipOpener, IPointerClickHandler, IPointe
       TurnHandler.instance.ChangeStateImmediately(TurnState.Wait);
       ArrowHub.instance.DisableAllArrows();
 
-      AI.instance.HandleAIAction(this);
+      AI.instance.StartAITurn(this, TurnHandler.instance.RollingUnitTurnID);
     }
   }
 
@@ -2227,12 +2227,12 @@ public class Unit : MonoBehaviour, ITooltipOpener, IPointerClickHandler, IPointe
     {
       if (Dead == false)
       {
-        TooltipManager.instance.ShowObjectTooltip(this, this, transform.position, TooltippablesToAdd: TooltippablesToAdd);
+        TooltipManager.instance.ShowObjectTooltip(this, this, transform.position, ChildDescriptions: TooltippablesToAdd);
       }
     }
     else
     {
-      TooltipManager.instance.ShowCharacterTooltip(this, CharacterDetails, transform.position, TooltippablesToAdd: TooltippablesToAdd);
+      TooltipManager.instance.ShowCharacterTooltip(this, CharacterDetails, transform.position, ChildDescriptions: TooltippablesToAdd);
     }
   }
 

@@ -639,7 +639,7 @@ public class UnitBattleManager : MonoBehaviour
         }
         else
         {
-            if (unit.DoesUnitHaveThisBuff((int)BuffEffect.Rooted))
+            if (unit.DoesUnitHaveThisBuff(BuffEffect.Rooted))
             {
                 StartCoroutine(FloatingCombatText.instance.NewFloatingText(LocalizationManager.GetTranslation("BUFF/503"), "user_error", unit.transform.position, gameObject));
                 AudioManager.instance.PlayEffect("Debuff_Rooted", 0.25f);
@@ -1121,7 +1121,7 @@ public class UnitBattleManager : MonoBehaviour
             }
             else
             {
-                if (unitwithturn.DoesUnitHaveThisBuff((int)BuffEffect.Rooted))
+                if (unitwithturn.DoesUnitHaveThisBuff(BuffEffect.Rooted))
                 {
                     ArrowHub.instance.AdjustThisDirection(i, 0);
                     continue;

@@ -125,7 +125,7 @@ public class UnitTargetingVisualizer : MonoBehaviour
             // Secondary targeting types that radiate from the target are centred on the locked
             // unit. Every other type is centred on the unit whose turn it is.
             Unit unit = ((SkillController.instance.CurrentlyActiveSkill.secondarytargetingtype != TargetingType.SquareFromTarget && SkillController.instance.CurrentlyActiveSkill.secondarytargetingtype != TargetingType.DirectLineFromTarget && SkillController.instance.CurrentlyActiveSkill.secondarytargetingtype != TargetingType.StarFromTarget) ? TurnHandler.instance.UnitWithTurn : LockedInTarget);
-            UnitBattleManager.instance.HighlightTargetingAroundUnit(unit, SkillController.instance.CurrentlyActiveSkill, ignorepredictionmodule: true);
+            UnitBattleManager.instance.HighlightTargetingAroundUnit(unit, SkillController.instance.CurrentlyActiveSkill, SecondaryTargetingMode: true);
             DoubleTargetingSquare.transform.position = LockedInTarget.transform.position;
         }
         else if (DoubleTargeting == 2 && FreeformTargetingON.enabled && FreeformTargetingON.SelectionIsOK)
@@ -320,7 +320,7 @@ public class UnitTargetingVisualizer : MonoBehaviour
             if (!UnitsWithinAoETargeting.Contains(item))
             {
                 int damageEstimationForCurrentSituation = SkillController.instance.GetDamageEstimationForCurrentSituation(item);
-                item.ShowDamageEstimation(damageEstimationForCurrentSituation, specialdmgcolor: true);
+                item.ShowDamageEstimation(damageEstimationForCurrentSituation, DifferentiateAoETargets: true);
             }
         }
         UnitsWithinAoETargeting = list;
