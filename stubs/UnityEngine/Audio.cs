@@ -6,32 +6,32 @@ namespace UnityEngine
         public float length = 1f;
     }
 
+    // A clip plays for its length of unscaled simulated time (looping: until stopped); one-shots keep it playing until they end.
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, mute, playOnAwake = true;
-        float playStart = -1f, oneShotEnd = -1f;
-        bool paused;
+        public bool loop, mute;
+        [System.NonSerialized] double playStart = -1, oneShotEnd = -1, startOffset;
 
         public bool isPlaying
         {
             get
             {
                 if (!isActiveAndEnabled) return false;
-                if (oneShotEnd > Time.unscaledTime) return true;
-                if (playStart < 0f || paused || clip == null) return false;
-                return loop || Time.unscaledTime - playStart < clip.length;
+                if (oneShotEnd > Time.unscaledD) return true;
+                if (playStart < 0 || clip == null) return false;
+                return loop || Time.unscaledD - playStart < clip.length;
             }
         }
-        public float time { get => playStart < 0f || clip == null ? 0f : Mathf.Repeat(Time.unscaledTime - playStart, clip.length); set => playStart = Time.unscaledTime - value; }
-        public void Play() { playStart = Time.unscaledTime; paused = false; }
-        public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { playStart = Time.unscaledTime + delay; paused = false; }
+        public float time
+        {
+            get => playStart < 0 || clip == null || clip.length <= 0f ? 0f : (float)((Time.unscaledD - playStart) % clip.length);
+            set { if (isPlaying && playStart >= 0) playStart = Time.unscaledD - value; else startOffset = value; }
+        }
+        public void Play() { playStart = Time.unscaledD - startOffset; startOffset = 0; }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) oneShotEnd = Mathf.Max(oneShotEnd, Time.unscaledTime + clip.length); }
-        public void Stop() { playStart = -1f; oneShotEnd = -1f; paused = false; }
-        public void Pause() => paused = true;
-        public void UnPause() => paused = false;
+        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) oneShotEnd = System.Math.Max(oneShotEnd, Time.unscaledD + clip.length); }
+        public void Stop() { playStart = -1; oneShotEnd = -1; }
     }
 }

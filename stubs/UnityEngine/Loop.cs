@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: frames on simulated time, messages, coroutines, Invoke, Time (Unity does not run here).
+// Stand-in for Unity's player loop: frames on simulated time, messages, coroutines, Time (Unity does not run here).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace UnityEngine
             foreach (var f in typeof(Messages).GetFields()) f.SetValue(m, Find(t, f.Name));
             return cache[t] = m;
         }
-        public static MethodInfo Find(Type t, string name)
+        static MethodInfo Find(Type t, string name)
         {
             for (var x = t; x != null && x != typeof(MonoBehaviour) && x != typeof(ScriptableObject); x = x.BaseType)
             {
@@ -29,6 +29,7 @@ namespace UnityEngine
             }
             return null;
         }
+        // As Unity: an exception is logged and the loop goes on; a message written as a coroutine (IEnumerator Start) runs as one.
         public static void Send(Object target, MethodInfo m)
         {
             if (m == null) return;
@@ -39,7 +40,6 @@ namespace UnityEngine
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
         }
-        public static void Call(MonoBehaviour target, string name) => Send(target, Find(target.GetType(), name));
     }
 
     public static class EngineLoop
@@ -48,21 +48,17 @@ namespace UnityEngine
         public static readonly List<Func<bool>> WaitChecks = new List<Func<bool>>();
         public static event Action OnReset;
 
-        internal static int loading;
+        internal static int loading;   // > 0 while a scene builder runs: its objects wake when it is done
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Coroutine> endOfFrame = new List<Coroutine>();
-        sealed class Timed { public MonoBehaviour target; public string method; public float at, repeat; public Object obj; }
-        static readonly List<Timed> invokes = new List<Timed>();
-        static readonly List<Timed> destroys = new List<Timed>();
-        static readonly List<Object> destroyNow = new List<Object>();
+        static readonly List<Object> destroyQueue = new List<Object>();
 
         public static bool IsWaiting
         {
             get
             {
                 foreach (var c in coroutines) if (!c.done && c.owner) return true;
-                foreach (var i in invokes) if (i.target) return true;
                 if (SceneManager.pending.Count > 0) return true;
                 foreach (var w in WaitChecks) if (w()) return true;
                 return false;
@@ -71,6 +67,8 @@ namespace UnityEngine
 
         internal static void Register(MonoBehaviour mb) { mb.messages = Messages.Of(mb.GetType()); behaviours.Add(mb); }
 
+        // One frame: time advances by FixedStep (scaled by Time.timeScale for game time); pending scene loads;
+        // Start before a script's first Update; FixedUpdate; Update; coroutines; LateUpdate; WaitForEndOfFrame; destroys.
         public static void RunFrame()
         {
             Time.frameCount++;
@@ -80,12 +78,12 @@ namespace UnityEngine
             Time.unscaledD += FixedStep;
             Screen.ApplyPending();
             SceneManager.LoadPending();
+            ProcessDestroys();   // objects destroyed while a scene woke go before any Start, as in Unity
 
             var snapshot = behaviours.ToArray();
-            foreach (var b in snapshot) if (b.running && !b.started && !b.destroyed) { b.started = true; Messages.Send(b, b.messages.Start); }
+            foreach (var b in snapshot) if (b.running && !b.started) { b.started = true; Messages.Send(b, b.messages.Start); }
             foreach (var b in snapshot) if (b.running && b.started && b.messages.FixedUpdate != null) Messages.Send(b, b.messages.FixedUpdate);
             foreach (var b in snapshot) if (b.running && b.started && b.messages.Update != null) Messages.Send(b, b.messages.Update);
-            RunInvokes();
             foreach (var c in coroutines.ToArray()) c.Tick(false);
             foreach (var b in snapshot) if (b.running && b.started && b.messages.LateUpdate != null) Messages.Send(b, b.messages.LateUpdate);
             var eof = endOfFrame.ToArray(); endOfFrame.Clear();
@@ -95,12 +93,16 @@ namespace UnityEngine
             behaviours.RemoveAll(b => b.destroyed);
         }
 
+        // A fresh start: every object is destroyed (GameObjects with their messages, DontDestroyOnLoad ones too; assets
+        // and ScriptableObjects silently) and the registry of live objects is emptied;
+        // Time, Random, Screen, Application.QuitRequested and the scenes start over; registered scene builders stay.
         public static void Reset()
         {
             SceneManager.pending.Clear();
             foreach (var o in Object.live.ToArray()) if (o is GameObject g && !g.destroyed && g.transform.parent == null) g.DestroyNow();
+            foreach (var o in Object.live) o.destroyed = true;
             Object.live.Clear();
-            behaviours.Clear(); coroutines.Clear(); endOfFrame.Clear(); invokes.Clear(); destroys.Clear(); destroyNow.Clear();
+            behaviours.Clear(); coroutines.Clear(); endOfFrame.Clear(); destroyQueue.Clear();
             loading = 0;
             Time.Reset();
             Random.InitState(0);
@@ -110,65 +112,40 @@ namespace UnityEngine
             OnReset?.Invoke();
         }
 
-        // ---- destroy queue ----
-        internal static void QueueDestroy(Object o, float t)
-        {
-            if (t <= 0f) destroyNow.Add(o);
-            else destroys.Add(new Timed { obj = o, at = Time.time + t });
-        }
+        internal static void QueueDestroy(Object o) => destroyQueue.Add(o);
         static void ProcessDestroys()
         {
-            for (int i = 0; i < destroys.Count; i++) if (destroys[i].at <= Time.time) { destroyNow.Add(destroys[i].obj); destroys.RemoveAt(i--); }
-            while (destroyNow.Count > 0)
+            while (destroyQueue.Count > 0)
             {
-                var a = destroyNow.ToArray(); destroyNow.Clear();
+                var a = destroyQueue.ToArray(); destroyQueue.Clear();
                 foreach (var o in a) o.DestroyNow();
             }
         }
 
-        // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour mb, string method, float t, float repeat) => invokes.Add(new Timed { target = mb, method = method, at = Time.time + t, repeat = repeat });
-        internal static void CancelInvokes(MonoBehaviour mb, string method) => invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => invokes.Exists(i => i.target == (object)mb && (method == null || i.method == method));
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (!i.target) { invokes.Remove(i); continue; }
-                if (i.at > Time.time || !invokes.Contains(i)) continue;
-                if (i.repeat > 0f) i.at += i.repeat; else invokes.Remove(i);
-                Messages.Call(i.target, i.method);
-            }
-        }
-
-        // ---- coroutines ----
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, root = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             coroutines.Add(c);
             c.Step();
             return c;
         }
         internal static void StopCoroutinesOf(MonoBehaviour mb) { foreach (var c in coroutines) if (c.owner == (object)mb) c.Stop(); }
-        internal static void StopCoroutine(MonoBehaviour mb, IEnumerator routine) { foreach (var c in coroutines) if (c.owner == (object)mb && c.root == routine) c.Stop(); }
-        internal static void StopCoroutine(MonoBehaviour mb, string method)
-        {
-            foreach (var c in coroutines) if (c.owner == (object)mb && c.root.GetType().Name.StartsWith("<" + method + ">")) c.Stop();
-        }
         internal static void WaitEndOfFrame(Coroutine c) => endOfFrame.Add(c);
     }
 
     public class YieldInstruction { }
 
+    // Runs its IEnumerator up to each yield: null waits a frame, WaitForSeconds game time, WaitForEndOfFrame the frame's end,
+    // a Coroutine its end; a nested IEnumerator runs inside it. It ends with its script's activity.
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal bool done, atEndOfFrame;
+        internal bool done;
+        bool atEndOfFrame;
         int readyFrame;
-        float resumeAt;
+        double resumeAt;
         Coroutine waitFor;
 
         internal void Stop() { done = true; stack.Clear(); }
@@ -178,14 +155,14 @@ namespace UnityEngine
             if (done) return;
             if (!owner || !owner.gameObject.activeInHierarchy) { Stop(); return; }
             if (endOfFrame != atEndOfFrame) return;
-            if (!endOfFrame && (Time.frameCount < readyFrame || Time.time < resumeAt)) return;
+            if (!endOfFrame && (Time.frameCount < readyFrame || Time.timeD < resumeAt - 1e-6)) return;
             if (waitFor != null && !waitFor.done) return;
             Step();
         }
 
         internal void Step()
         {
-            atEndOfFrame = false; waitFor = null; resumeAt = 0f; readyFrame = Time.frameCount + 1;
+            atEndOfFrame = false; waitFor = null; resumeAt = 0; readyFrame = Time.frameCount + 1;
             while (!done)
             {
                 var e = stack.Peek();
@@ -203,7 +180,7 @@ namespace UnityEngine
                 {
                     case IEnumerator nested: stack.Push(nested); continue;
                     case Coroutine c: if (c.done) continue; waitFor = c; return;
-                    case WaitForSeconds w: resumeAt = Time.time + w.seconds; return;
+                    case WaitForSeconds w: resumeAt = Time.timeD + w.seconds; return;
                     case WaitForEndOfFrame _: atEndOfFrame = true; EngineLoop.WaitEndOfFrame(this); return;
                     default: return;
                 }
@@ -211,29 +188,29 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
+    public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
+    // Waits while keepWaiting (checked once a frame, as a nested IEnumerator).
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
+        public void Reset() { }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        float until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        readonly float time;
+        double until = -1;
+        public WaitForSecondsRealtime(float time) { this.time = time; }
         public override bool keepWaiting
         {
             get
             {
-                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < until) return true;
-                until = -1f; return false;
+                if (until < 0) until = Time.unscaledD + time;
+                if (Time.unscaledD < until - 1e-6) return true;
+                until = -1; return false;
             }
         }
     }
@@ -250,21 +227,17 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
+    // The loop's clock: each frame is FixedStep of real time, FixedStep * timeScale of game time.
     public static class Time
     {
+        internal static double timeD, unscaledD;
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        internal static double timeD, unscaledD;
         public static float time => (float)timeD;
         public static float unscaledTime => (float)unscaledD;
         public static float realtimeSinceStartup => (float)unscaledD;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        internal static float levelLoadTime;
         public static int frameCount { get; internal set; }
         public static float timeScale = 1f;
-        public static float fixedDeltaTime { get => EngineLoop.FixedStep; set { } }
-        public static float fixedTime => time;
-        public static float smoothDeltaTime => deltaTime;
-        internal static void Reset() { deltaTime = unscaledDeltaTime = levelLoadTime = 0f; timeD = unscaledD = 0.0; frameCount = 0; timeScale = 1f; }
+        internal static void Reset() { deltaTime = unscaledDeltaTime = 0f; timeD = unscaledD = 0.0; frameCount = 0; timeScale = 1f; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's art: Sprite, Texture2D, Material, Shader, renderers, Camera, Canvas, CanvasGroup, ParticleSystem (Unity does not run here).
+// Stand-in for UnityEngine's art: Sprite, Texture2D, Material, Shader, renderers, Camera, Canvas, CanvasGroup, ParticleSystem, colliders (Unity does not run here; nothing is drawn).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         public int width = 64, height = 64;
     }
-    public enum TextureFormat { ARGB32 = 5, RGBA32 = 4 }
+    public enum TextureFormat { ARGB32 = 5 }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public class Texture2D : Texture
     {
@@ -16,7 +16,6 @@ namespace UnityEngine
         public Texture2D() { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; }
         public void SetPixel(int x, int y, Color color) { pixels ??= new Color[width * height]; pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) => pixels == null ? default : pixels[y * width + x];
         public void Apply() { }
     }
 
@@ -24,14 +23,23 @@ namespace UnityEngine
     {
         public Texture2D texture;
         public Rect rect = new Rect(0f, 0f, 64f, 64f);
-        public float pixelsPerUnit = 100f;
         public Vector2 pivot = new Vector2(32f, 32f);
+        public float pixelsPerUnit = 100f;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture.name };
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
     }
 
-    public class Shader : Object
+    public class TextAsset : Object
+    {
+        public string text = "";
+    }
+
+    public sealed class AnimationClip : Object { }
+
+    // The game imports its members with `using static`; none is called.
+    public sealed class GraphicsBuffer { }
+
+    public static class Shader
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly List<string> idNames = new List<string>();
@@ -41,133 +49,90 @@ namespace UnityEngine
             return id;
         }
         internal static string NameOf(int id) => idNames[id];
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
+    // Properties by name (Shader.PropertyToID ids map back to their names).
     public class Material : Object
     {
-        public Shader shader;
-        Dictionary<string, object> props = new Dictionary<string, object>();
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; props = new Dictionary<string, object>(source.props); name = source.name; }
+        [System.NonSerialized] Dictionary<string, object> props = new Dictionary<string, object>();
         public Material() { }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Material(Material source) { CopyFrom(source); m_name = source.m_name; }
         T Get<T>(string n) => props.TryGetValue(n, out var v) && v is T t ? t : default;
-        public bool HasProperty(string n) => props.ContainsKey(n);
-        public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
         public void SetFloat(string n, float v) => props[n] = v;
         public void SetFloat(int id, float v) => SetFloat(Shader.NameOf(id), v);
         public float GetFloat(string n) => Get<float>(n);
         public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
-        public void SetInt(string n, int v) => props[n] = (float)v;
-        public void SetInt(int id, int v) => SetInt(Shader.NameOf(id), v);
-        public int GetInt(string n) => (int)Get<float>(n);
-        public int GetInt(int id) => GetInt(Shader.NameOf(id));
         public void SetColor(string n, Color v) => props[n] = v;
         public void SetColor(int id, Color v) => SetColor(Shader.NameOf(id), v);
         public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(int id) => GetColor(Shader.NameOf(id));
         public void SetVector(string n, Vector4 v) => props[n] = v;
         public void SetVector(int id, Vector4 v) => SetVector(Shader.NameOf(id), v);
-        public Vector4 GetVector(string n) => Get<Vector4>(n);
-        public Vector4 GetVector(int id) => GetVector(Shader.NameOf(id));
-        public void SetTexture(string n, Texture v) => props[n] = v;
-        public void SetTexture(int id, Texture v) => SetTexture(Shader.NameOf(id), v);
-        public Texture GetTexture(string n) => Get<Texture>(n);
-        public Texture GetTexture(int id) => GetTexture(Shader.NameOf(id));
-        public void EnableKeyword(string k) => props["keyword:" + k] = true;
-        public void DisableKeyword(string k) => props.Remove("keyword:" + k);
-        public bool IsKeywordEnabled(string k) => props.ContainsKey("keyword:" + k);
+        internal void CopyFrom(Material m) => props = new Dictionary<string, object>(m.props);
     }
 
     public class Renderer : Component
     {
         public bool enabled = true;
-        public string sortingLayerName = "Default";
-        public int sortingOrder, sortingLayerID;
-        Material mat;
-        public Material sharedMaterial { get => mat; set => mat = value; }
-        // Unity hands out an own copy on first access of .material.
-        bool own;
+        public int sortingOrder;
+        [SerializeField] Material m_Material;
+        [System.NonSerialized] bool ownMaterial;
+        public Material sharedMaterial { get => m_Material; set { m_Material = value; ownMaterial = false; } }
+        // As Unity: the first read of .material gives this renderer its own copy.
         public Material material
         {
-            get { if (!own && mat != null) { mat = new Material(mat); own = true; } return mat; }
-            set { mat = value; own = true; }
+            get { if (!ownMaterial && m_Material != null) { m_Material = new Material(m_Material) { name = m_Material.name + " (Instance)" }; ownMaterial = true; } return m_Material; }
+            set { m_Material = value; ownMaterial = true; }
         }
-        public Material[] materials { get => mat == null ? new Material[0] : new[] { material }; set => mat = value.Length > 0 ? value[0] : null; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
 
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
-        public SpriteDrawMode drawMode;
-        Vector2 m_size = Vector2.one;
-        public Vector2 size { get => m_size; set => m_size = value; }
+        public Vector2 size = Vector2.one;
     }
 
-    public enum LineTextureMode { Stretch, Tile }
     public class LineRenderer : Renderer
     {
-        Vector3[] points = new Vector3[2];
-        public bool useWorldSpace = true, loop;
-        public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
-        public Gradient colorGradient = new Gradient();
-        public LineTextureMode textureMode;
-        public int positionCount { get => points.Length; set => System.Array.Resize(ref points, value); }
-        public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { System.Array.Copy(points, positions, System.Math.Min(points.Length, positions.Length)); return points.Length; }
+        [SerializeField] Vector3[] m_Positions = new Vector3[2];
+        public int positionCount { get => m_Positions.Length; set => System.Array.Resize(ref m_Positions, value); }
+        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
+        public int GetPositions(Vector3[] positions) { System.Array.Copy(m_Positions, positions, System.Math.Min(m_Positions.Length, positions.Length)); return m_Positions.Length; }
     }
 
     public class TrailRenderer : Renderer
     {
-        public float time = 5f, startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
+        public float time = 5f, widthMultiplier = 1f;
         public bool emitting = true;
         public void Clear() { }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public sealed class ParticleSystemRenderer : Renderer { }
+
+    // An orthographic camera: screen pixels (origin bottom-left, Screen's size) to world units around its position.
     public class Camera : Behaviour
     {
         public static Camera main
         {
-            get { foreach (var o in live) if (o is Camera c && !c.destroyed && c.isActiveAndEnabled && c.gameObject.scene.isLoaded && c.CompareTag("MainCamera")) return c; return null; }
+            get { foreach (var o in live) if (o is Camera c && !c.destroyed && c.isActiveAndEnabled && c.gameObject.scene.isLoaded && c.go.tag == "MainCamera") return c; return null; }
         }
-        public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
-        public bool orthographic = true;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
-        public int cullingMask = -1;
-        public float aspect => (float)pixelWidth / pixelHeight;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
-
-        // Orthographic mapping: screen pixels (origin bottom-left) to world units around the camera.
+        public float orthographicSize = 5f;
+        float Unit => 2f * orthographicSize / Screen.height;
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
-            float unit = 2f * orthographicSize / pixelHeight;
             var c = transform.position;
-            return new Vector3(c.x + (p.x - pixelWidth / 2f) * unit, c.y + (p.y - pixelHeight / 2f) * unit, c.z + p.z);
+            return new Vector3(c.x + (p.x - Screen.width / 2f) * Unit, c.y + (p.y - Screen.height / 2f) * Unit, c.z + p.z);
         }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
-            float unit = 2f * orthographicSize / pixelHeight;
             var c = transform.position;
-            return new Vector3((p.x - c.x) / unit + pixelWidth / 2f, (p.y - c.y) / unit + pixelHeight / 2f, p.z - c.z);
+            return new Vector3((p.x - c.x) / Unit + Screen.width / 2f, (p.y - c.y) / Unit + Screen.height / 2f, p.z - c.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z));
+        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * Screen.width, p.y * Screen.height, p.z);
+        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
+        public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
+        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(ViewportToScreenPoint(p));
     }
 
     public static class RectTransformUtility
@@ -175,18 +140,10 @@ namespace UnityEngine
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode;
         public Camera worldCamera;
-        public bool overrideSorting;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public float scaleFactor = 1f, planeDistance = 100f;
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; } }
-        public static void ForceUpdateCanvases() { }
+        public float scaleFactor = 1f;
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -198,12 +155,12 @@ namespace UnityEngine
     // Particles are not simulated; the modules hold the values set through them.
     public sealed class ParticleSystem : Component
     {
-        bool playing;
+        [System.NonSerialized] bool playing;
         public int EmittedCount;
-        internal Color startColor = Color.white;
-        internal float simulationSpeed = 1f, rateOverTime = 10f, startSpeedMultiplier = 1f;
-        internal Gradient colorOverLifetimeGradient = new Gradient();
-        internal readonly List<Sprite> sheetSprites = new List<Sprite>();
+        [SerializeField] Color startColor = Color.white;
+        [SerializeField] float simulationSpeed = 1f, rateOverTime = 10f, startSpeedMultiplier = 1f;
+        [SerializeField] Gradient colorOverLifetimeGradient = new Gradient();
+        [SerializeField] List<Sprite> sheetSprites = new List<Sprite>();
         public bool isPlaying => playing;
         public void Play() => playing = true;
         public void Stop() => playing = false;
@@ -254,51 +211,27 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float f) => new MinMaxCurve(f);
         }
     }
-    public sealed class ParticleSystemRenderer : Renderer { }
 
-    public class TextAsset : Object
-    {
-        public string text = "";
-        public TextAsset() { }
-        public TextAsset(string text) { this.text = text; }
-    }
-    public sealed class AnimationClip : Object { public float length = 1f; }
-    public sealed class GraphicsBuffer { }
-    public class RuleTile : Tilemaps.TileBase { }
-
-    public class Collider2D : Behaviour
-    {
-        public Vector2 offset;
-        public bool isTrigger;
-        public Bounds bounds => new Bounds(transform.position + (Vector3)offset, Vector3.zero);
-    }
+    public class Collider2D : Behaviour { }
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
     }
+
+    // From the 2D Tilemap Extras package (namespace UnityEngine): a tile whose look follows rules; here a plain tile.
+    public class RuleTile : Tilemaps.TileBase { }
 }
 
 namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        public string sortingLayerName = "Default";
-        public int sortingOrder, sortingLayerID;
+        public int sortingOrder;
     }
 }
 
 namespace UnityEngine.Video
 {
-    public sealed class VideoClip : Object { public double length = 1.0; }
-    public sealed class VideoPlayer : Behaviour
-    {
-        public VideoClip clip;
-        public string url = "";
-        public bool isLooping, playOnAwake = true;
-        bool playing;
-        public bool isPlaying => playing;
-        public void Play() => playing = true;
-        public void Pause() => playing = false;
-        public void Stop() => playing = false;
-    }
+    // The game imports the namespace; nothing of it is called.
+    public sealed class VideoPlayer : Behaviour { }
 }
