@@ -1,0 +1,274 @@
+// The start: the four scenes as tables (which of the game's components go on which object, prefabs, parts, counts) and the few values the jobs need.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Scenes
+{
+    public static void Register()
+    {
+        SceneManager.RegisterSceneBuilder("PersistentObjects", PersistentObjects);
+        SceneManager.RegisterSceneBuilder("MainMenu", MainMenuScene);
+        SceneManager.RegisterSceneBuilder("Map", MapScene);
+        SceneManager.RegisterSceneBuilder("Battle", BattleScene);
+    }
+
+    // ---- the scenes: one object per manager or panel ----
+
+    static void PersistentObjects()
+    {
+        var b = new SceneBuilder(true);
+        b.AddEach(typeof(LogWriter), typeof(SteamIntegration));
+        b.AddEach(ContentHolders);
+        b.AddEach(typeof(GlobalMiscInfo), typeof(GlobalMiscSprites), typeof(CharacterColorCustomizer), typeof(ProgressManager), typeof(SaveManager),
+            typeof(PlayerPreferences), typeof(PlayerLifetimeStats), typeof(PlayerProfile), typeof(AudioManager), typeof(EventSystem),
+            typeof(SceneTransitionVisuals), typeof(SceneChangeCameraUpdate), typeof(TooltipManager), typeof(CharacterTooltip), typeof(ObjectTooltip),
+            typeof(TextTaunts), typeof(Notifications), typeof(ErrorMessaging), typeof(DimmingCanvas), typeof(CursorManager), typeof(PlayerInputReceiver),
+            typeof(OptionsMenu), typeof(KeyBindingMenu), typeof(PauseMenu), typeof(TutorialManager), typeof(PlayerProgressUI), typeof(DroppableNONSlot),
+            typeof(CharacterLevelUpRewardScript), typeof(TreasureChest), typeof(GoblinNPC), typeof(PromoFeatures));
+        b.Add("ComparisonTooltip", typeof(BasicTooltip));
+        b.Finish(s =>
+        {
+            s.Get<SaveManager>().SavingEnabled = true;
+            var steam = s.Get<SteamIntegration>();
+            steam.SteamIntegrationEnabled = steam.AchievementsEnabled = steam.SaveSteamStatsEnabled = true;
+            var pm = s.Get<ProgressManager>();
+            pm.ProgressCheckOne = ScriptableObject.CreateInstance<ProgressCheckOneVisible>();
+            pm.ProgressCheckThree = ScriptableObject.CreateInstance<ProgressCheckThreeVisible>();
+            pm.EnemyQualityCurve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+            var audio = s.Get<AudioManager>();
+            audio.MusicPlayer.loop = true;
+            foreach (var clip in audio.MapMusic) clip.length = 180f;
+            // Slot IDs as PlayerProgressUI numbers them: team member i's gear 100*(i+1)+j (weapon, armor, two accessories), portraits 1000+i.
+            var team = s.Get<PlayerProgressUI>().TeamVisualization;
+            for (int i = 0; i < team.Length; i++)
+            {
+                for (int j = 0; j < team[i].Items.Length; j++) { team[i].Items[j].SlotID = 100 * (i + 1) + j; team[i].Items[j].SlotType = Math.Min(j, 2); }
+                team[i].PortraitSlot.SlotID = 1000 + i;
+                team[i].PortraitSlot.SlotType = (int)SlotType.Roster;
+            }
+            Content.Load("PersistentObjects", s);
+        });
+    }
+
+    static void MainMenuScene()
+    {
+        var b = new SceneBuilder(false);
+        b.AddEach(typeof(LoadPersistentObjects));
+        b.Add("Main Camera", typeof(Camera)).tag = "MainCamera";
+        b.AddEach(typeof(MainMenu), typeof(NewGameMenu), typeof(CharacterSelection), typeof(LanguageChanger), typeof(WebsiteLinks),
+            typeof(UnlockableVisual), typeof(AnimatedMinotaur));
+        foreach (var code in Languages) b.Add("LanguageButton " + code, typeof(LanguageButton)).GetComponent<LanguageButton>().LanguageCode = code;
+        b.Finish(s => Content.Load("MainMenu", s));
+    }
+
+    static void MapScene()
+    {
+        var b = new SceneBuilder(false);
+        b.Add("Main Camera", typeof(Camera), typeof(CameraController)).tag = "MainCamera";
+        b.AddEach(typeof(MapSceneManager), typeof(MapGenerator), typeof(MapLegend), typeof(MapBackground), typeof(MapCelebrations),
+            typeof(MapTreasureSection), typeof(MapEventManager), typeof(ShopManager), typeof(BattlePreviewManager), typeof(RunEndCelebrations));
+        b.Finish(s => Content.Load("Map", s));
+    }
+
+    static void BattleScene()
+    {
+        var b = new SceneBuilder(false);
+        b.Add("Main Camera", typeof(Camera), typeof(CameraController)).tag = "MainCamera";
+        b.AddEach(typeof(BattleSceneManager), typeof(UnitBattleManager), typeof(TurnHandler), typeof(AI), typeof(AttackManager), typeof(SkillController),
+            typeof(UnitTargetingVisualizer), typeof(FreeformTargeting), typeof(AnimationController), typeof(ArrowHub), typeof(AudienceManager),
+            typeof(CombatLog), typeof(FloatingCombatText));
+        b.Add("BattleMapManager", typeof(BattleMapManager), typeof(BattleMapSaving));
+        b.Add("UIBattleSceneManager", typeof(UIBattleSceneManager), typeof(UIBattleEndScreen));
+        b.Finish(s =>
+        {
+            // The battle reads its map from the same tilemap the map data is loaded into.
+            s.Get<BattleMapManager>().PresetDynamicTiles = s.Get<BattleMapSaving>().DynamicTilesToSpawn;
+            Content.Load("Battle", s);
+        });
+    }
+
+    static readonly string[] Languages = { "en", "fi", "zh-CN", "ru", "ja", "fr", "de", "ko", "es-ES", "it", "pt-BR", "pl", "tr" };
+
+    // ---- the tables the generic filler reads (keys: Class.Field) ----
+
+    // Components a game class finds with GetComponent on its own object.
+    public static readonly Dictionary<Type, Type[]> Needs = new Dictionary<Type, Type[]>
+    {
+        [typeof(AlphaCycling)] = new[] { typeof(SpriteRenderer) },
+        [typeof(AnimatedMinotaur)] = new[] { typeof(Image) },
+        [typeof(ArrowButton)] = new[] { typeof(Image), typeof(Button), typeof(ButtonAnimation) },
+        [typeof(AudienceCharacter)] = new[] { typeof(SpriteRenderer), typeof(Animator) },
+        [typeof(BasicTooltip)] = new[] { typeof(CanvasGroup), typeof(HorizontalLayoutGroup) },
+        [typeof(ButtonAnimation)] = new[] { typeof(Image), typeof(Button) },
+        [typeof(ButtonAnimation_SoundOnly)] = new[] { typeof(Button) },
+        [typeof(CharacterTooltip)] = new[] { typeof(CharDetailsUI) },
+        [typeof(CombatLog)] = new[] { typeof(ScrollRect) },
+        [typeof(ComparisonTooltip)] = new[] { typeof(CanvasGroup) },
+        [typeof(ClearSelectableOnButtonClick)] = new[] { typeof(Button) },
+        [typeof(DynamicTile)] = new[] { typeof(SpriteRenderer), typeof(BoxCollider2D) },
+        [typeof(ItemRarityGlow)] = new[] { typeof(Image) },
+        [typeof(MapDot)] = new[] { typeof(SpriteRenderer) },
+        [typeof(MapEventManager)] = new[] { typeof(AudioSource) },
+        [typeof(MapGenerator)] = new[] { typeof(MapCurvedLine) },
+        [typeof(RewardSlot)] = new[] { typeof(Image) },
+        [typeof(SceneChangeCameraUpdate)] = new[] { typeof(Canvas) },
+        [typeof(SineExpansion)] = new[] { typeof(SpriteRenderer) },
+        [typeof(TMPTextLink)] = new[] { typeof(TextMeshProUGUI) },
+        [typeof(TooltipTextLink)] = new[] { typeof(TextMeshProUGUI) },
+        [typeof(TutorialBox)] = new[] { typeof(TextMeshProUGUI), typeof(Button) },
+        [typeof(Unit)] = new[] { typeof(SpriteRenderer), typeof(UnityEngine.Rendering.SortingGroup), typeof(BoxCollider2D) },
+        [typeof(XPBar)] = new[] { typeof(AudioSource) },
+    };
+
+    // Prefab fields: the template carries these components (their own fields filled inside the prefab).
+    public static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>
+    {
+        ["TooltipManager.TextTooltipPrefab"] = new[] { typeof(BasicTooltip) },
+        ["Notifications.NotificationPrefab"] = new[] { typeof(TextMeshProUGUI), typeof(CanvasGroup) },
+        ["ErrorMessaging.ErrorMessagePrefab"] = new[] { typeof(TextMeshProUGUI), typeof(CanvasGroup) },
+        ["TextTaunts.TauntPrefab"] = new[] { typeof(TextMeshProUGUI), typeof(CanvasGroup) },
+        ["TutorialManager.TutorialBoxPrefab"] = new[] { typeof(TutorialBox) },
+        ["TutorialManager.Archive_TutorialBoxPrefab"] = new[] { typeof(TutorialSimpleBox) },
+        ["TutorialManager.Archive_CategoryTitlePrefab"] = new[] { typeof(TextMeshProUGUI) },
+        ["PlayerProgressUI.InventorySlotPrefab"] = new[] { typeof(DragDropSlot) },
+        ["NewGameMenu.ModifierPrefab"] = new[] { typeof(ModifierToggle) },
+        ["RunEndCelebrations.UnlockedfeaturePrefab"] = new[] { typeof(UnlockedFeature) },
+        ["MapGenerator.DotPrefab"] = new[] { typeof(MapDot), typeof(SineExpansion) },
+        ["MapGenerator.LinePrefab"] = new[] { typeof(LineRenderer) },
+        ["MapGenerator.SceneryPrefab"] = new[] { typeof(SpriteRenderer) },
+        ["TurnHandler.TurnOrderPortraitPrefab"] = new[] { typeof(TurnOrderPortrait) },
+        ["UnitBattleManager.UnitPrefab"] = new[] { typeof(Unit) },
+        ["BattleMapManager.DynamicTilePrefab"] = new[] { typeof(DynamicTile), typeof(Animator) },
+        ["AttackManager.MissilePrefab"] = new[] { typeof(SpriteRenderer), typeof(TrailRenderer) },
+        ["AttackManager.BeamPrefab"] = new[] { typeof(SpriteRenderer), typeof(Animator) },
+        ["AttackManager.FreeformVFXPrefab"] = new[] { typeof(SpriteRenderer), typeof(Animator) },
+        ["AudienceManager.AudienceCharacterPrefab"] = new[] { typeof(AudienceCharacter) },
+        ["UIBattleSceneManager.BuffSlotPrefab"] = new[] { typeof(UIBuff) },
+        ["CombatLog.TextEntryPrefab"] = new[] { typeof(TextMeshProUGUI) },
+        ["FloatingCombatText.TextPrefab"] = new[] { typeof(FloatingTextEntry) },
+    };
+
+    // Fields of the game's own (non-manager) types that the scene wires to a child object of their own.
+    public static readonly HashSet<string> Parts = new HashSet<string>
+    {
+        "DragDropSlot.Contains", "CharDetailsUI.PortraitSlot", "CharDetailsUI.RacialSkill", "CharDetailsUI.AI_INT_Tooltip",
+        "CharacterLevelUpRewardScript.CharacterDetails", "CharacterSelection.CurrentCharacterDetails_UI",
+        "ChestReward.BobbingAnimation", "ChestReward.Slot", "LevelupReward.ButtonAnimation",
+        "BasicTooltip.TextLink", "BasicTooltip.TextLink2", "BasicTooltip.ComparisonTooltip", "ComparisonTooltip.TextLink",
+        "TooltipManager.Extras", "NewGameMenu.Gamemode", "NewGameMenu.Difficulty", "NewGameMenu.AdditionalGlory",
+        "NewGameMenu.GameDuration", "NewGameMenu.CautiousStartTooltip", "BattlePreviewManager.RewardChestVisual",
+        "RunEndCelebrations.PlayerProgress", "RunEndCelebrations.Unlockables", "UIBattleSceneManager.UnitPortrait_tooltipopener",
+        "UIBattleSceneManager.RacialSkillButton", "UnlockedFeature.TextTooltip",
+    };
+
+    // Lists and arrays the code indexes: this many entries, each a new child object (or placeholder).
+    public static readonly Dictionary<string, int> Counts = new Dictionary<string, int>
+    {
+        ["PlayerProgressUI.TeamVisualization"] = 4, ["CharDetailsUI.Items"] = 4, ["CharDetailsUI.Skills"] = 4, ["CharDetailsUI.Perks"] = 3,
+        ["TreasureChest.RewardSlots"] = 8, ["TreasureChest.DiscoverSlots"] = 4, ["CharacterLevelUpRewardScript.RewardOptions"] = 3,
+        ["BasicTooltip.TextFields"] = 3, ["ComparisonTooltip.TextFields"] = 3, ["NewGameMenu.HighscoreTrophies"] = 4,
+        ["CharacterSelection.StartingGearSlots"] = 6, ["TutorialManager.ArchiveParents"] = 3,
+        ["MapSceneManager.MapTravelingTeam"] = 4, ["MapGenerator.LowestSizesInSceneryCategories_Portrait"] = 4, ["MapGenerator.LowestSizesInSceneryCategories_Landscape"] = 4, ["MapDot.ShopTypeIcons"] = 3, ["ShopManager.ShopTypeIcons"] = 3,
+        ["ShopManager.ShopSlots_Weapons"] = 6, ["ShopManager.ShopSlots_Armor"] = 6, ["ShopManager.ShopSlots_Spells"] = 6,
+        ["ShopManager.ShopSlots_StatBoosts"] = 5, ["ShopManager.ShopSlots_Accessories"] = 3, ["ShopManager.ShopSlots_Recruitment"] = 3,
+        ["ShopManager.ShopSlots_Relics"] = 3, ["MapEventManager.TextChoicePrefabs"] = 6, ["MapEventManager.ObjectChoicePrefabs"] = 6,
+        ["BattlePreviewManager.PreviewOwnTeamUnitSlots"] = 4, ["BattlePreviewManager.PreviewEnemyUnitSlots"] = 12,
+        ["BattlePreviewManager.RewardSlots"] = 6, ["BattlePreviewManager.ExtraChallengeRewardSlots"] = 4, ["BattlePreviewManager.SpecialRuleVisuals"] = 4,
+        ["UIBattleSceneManager.SkillButtons"] = 4, ["UIBattleSceneManager.ItemSlots"] = 4, ["UIBattleSceneManager.RelicSlots"] = 3,
+        ["UIBattleSceneManager.SpecialRuleVisuals"] = 4, ["UIBattleSceneManager.PerkVisuals"] = 3,
+        ["UIBattleEndScreen.TeamXPBars"] = 4, ["UIBattleEndScreen.TeamPortraits"] = 4, ["ArrowHub.ArrowButtons"] = 8,
+        ["TurnOrderPortrait.BuffSlots"] = 6, ["UnlockedFeature.VisualSlots"] = 6,
+    };
+
+    // Components the code finds on the object a field points at (field.GetComponent<T>()).
+    public static readonly Dictionary<string, Type[]> With = new Dictionary<string, Type[]>
+    {
+        ["BasicTooltip.TextFields"] = new[] { typeof(TooltipTextLink) }, ["CharDetailsUI.NameRace"] = new[] { typeof(XPTooltip) },
+        ["GoblinNPC.SponsorGoblin"] = new[] { typeof(CanvasGroup) }, ["Unit.HitEffectAnimator"] = new[] { typeof(SpriteRenderer) },
+        ["Unit.UnitTeamIndicator"] = new[] { typeof(SineExpansion) }, ["ChestReward.BackgroundGlow"] = new[] { typeof(ParticleSystemRenderer) },
+        ["UIBattleSceneManager.PlayerTeamText"] = new[] { typeof(CanvasGroup) }, ["UIBattleSceneManager.VSText"] = new[] { typeof(CanvasGroup) },
+        ["UIBattleSceneManager.EnemyTeamText"] = new[] { typeof(CanvasGroup) }, ["UIBattleSceneManager.StartingTeamText"] = new[] { typeof(CanvasGroup) },
+        ["UIBattleSceneManager.FightText"] = new[] { typeof(CanvasGroup) },
+    };
+
+    // Extra structure or values on a placeholder (children the code walks, animator states it waits for).
+    public static readonly Dictionary<string, Action<GameObject>> Shapes = new Dictionary<string, Action<GameObject>>
+    {
+        ["TooltipManager.CharacterChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
+        ["TooltipManager.ObjectChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
+        ["ShopManager.RepliesParent"] = go => Children(go, 4, r => r.AddComponent<TextMeshProUGUI>()),
+        ["NewGameMenu.HighscoreTrophies"] = go => Children(go, 1, t => t.AddComponent<TextMeshProUGUI>()),
+        ["Unit.HitEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
+        ["Unit.HitEffectAnimator_Simple"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
+        ["Unit.BuffEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
+    };
+
+    // A manager's main window: its other placeholders are made inside it (closed with it), except those in Outside.
+    public static readonly Dictionary<Type, string> Windows = new Dictionary<Type, string>
+    {
+        [typeof(NewGameMenu)] = "NewGamePanel", [typeof(TreasureChest)] = "TreasureSection", [typeof(OptionsMenu)] = "OptionsWindow",
+        [typeof(PauseMenu)] = "PauseWindow", [typeof(CharacterLevelUpRewardScript)] = "LevelUpRewardWindow", [typeof(ShopManager)] = "ShopMainObject",
+        [typeof(BattlePreviewManager)] = "MainBattlePreview", [typeof(RunEndCelebrations)] = "EndPanel", [typeof(MapLegend)] = "LegendWindow",
+        [typeof(LanguageChanger)] = "SelectMenu", [typeof(PromoFeatures)] = "PromoPanel",
+    };
+    public static readonly HashSet<string> Outside = new HashSet<string> { "LanguageChanger.CurrentLanguageText", "LanguageChanger.MainMenuLogo", "PromoFeatures.Logo" };
+
+    // Reference fields the code sets itself at run time: left unassigned, as the saved scene has them.
+    public static readonly HashSet<string> Unset = new HashSet<string>
+    {
+        "MapDot.LineGoingLeft", "MapDot.LineGoingUp", "MapDot.LineGoingRight", "SteamIntegration.UserProfileIcon",
+    };
+
+    // The content databases: their lists come from data/ (Content.Load), not from placeholders.
+    public static readonly Type[] ContentHolders =
+    {
+        typeof(GlobalCharacterData), typeof(GlobalSkillList), typeof(GlobalItemDatabase), typeof(GlobalBuffDatabase), typeof(GlobalPerkDatabase),
+        typeof(GlobalMapDatabase), typeof(GlobalDynamicTileDatabase), typeof(GlobalNameDatabase), typeof(GlobalSpecialRulesDatabase),
+    };
+
+    // Art lists (sprites, clips, colours) get this many blank entries: enough for any enum the code indexes them by.
+    public const int ArtListSize = 64;
+
+    // A GameObject placeholder starts closed (inactive, as panels are saved) unless it is a container the code fills.
+    public static bool StartsClosed(string field) => !(field.EndsWith("Parent") || field.EndsWith("Container"));
+
+    static void Children(GameObject parent, int count, Action<GameObject> shape)
+    {
+        for (int i = 0; i < count; i++) shape(SceneBuilder.NewObject(parent.name + " " + i, parent.transform, true));
+    }
+
+    // The project's one input asset: the actions the code finds, binding 0 keyboard, 1 controller.
+    static InputActionAsset keybindings;
+    public static InputActionAsset Keybindings()
+    {
+        if (keybindings) return keybindings;
+        keybindings = ScriptableObject.CreateInstance<InputActionAsset>();
+        keybindings.name = "Keybindings";
+        var map = keybindings.AddActionMap("Player");
+        foreach (var (action, key, pad) in new[] { ("Confirm", "<Keyboard>/space", "<Gamepad>/buttonSouth"), ("RightMouse", "<Mouse>/rightButton", "<Gamepad>/buttonEast"),
+            ("ScrollMouse", "<Mouse>/scroll", "<Gamepad>/rightStick"), ("ToggleGrid", "<Keyboard>/g", "<Gamepad>/select"),
+            ("ToggleTooltips", "<Keyboard>/t", "<Gamepad>/buttonNorth"), ("ToggleTooltips_Hold", "<Keyboard>/leftAlt", "<Gamepad>/leftShoulder") })
+        {
+            var a = map.AddAction(action, key);
+            a.AddBinding(pad);
+        }
+        return keybindings;
+    }
+}
+
+// The content issue's place: data/ is loaded into the database components here (GlobalCharacterData, GlobalSkillList,
+// GlobalItemDatabase, GlobalBuffDatabase, GlobalPerkDatabase, GlobalMapDatabase, GlobalDynamicTileDatabase,
+// GlobalNameDatabase, MapEventManager.AllEvents, AudienceManager's lists, CharacterSelection.CharacterOrder, ...).
+// Called once per scene build, after the placeholders are filled and before the scene wakes. For now it loads nothing.
+public static class Content
+{
+    public static void Load(string scene, SceneBuilder built)
+    {
+    }
+}
