@@ -212,6 +212,56 @@ public class DEBUGTOOLS1 : MonoBehaviour
 
     public void DebugTeleportToDot(MapDot dot)
     {
+
+        int GetRandomNormalMap()
+        {
+            int max_normalID = GlobalMapDatabase.instance.NormalMaps_NoRoyalty.Count + GlobalMapDatabase.instance.NormalMaps_Royalty.Count;
+            int rnd = UnityEngine.Random.Range(0, max_normalID);
+            if (rnd >= GlobalMapDatabase.instance.NormalMaps_NoRoyalty.Count)
+            {
+                return 100 + (rnd - GlobalMapDatabase.instance.NormalMaps_NoRoyalty.Count);
+            }
+            else
+            {
+                return rnd;
+            }
+        }
+
+        int GetRandomMapForBossFight()
+        {
+            int rnd = 100;
+
+            do
+            {
+                rnd = 100 + UnityEngine.Random.Range(0, GlobalMapDatabase.instance.NormalMaps_Royalty.Count);
+
+            } while (GlobalVariables.PreventPitsInBossFights && DoesMapHavePit(rnd));
+
+            return rnd;
+        }
+
+        bool DoesMapHavePit(int ID)
+        {
+            if (ID >= 10000)
+            {
+                return GlobalMapDatabase.instance.SpecifiedMaps[ID - 10000].ContainsPit;
+            }
+            else if (ID >= 1000)
+            {
+                return GlobalMapDatabase.instance.SpecialMaps[ID - 1000].ContainsPit;
+            }
+            else if (ID >= 100)
+            {
+                return GlobalMapDatabase.instance.NormalMaps_Royalty[ID - 100].ContainsPit;
+            }
+            else if (ID >= 0)
+            {
+                return GlobalMapDatabase.instance.NormalMaps_NoRoyalty[ID].ContainsPit;
+            }
+            // Negative IDs report no pit.
+            return false;
+        }
+
         // Marks the dot visited both on the dot and in the saved progress list.
         dot.Visited = true;
 
@@ -244,19 +294,19 @@ public class DEBUGTOOLS1 : MonoBehaviour
         switch (dot.DotType)
         {
             case MapDotType.Fight:
-                ProgressManager.instance.CurrentBattleMap = MapSceneManager.instance.GetRandomNormalMap();
+                ProgressManager.instance.CurrentBattleMap = GetRandomNormalMap();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Normal);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Normal);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.EliteFight:
-                ProgressManager.instance.CurrentBattleMap = MapSceneManager.instance.GetRandomNormalMap();
+                ProgressManager.instance.CurrentBattleMap = GetRandomNormalMap();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Elite);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Elite);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.BossFight:
-                ProgressManager.instance.CurrentBattleMap = MapSceneManager.instance.GetRandomMapForBossFight();
+                ProgressManager.instance.CurrentBattleMap = GetRandomMapForBossFight();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Boss);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Boss);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
