@@ -29,7 +29,7 @@ public static class Scenes
             typeof(PlayerPreferences), typeof(PlayerLifetimeStats), typeof(PlayerProfile), typeof(AudioManager), typeof(EventSystem),
             typeof(SceneTransitionVisuals), typeof(SceneChangeCameraUpdate), typeof(TooltipManager), typeof(CharacterTooltip), typeof(ObjectTooltip),
             typeof(TextTaunts), typeof(Notifications), typeof(ErrorMessaging), typeof(DimmingCanvas), typeof(CursorManager), typeof(PlayerInputReceiver),
-            typeof(OptionsMenu), typeof(KeyBindingMenu), typeof(PauseMenu), typeof(TutorialManager), typeof(PlayerProgressUI), typeof(DroppableNONSlot),
+            typeof(OptionsMenu), typeof(KeyBindingMenu), typeof(PauseMenu), typeof(TutorialManager), typeof(PlayerProgressUI),
             typeof(CharacterLevelUpRewardScript), typeof(TreasureChest), typeof(GoblinNPC), typeof(PromoFeatures));
         b.Add("ComparisonTooltip", typeof(BasicTooltip));
         b.Finish(s =>
@@ -51,8 +51,23 @@ public static class Scenes
                 for (int j = 0; j < team[i].Items.Length; j++) { team[i].Items[j].SlotID = 100 * (i + 1) + j; team[i].Items[j].SlotType = Math.Min(j, 2); }
                 team[i].PortraitSlot.SlotID = 1000 + i;
                 team[i].PortraitSlot.SlotType = (int)SlotType.Roster;
+                // A team panel takes drops on its character (DroppableNONSlot, slot ID as its portrait's).
+                team[i].gameObject.AddComponent<DroppableNONSlot>().SlotID = 1000 + i;
             }
-            Content.Load("PersistentObjects", s);
+            // The team screen: the always shown main tab (team panels, inventory, roster) and the stats tab inside its main object.
+            var ui = s.Get<PlayerProgressUI>();
+            ui.MainTabContents.SetActive(true);
+            foreach (var part in new[] { ui.MainTabContents, ui.StatsTabContents, ui.SellModeHighlight, ui.ForgetSkillHighlight })
+                part.transform.SetParent(ui.PlayerProgressMainObject.transform, false);
+            foreach (var part in team) part.transform.SetParent(ui.MainTabContents.transform, false);
+            ui.InventoryParent.SetParent(ui.MainTabContents.transform, false);
+            ui.RosterParent.SetParent(ui.MainTabContents.transform, false);
+            ui.Stats_MainDetails.transform.SetParent(ui.StatsTabContents.transform, false);
+            ui.Stats_DifficultyDetails.transform.SetParent(ui.StatsTabContents.transform, false);
+            // Each level-up option button picks its own option.
+            var options = s.Get<CharacterLevelUpRewardScript>().RewardOptions;
+            for (int i = 0; i < options.Count; i++) options[i].ChoiseID = i;
+            Content.Load(s.Table);
         });
     }
 
@@ -64,7 +79,7 @@ public static class Scenes
         b.AddEach(typeof(MainMenu), typeof(NewGameMenu), typeof(CharacterSelection), typeof(LanguageChanger), typeof(WebsiteLinks),
             typeof(UnlockableVisual), typeof(AnimatedMinotaur));
         foreach (var code in Languages) b.Add("LanguageButton " + code, typeof(LanguageButton)).GetComponent<LanguageButton>().LanguageCode = code;
-        b.Finish(s => Content.Load("MainMenu", s));
+        b.Finish(s => Content.Load(s.Table));
     }
 
     static void MapScene()
@@ -73,7 +88,45 @@ public static class Scenes
         b.Add("Main Camera", typeof(Camera), typeof(CameraController)).tag = "MainCamera";
         b.AddEach(typeof(MapSceneManager), typeof(MapGenerator), typeof(MapLegend), typeof(MapBackground), typeof(MapCelebrations),
             typeof(MapTreasureSection), typeof(MapEventManager), typeof(ShopManager), typeof(BattlePreviewManager), typeof(RunEndCelebrations));
-        b.Finish(s => Content.Load("Map", s));
+        b.Finish(s =>
+        {
+            // Each shop ware group holds its own slots (ResetCurrentShop hides a group with its slots).
+            var shop = s.Get<ShopManager>();
+            foreach (var (group, slots) in new[] { (shop.Shop_Weapons, shop.ShopSlots_Weapons), (shop.Shop_Armor, shop.ShopSlots_Armor),
+                (shop.Shop_Spells, shop.ShopSlots_Spells), (shop.Shop_Relics, shop.ShopSlots_Relics), (shop.Shop_Accessories, shop.ShopSlots_Accessories),
+                (shop.Shop_Recruitment, shop.ShopSlots_Recruitment), (shop.Shop_StatBoosts, shop.ShopSlots_StatBoosts) })
+                foreach (var slot in slots) slot.transform.SetParent(group.transform, false);
+            // The event window (EventContainerAlpha, closed until ShowEvent) holds the page; each choice sits in its section,
+            // numbered as InteractionDetails.ChoiceNumber counts them: text choices from 1, object choices from 11.
+            var ev = s.Get<MapEventManager>();
+            var window = ev.EventContainerAlpha.gameObject;
+            foreach (var part in new Component[] { ev.EventPageMainText, ev.EventPagePicture, ev.LeaveButton, ev.EventDetailsAlpha, ev.DetailsParentRectangle,
+                ev.TextChoiceSection.transform, ev.ObjectChoiceSection.transform })
+                part.transform.SetParent(window.transform, false);
+            for (int i = 0; i < ev.TextChoicePrefabs.Count; i++)
+            {
+                ev.TextChoicePrefabs[i].transform.SetParent(ev.TextChoiceSection.transform, false);
+                ev.TextChoicePrefabs[i].GetComponent<MapEventTextChoice>().ChoiceID = i + 1;
+            }
+            for (int i = 0; i < ev.ObjectChoicePrefabs.Count; i++)
+            {
+                ev.ObjectChoicePrefabs[i].transform.SetParent(ev.ObjectChoiceSection.transform, false);
+                ev.ObjectChoicePrefabs[i].ChoiceID = 11 + i;
+            }
+            window.SetActive(false);
+            SceneBuilder.Watched[window] = "closed";
+            // The preview's extra challenge section (ToggleExtraChallengeSectionVisibility shows the parent of its details).
+            var preview = s.Get<BattlePreviewManager>();
+            var challenge = SceneBuilder.NewObject("ExtraChallengeSection", preview.MainBattlePreview.transform, false);
+            var details = preview.ExtraChallengeDetailsAlpha.transform;
+            details.SetParent(challenge.transform, false);
+            preview.ExtraChallengeToggle.transform.SetParent(challenge.transform, false);
+            var inDetails = new List<Component> { preview.ExtraChallengeDescription, preview.ExtraChallengeGoldRewardText };
+            inDetails.AddRange(preview.ExtraChallengeRewardSlots);
+            foreach (var part in inDetails) part.transform.SetParent(details, false);
+            SceneBuilder.Watched[challenge] = "closed";
+            Content.Load(s.Table);
+        });
     }
 
     static void BattleScene()
@@ -89,7 +142,10 @@ public static class Scenes
         {
             // The battle reads its map from the same tilemap the map data is loaded into.
             s.Get<BattleMapManager>().PresetDynamicTiles = s.Get<BattleMapSaving>().DynamicTilesToSpawn;
-            Content.Load("Battle", s);
+            // Line of sight steps along the line in these fractions of a tile (0 would never advance).
+            s.Get<UnitBattleManager>().LineOfSightStepDistance = 0.1f;
+            s.Get<UnitBattleManager>().LineOfSightEasingOnEdges = 0.2f;
+            Content.Load(s.Table);
         });
     }
 
@@ -182,7 +238,7 @@ public static class Scenes
         ["BattlePreviewManager.RewardSlots"] = 6, ["BattlePreviewManager.ExtraChallengeRewardSlots"] = 4, ["BattlePreviewManager.SpecialRuleVisuals"] = 4,
         ["UIBattleSceneManager.SkillButtons"] = 4, ["UIBattleSceneManager.ItemSlots"] = 4, ["UIBattleSceneManager.RelicSlots"] = 3,
         ["UIBattleSceneManager.SpecialRuleVisuals"] = 4, ["UIBattleSceneManager.PerkVisuals"] = 3,
-        ["UIBattleEndScreen.TeamXPBars"] = 4, ["UIBattleEndScreen.TeamPortraits"] = 4, ["ArrowHub.ArrowButtons"] = 8,
+        ["UIBattleEndScreen.TeamXPBars"] = 4, ["UIBattleEndScreen.TeamPortraits"] = 4, ["ArrowHub.ArrowButtons"] = 9,
         ["TurnOrderPortrait.BuffSlots"] = 6, ["UnlockedFeature.VisualSlots"] = 6,
     };
 
@@ -190,7 +246,8 @@ public static class Scenes
     public static readonly Dictionary<string, Type[]> With = new Dictionary<string, Type[]>
     {
         ["BasicTooltip.TextFields"] = new[] { typeof(TooltipTextLink) }, ["CharDetailsUI.NameRace"] = new[] { typeof(XPTooltip) },
-        ["GoblinNPC.SponsorGoblin"] = new[] { typeof(CanvasGroup) }, ["Unit.HitEffectAnimator"] = new[] { typeof(SpriteRenderer) },
+        ["MapEventManager.TextChoicePrefabs"] = new[] { typeof(MapEventTextChoice) },
+        ["GoblinNPC.SponsorGoblin"] = new[] { typeof(CanvasGroup) }, ["GoblinNPC.SponsorText"] = new[] { typeof(CanvasGroup) }, ["GoblinNPC.AccountantText"] = new[] { typeof(CanvasGroup) }, ["Unit.HitEffectAnimator"] = new[] { typeof(SpriteRenderer) },
         ["Unit.UnitTeamIndicator"] = new[] { typeof(SineExpansion) }, ["ChestReward.BackgroundGlow"] = new[] { typeof(ParticleSystemRenderer) },
         ["UIBattleSceneManager.PlayerTeamText"] = new[] { typeof(CanvasGroup) }, ["UIBattleSceneManager.VSText"] = new[] { typeof(CanvasGroup) },
         ["UIBattleSceneManager.EnemyTeamText"] = new[] { typeof(CanvasGroup) }, ["UIBattleSceneManager.StartingTeamText"] = new[] { typeof(CanvasGroup) },
@@ -200,13 +257,20 @@ public static class Scenes
     // Extra structure or values on a placeholder (children the code walks, animator states it waits for).
     public static readonly Dictionary<string, Action<GameObject>> Shapes = new Dictionary<string, Action<GameObject>>
     {
+        // The goblins stand in the scene (saved active); their lines fade in and out by alpha.
+        ["GoblinNPC.SponsorGoblin"] = go => go.SetActive(true), ["GoblinNPC.AccountantGoblin"] = go => go.SetActive(true),
         ["TooltipManager.CharacterChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
         ["TooltipManager.ObjectChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
-        ["ShopManager.RepliesParent"] = go => Children(go, 4, r => r.AddComponent<TextMeshProUGUI>()),
+        ["ShopManager.RepliesParent"] = go => Children(go, 4, r => { r.AddComponent<TextMeshProUGUI>(); r.AddComponent<CanvasGroup>(); }),
         ["NewGameMenu.HighscoreTrophies"] = go => Children(go, 1, t => t.AddComponent<TextMeshProUGUI>()),
         ["Unit.HitEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
         ["Unit.HitEffectAnimator_Simple"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
         ["Unit.BuffEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
+        // The map's fitting square: 1 unit wide before CreateMap scales it by the line count, 3.5 units per dot row.
+        // The chest's reward cards are saved hidden; the chest shows as many as it holds.
+        ["TreasureChest.RewardSlots"] = go => go.SetActive(false), ["TreasureChest.DiscoverSlots"] = go => go.SetActive(false),
+        ["DragDropSlot.GoldCostText"] = go => go.transform.SetParent(Sibling(go, "GoldCostSection"), false),
+        ["MapGenerator.MapLimits"] = go => ((RectTransform)go.transform).sizeDelta = new Vector2(1f, 56f),
     };
 
     // A manager's main window: its other placeholders are made inside it (closed with it), except those in Outside.
@@ -215,9 +279,9 @@ public static class Scenes
         [typeof(NewGameMenu)] = "NewGamePanel", [typeof(TreasureChest)] = "TreasureSection", [typeof(OptionsMenu)] = "OptionsWindow",
         [typeof(PauseMenu)] = "PauseWindow", [typeof(CharacterLevelUpRewardScript)] = "LevelUpRewardWindow", [typeof(ShopManager)] = "ShopMainObject",
         [typeof(BattlePreviewManager)] = "MainBattlePreview", [typeof(RunEndCelebrations)] = "EndPanel", [typeof(MapLegend)] = "LegendWindow",
-        [typeof(LanguageChanger)] = "SelectMenu", [typeof(PromoFeatures)] = "PromoPanel",
+        [typeof(LanguageChanger)] = "SelectMenu", [typeof(PromoFeatures)] = "PromoPanel", [typeof(TutorialManager)] = "ArchiveMainObject",
     };
-    public static readonly HashSet<string> Outside = new HashSet<string> { "LanguageChanger.CurrentLanguageText", "LanguageChanger.MainMenuLogo", "PromoFeatures.Logo" };
+    public static readonly HashSet<string> Outside = new HashSet<string> { "TutorialManager.TutorialParent", "LanguageChanger.CurrentLanguageText", "LanguageChanger.MainMenuLogo", "PromoFeatures.Logo" };
 
     // Reference fields the code sets itself at run time: left unassigned, as the saved scene has them.
     public static readonly HashSet<string> Unset = new HashSet<string>
@@ -237,6 +301,13 @@ public static class Scenes
 
     // A GameObject placeholder starts closed (inactive, as panels are saved) unless it is a container the code fills.
     public static bool StartsClosed(string field) => !(field.EndsWith("Parent") || field.EndsWith("Container"));
+
+    static Transform Sibling(GameObject go, string name)
+    {
+        var parent = go.transform.parent;
+        for (int i = 0; i < parent.childCount; i++) if (parent.GetChild(i).name == name) return parent.GetChild(i);
+        return parent;
+    }
 
     static void Children(GameObject parent, int count, Action<GameObject> shape)
     {
@@ -259,16 +330,5 @@ public static class Scenes
             a.AddBinding(pad);
         }
         return keybindings;
-    }
-}
-
-// The content issue's place: data/ is loaded into the database components here (GlobalCharacterData, GlobalSkillList,
-// GlobalItemDatabase, GlobalBuffDatabase, GlobalPerkDatabase, GlobalMapDatabase, GlobalDynamicTileDatabase,
-// GlobalNameDatabase, MapEventManager.AllEvents, AudienceManager's lists, CharacterSelection.CharacterOrder, ...).
-// Called once per scene build, after the placeholders are filled and before the scene wakes. For now it loads nothing.
-public static class Content
-{
-    public static void Load(string scene, SceneBuilder built)
-    {
     }
 }

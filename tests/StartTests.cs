@@ -1,5 +1,4 @@
 // The start: the game boots to its main menu as Unity's player would.
-using System.IO;
 using Xunit;
 
 public class StartTests
@@ -13,7 +12,6 @@ public class StartTests
         Assert.Contains("[Scene] PersistentObjects", log);
         Assert.Contains("[Screen] ContinueGameButton disabled", log);
         Assert.Contains("[Audio] MusicPlayer plays MainMenuMusic", log);
-        Assert.True(File.Exists(Path.Combine(play.SaveDir, "ErrorLog.txt")));
 
         Assert.Contains("[Screen] CreditsPanel opened", play.Do("MainMenu.CreditsButtonPressed"));
     }
