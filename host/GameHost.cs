@@ -54,7 +54,7 @@ public class GameHost
         for (int i = 0; i < frames && !Application.QuitRequested; i++) EngineLoop.RunFrame();
     }
 
-    // One line of input: "Type.Method args", "Type[i].Method args", "wait SECONDS" or "texts"; then frames run until idle.
+    // One line of input: "Type.Method args", "Type[i].Method args", "Type.Field.Method args", "wait SECONDS" or "texts"; then frames run until idle.
     public void Execute(string line)
     {
         var words = Split(line);
@@ -109,9 +109,11 @@ public class GameHost
         return r;
     }
 
-    // Hidden by a CanvasGroup at alpha 0 or a zero scale on it or above it (as pooled tooltips and closed boxes are).
+    // Hidden by a CanvasGroup at alpha 0 or a zero scale on it or above it (as pooled tooltips and closed boxes are),
+    // or parked off screen where the game's pools keep idle texts (tooltips, tips, notifications, taunts at -99 and beyond).
     static bool Faded(Transform t)
     {
+        if (t.position.x <= -99f && t.position.y <= -99f) return true;
         for (; t != null; t = t.parent)
         {
             if (t.localScale.x == 0f || t.localScale.y == 0f) return true;
@@ -146,19 +148,31 @@ public class GameHost
         int dot = target.LastIndexOf('.');
         if (dot < 0) { Out.WriteLine("error: unknown command " + target); return; }
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+        // "Type.Field.Method": a click on the control that field holds (a toggle's OnPointerClick).
+        int fd = typeName.IndexOf('.');
+        string field = fd >= 0 ? typeName.Substring(fd + 1) : null;
+        if (fd >= 0) typeName = typeName.Substring(0, fd);
         var type = Parse(typeName, out int index);
         if (type == null) { Out.WriteLine("error: unknown type " + typeName); return; }
+        object held = null;
+        if (field != null)
+        {
+            var owner = Find(type, index);
+            held = owner == null ? null : type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(owner);
+            if (held == null) { Out.WriteLine("error: nothing in " + typeName + "." + field); return; }
+        }
 
         var methods = new List<MethodInfo>();
-        for (var t = type; t != null && t.Assembly == Game && t.Namespace == null; t = t.BaseType)
+        if (held != null) methods.AddRange(held.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName));
+        for (var t = held == null ? type : null; t != null && t.Assembly == Game && t.Namespace == null; t = t.BaseType)
             methods.AddRange(t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(m => m.Name == methodName));
         if (methods.Count == 0) { Out.WriteLine("error: unknown method " + typeName + "." + methodName); return; }
         MethodInfo method = null; object[] values = null;
         foreach (var m in methods) if ((values = Arguments(m.GetParameters(), args)) != null) { method = m; break; }
         if (method == null) { Out.WriteLine("error: no " + typeName + "." + methodName + " takes (" + string.Join(" ", args) + ")"); return; }
 
-        object obj = null;
-        if (!method.IsStatic)
+        object obj = held;
+        if (!method.IsStatic && obj == null)
         {
             obj = Find(type, index);
             if (obj == null) { Out.WriteLine("error: no active " + typeName); return; }
@@ -181,7 +195,10 @@ public class GameHost
                 // A drop names what is dragged: "DragDropSlot[3].OnDrop DragDrop[7]".
                 var dragged = a < args.Count ? Target(args[a]) as Component : null;
                 if (dragged != null) a++;
-                values[i] = new PointerEventData(null) { clickCount = 1, pointerDrag = dragged?.gameObject };
+                // A double click's second click: "DragDropSlot[3].OnPointerClick double".
+                bool second = dragged == null && a < args.Count && args[a] == "double";
+                if (second) a++;
+                values[i] = new PointerEventData(null) { clickCount = second ? 2 : 1, pointerDrag = dragged?.gameObject };
                 continue;
             }
             if (t == typeof(InputAction.CallbackContext))
@@ -202,10 +219,22 @@ public class GameHost
         return a == args.Count ? values : null;
     }
 
-    // A number, true/false, an enum member or text, as the parameter wants.
+    // A number, true/false, an enum member or text, as the parameter wants; a point as "x,y"; a scene object as
+    // "Type[i]" or an asset by name ("DEBUGTOOLS1.GivePlayerThisItem \"Iron Sword\"", as a tester's button names its argument).
     static bool TryParse(string s, Type t, out object value)
     {
         value = null;
+        if (typeof(Object).IsAssignableFrom(t))
+        {
+            value = Target(s) is Component c && t.IsInstanceOfType(c) ? c : Resources.FindObjectsOfTypeAll(t).FirstOrDefault(o => o.name == s);
+            return value != null;
+        }
+        var xy = s.Split(',');
+        if ((t == typeof(Vector2Int) || t == typeof(Vector2)) && xy.Length == 2 && int.TryParse(xy[0], out int x) && int.TryParse(xy[1], out int y))
+        {
+            value = t == typeof(Vector2) ? (object)new Vector2(x, y) : new Vector2Int(x, y);
+            return true;
+        }
         try { value = t.IsEnum ? Enum.Parse(t, s, true) : Convert.ChangeType(s, t, CultureInfo.InvariantCulture); return true; }
         catch (Exception) { return false; }
     }

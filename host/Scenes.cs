@@ -23,6 +23,8 @@ public static class Scenes
     static void PersistentObjects()
     {
         var b = new SceneBuilder(true);
+        // First, so its Awake sees the ProgressManager of an earlier load before this scene's own wakes.
+        b.AddEach(typeof(PersistentObjectCulling));
         b.AddEach(typeof(LogWriter), typeof(SteamIntegration));
         b.AddEach(ContentHolders);
         b.AddEach(typeof(GlobalMiscInfo), typeof(GlobalMiscSprites), typeof(CharacterColorCustomizer), typeof(ProgressManager), typeof(SaveManager),
@@ -31,10 +33,15 @@ public static class Scenes
             typeof(TextTaunts), typeof(Notifications), typeof(ErrorMessaging), typeof(DimmingCanvas), typeof(CursorManager), typeof(PlayerInputReceiver),
             typeof(OptionsMenu), typeof(KeyBindingMenu), typeof(PauseMenu), typeof(TutorialManager), typeof(PlayerProgressUI),
             typeof(CharacterLevelUpRewardScript), typeof(TreasureChest), typeof(GoblinNPC), typeof(PromoFeatures));
+        // The testers' tools.
+        b.AddEach(typeof(DEBUGTOOLS1), typeof(DebugTools), typeof(DebugContentPanelFiller), typeof(DebugTestingPathfinding));
         b.Add("ComparisonTooltip", typeof(BasicTooltip));
         b.Finish(s =>
         {
             s.Get<SaveManager>().SavingEnabled = true;
+            // A later load of this scene (back in the main menu) drops its own copy while the first one lives.
+            var culling = s.Get<PersistentObjectCulling>();
+            culling.SingletonParents.Add(culling.transform.parent.gameObject);
             var steam = s.Get<SteamIntegration>();
             steam.SteamIntegrationEnabled = steam.AchievementsEnabled = steam.SaveSteamStatsEnabled = true;
             var pm = s.Get<ProgressManager>();
@@ -51,6 +58,8 @@ public static class Scenes
                 for (int j = 0; j < team[i].Items.Length; j++) { team[i].Items[j].SlotID = 100 * (i + 1) + j; team[i].Items[j].SlotType = Math.Min(j, 2); }
                 team[i].PortraitSlot.SlotID = 1000 + i;
                 team[i].PortraitSlot.SlotType = (int)SlotType.Roster;
+                team[i].PortraitSlot.Contains.CurrentObjectType = -1;   // no character yet: nothing to drag, as in an empty slot
+                team[i].PortraitSlot.Contains.gameObject.SetActive(false);
                 // A team panel takes drops on its character (DroppableNONSlot, slot ID as its portrait's).
                 team[i].gameObject.AddComponent<DroppableNONSlot>().SlotID = 1000 + i;
             }
@@ -64,6 +73,10 @@ public static class Scenes
             ui.RosterParent.SetParent(ui.MainTabContents.transform, false);
             ui.Stats_MainDetails.transform.SetParent(ui.StatsTabContents.transform, false);
             ui.Stats_DifficultyDetails.transform.SetParent(ui.StatsTabContents.transform, false);
+            // The accountant sits in the stats tab, telling a fact when it opens.
+            var goblin = s.Get<GoblinNPC>();
+            goblin.AccountantGoblin.transform.SetParent(ui.StatsTabContents.transform, false);
+            goblin.AccountantText.transform.SetParent(goblin.AccountantGoblin.transform, false);
             // Each level-up option button picks its own option.
             var options = s.Get<CharacterLevelUpRewardScript>().RewardOptions;
             for (int i = 0; i < options.Count; i++) options[i].ChoiseID = i;
@@ -79,7 +92,17 @@ public static class Scenes
         b.AddEach(typeof(MainMenu), typeof(NewGameMenu), typeof(CharacterSelection), typeof(LanguageChanger), typeof(WebsiteLinks),
             typeof(UnlockableVisual), typeof(AnimatedMinotaur));
         foreach (var code in Languages) b.Add("LanguageButton " + code, typeof(LanguageButton)).GetComponent<LanguageButton>().LanguageCode = code;
-        b.Finish(s => Content.Load(s.Table));
+        b.Finish(s =>
+        {
+            // The new-run toggles call their handlers when clicked (the code adds no listener for them).
+            var menu = s.Get<NewGameMenu>();
+            menu.CautiousStartToggle.onValueChanged.AddListener(menu.ToggleCautiousStart);
+            menu.TutorialToggle.onValueChanged.AddListener(menu.ToggleTutorialVisibility);
+            // The option scrollers show descriptions; mode, difficulty and duration options are I2 terms (glory levels are numbers).
+            foreach (var scroller in new[] { menu.Gamemode, menu.Difficulty, menu.AdditionalGlory, menu.GameDuration }) scroller.ShowDescription = true;
+            menu.Gamemode.LocalizationModeEnabled = menu.Difficulty.LocalizationModeEnabled = menu.GameDuration.LocalizationModeEnabled = true;
+            Content.Load(s.Table);
+        });
     }
 
     static void MapScene()
@@ -125,12 +148,26 @@ public static class Scenes
             inDetails.AddRange(preview.ExtraChallengeRewardSlots);
             foreach (var part in inDetails) part.transform.SetParent(details, false);
             SceneBuilder.Watched[challenge] = "closed";
+            // The testers' panel (PauseMenu.DebugLogEntry shows it) and its dropdowns (their buttons show them) are saved hidden.
+            var map = s.Get<MapSceneManager>();
+            foreach (var hidden in new Component[] { map.DebugContainer.transform, map.DebugSkillSelection, map.DebugPerkSelection, map.DebugEventSelection })
+                hidden.gameObject.SetActive(false);
             Content.Load(s.Table);
         });
     }
 
+    // Unity's frames never pause: the turn loop moves on by itself in TurnHandler.Update from every state but these, so
+    // frames go on while it is in another (a player's input, an animation or the AI's coroutine drives the rest).
+    static bool TurnLoopMoving()
+    {
+        var t = TurnHandler.instance;
+        return t && t.CurrentTurnState != TurnState.HumanPlayerCanAct && t.CurrentTurnState != TurnState.Wait
+            && t.CurrentTurnState != TurnState.GameEndAftermath && t.CurrentTurnState != TurnState.GameStartPreparations;
+    }
+
     static void BattleScene()
     {
+        if (!EngineLoop.WaitChecks.Contains(TurnLoopMoving)) EngineLoop.WaitChecks.Add(TurnLoopMoving);
         var b = new SceneBuilder(false);
         b.Add("Main Camera", typeof(Camera), typeof(CameraController)).tag = "MainCamera";
         b.AddEach(typeof(BattleSceneManager), typeof(UnitBattleManager), typeof(TurnHandler), typeof(AI), typeof(AttackManager), typeof(SkillController),
@@ -145,6 +182,10 @@ public static class Scenes
             // Line of sight steps along the line in these fractions of a tile (0 would never advance).
             s.Get<UnitBattleManager>().LineOfSightStepDistance = 0.1f;
             s.Get<UnitBattleManager>().LineOfSightEasingOnEdges = 0.2f;
+            // The turn loop waits until BattleSceneManager has set the battle up and sets GameStart itself.
+            s.Get<TurnHandler>().CurrentTurnState = TurnState.GameStartPreparations;
+            // The testers' panel (PauseMenu.DebugLogEntry shows it) is saved hidden.
+            s.Get<BattleSceneManager>().DebugContainer.SetActive(false);
             Content.Load(s.Table);
         });
     }
@@ -208,6 +249,8 @@ public static class Scenes
         ["UIBattleSceneManager.BuffSlotPrefab"] = new[] { typeof(UIBuff) },
         ["CombatLog.TextEntryPrefab"] = new[] { typeof(TextMeshProUGUI) },
         ["FloatingCombatText.TextPrefab"] = new[] { typeof(FloatingTextEntry) },
+        ["DebugContentPanelFiller.ContentPrefab"] = new[] { typeof(DebugContentItem) },
+        ["DebugTestingPathfinding.GridCellPrefab"] = new[] { typeof(SpriteRenderer) },
     };
 
     // Fields of the game's own (non-manager) types that the scene wires to a child object of their own.
@@ -266,10 +309,15 @@ public static class Scenes
         ["Unit.HitEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
         ["Unit.HitEffectAnimator_Simple"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
         ["Unit.BuffEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
+        // Each end-screen portrait sits in its own frame (an empty team slot hides the frame).
+        ["UIBattleEndScreen.TeamPortraits"] = go => go.transform.SetParent(SceneBuilder.NewObject(go.name + " Frame", go.transform.parent, true).transform, false),
         // The map's fitting square: 1 unit wide before CreateMap scales it by the line count, 3.5 units per dot row.
         // The chest's reward cards are saved hidden; the chest shows as many as it holds.
         ["TreasureChest.RewardSlots"] = go => go.SetActive(false), ["TreasureChest.DiscoverSlots"] = go => go.SetActive(false),
         ["DragDropSlot.GoldCostText"] = go => go.transform.SetParent(Sibling(go, "GoldCostSection"), false),
+        ["CharDetailsUI.ConfirmDialog"] = go => go.transform.SetParent(Sibling(go, "GearMenu"), false),
+        ["CharDetailsUI.RenamingField"] = go => go.transform.SetParent(Sibling(go, "GearMenu"), false),
+        ["CharDetailsUI.RetireText"] = go => go.transform.SetParent(Sibling(go, "GearMenu"), false),
         ["MapGenerator.MapLimits"] = go => ((RectTransform)go.transform).sizeDelta = new Vector2(1f, 56f),
     };
 
@@ -281,12 +329,14 @@ public static class Scenes
         [typeof(BattlePreviewManager)] = "MainBattlePreview", [typeof(RunEndCelebrations)] = "EndPanel", [typeof(MapLegend)] = "LegendWindow",
         [typeof(LanguageChanger)] = "SelectMenu", [typeof(PromoFeatures)] = "PromoPanel", [typeof(TutorialManager)] = "ArchiveMainObject",
     };
-    public static readonly HashSet<string> Outside = new HashSet<string> { "TutorialManager.TutorialParent", "LanguageChanger.CurrentLanguageText", "LanguageChanger.MainMenuLogo", "PromoFeatures.Logo" };
+    public static readonly HashSet<string> Outside = new HashSet<string> { "TutorialManager.TutorialParent", "LanguageChanger.CurrentLanguageText", "LanguageChanger.MainMenuLogo", "PromoFeatures.Logo",
+        // The high scores stand on the main menu (NewGameMenu fills them on start, while its panel is closed).
+        "NewGameMenu.HighScoreTitle", "NewGameMenu.HighscoreTrophies" };
 
     // Reference fields the code sets itself at run time: left unassigned, as the saved scene has them.
     public static readonly HashSet<string> Unset = new HashSet<string>
     {
-        "MapDot.LineGoingLeft", "MapDot.LineGoingUp", "MapDot.LineGoingRight", "SteamIntegration.UserProfileIcon",
+        "MapDot.LineGoingLeft", "MapDot.LineGoingUp", "MapDot.LineGoingRight", "SteamIntegration.UserProfileIcon", "DebugTestingPathfinding.grid",
     };
 
     // The content databases: their lists come from data/ (Content.Load), not from placeholders.

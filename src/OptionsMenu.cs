@@ -136,6 +136,7 @@ public class OptionsMenu : MonoBehaviour
 		AudioManager.instance.OptionsSetMasterVolume();
 		SetFPS(PlayerPreferences.instance.LatestFramerateSetting);
 		ToggleVSync(PlayerPreferences.instance.LatestVSyncSetting);
+		ToggleMute(PlayerPreferences.instance.LatestMuteSetting);
 		
 		UpdateOptionsValuesWithCurrentStatus();
 	}
@@ -235,6 +236,7 @@ public class OptionsMenu : MonoBehaviour
 		Framerate.SetValueWithoutNotify(PlayerPreferences.instance.LatestFramerateSetting);
 		Fullscreen.SetIsOnWithoutNotify(PlayerPreferences.instance.LatestFullscreenSetting);
 		VSync.SetIsOnWithoutNotify(PlayerPreferences.instance.LatestVSyncSetting);
+		AudioMute.SetIsOnWithoutNotify(PlayerPreferences.instance.LatestMuteSetting);
 	}
 	/// <summary>
 	/// Only the toggles are copied here. Sliders, dropdowns, fullscreen, vsync, mute and

@@ -61,7 +61,8 @@ public class SceneTransitionVisuals : MonoBehaviour
             DOTween.Sequence().AppendInterval(0.01f).AppendCallback(() =>
             {
                 TextTaunts.instance.ClearActiveTaunt();
-                if (LoadGame) { SaveManager.instance.LoadGame(); }
+                // The scene is already loaded here; a reload would replace the node the load restores.
+                if (LoadGame) { SaveManager.instance.LoadGame(false); }
                 SceneChangeOngoing = false;
                 if (AfterSwitchAction != null) { AfterSwitchAction(); AfterSwitchAction = null; }
             }).AppendInterval(0.7f).Append(TransitionAlpha.DOFade(0, 0.5f)).OnComplete(() => 

@@ -113,10 +113,16 @@ namespace UnityEngine
         }
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Component : Object
     {
         internal GameObject go;
-        public GameObject gameObject => go;
+        // As in Unity, a destroyed component's fields stay readable but its engine side is gone.
+        public GameObject gameObject => destroyed ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : go;
         public Transform transform => go?.transform;
         internal override string GetName() => go != null ? go.m_name : m_name;
         internal override void SetName(string v) { if (go != null) go.m_name = v; else m_name = v; }

@@ -54,7 +54,7 @@ namespace UnityEngine
         public int width, height, refreshRate;
     }
 
-    // A 1920x1080 monitor; SetResolution takes effect at the next frame.
+    // A 1920x1080 monitor; SetResolution takes effect at the next frame, a size beyond the monitor clamped to it.
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
@@ -62,7 +62,8 @@ namespace UnityEngine
         public static bool fullScreen { get; private set; } = true;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         static (int w, int h, bool fs)? pending;
-        public static void SetResolution(int width, int height, bool fullscreen) => pending = (width, height, fullscreen);
+        public static void SetResolution(int width, int height, bool fullscreen) =>
+            pending = (Math.Min(width, currentResolution.width), Math.Min(height, currentResolution.height), fullscreen);
         internal static void ApplyPending()
         {
             if (pending == null) return;

@@ -1,0 +1,61 @@
+// The testers' tools: the map's and the battle's debug panels (PauseMenu.DebugLogEntry shows them) and DEBUGTOOLS1.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class DebugTests
+{
+    static ProgressManager Run => ProgressManager.instance;
+
+    // A new run from the main menu, on its map.
+    static Play NewRun()
+    {
+        var play = new Play();
+        play.Do("MainMenu.NewGameButtonPressed", "NewGameMenu.StartGame");
+        return play;
+    }
+
+    // "Type[i]": how the host names the i-th active object of a type.
+    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
+
+    [Fact]
+    public void MapPanelGivesGoldAndTeachesTheTeamTheChosenSkill()
+    {
+        using var play = NewRun();
+        Assert.Contains("[Screen] DebugContainer opened", play.Do("PauseMenu.DebugLogEntry"));
+
+        play.Do("MapSceneManager.DebugGetGold");
+        Assert.Equal(10000, Run.PlayerTotalGold);
+        Assert.Contains("GoldCounter: 10000", play.Do("texts"));
+
+        // The dropdown lists every skill; picking the fourth teaches it to each team member.
+        play.Do("MapSceneManager.DebugActivateSkillDropdown");
+        var dropdown = MapSceneManager.instance.DebugSkillSelection;
+        Assert.True(dropdown.gameObject.activeSelf);
+        Assert.Equal(GlobalSkillList.instance.AllSkills.Count, dropdown.options.Count);
+        var skill = GlobalSkillList.instance.AllSkills[3];
+        play.Do("MapSceneManager.DebugLearnSkill 3");
+        Assert.Contains(Run.PlayerTeam[0].Skills, s => s.ID == skill.ID);
+        Assert.False(dropdown.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void BattlePanelWinEndsTheBattle()
+    {
+        using var play = NewRun();
+        // The map panel's travel mode takes the party to a fight.
+        var fight = Object.FindObjectsOfType<MapDot>().OrderBy(d => d.GetInstanceID()).First(d => d.DotType == MapDotType.Fight && d.RowIndex > 0);
+        play.Do("MapSceneManager.ToggleDebugTravelingMode", At(fight) + ".OnPointerClick", "BattlePreviewManager.StartFight");
+        Assert.Contains("[Screen] DebugContainer opened", play.Do("PauseMenu.DebugLogEntry"));
+
+        string end = play.Do("BattleSceneManager.DebugWin");
+        Assert.Contains("Battle end called", end);
+        Assert.Contains("[Screen] VictoryBadge opened", end);
+        Assert.Equal(1, Run.FightsWon);
+        Assert.Equal(1, PlayerLifetimeStats.instance.LifetimeBattleVictories);
+        Assert.Contains("[Scene] Map", play.Do("UIBattleEndScreen.LeaveButtonClicked"));
+        Assert.Equal(0, Run.FightsLostThisMap);
+    }
+}
