@@ -148,6 +148,12 @@ public static class Scenes
             inDetails.AddRange(preview.ExtraChallengeRewardSlots);
             foreach (var part in inDetails) part.transform.SetParent(details, false);
             SceneBuilder.Watched[challenge] = "closed";
+            // The new-map celebration (shown by CelebrateNewTournamentLevel) holds its badge and text, saved hidden.
+            var celebration = s.Get<MapCelebrations>();
+            foreach (var part in new Component[] { celebration.TournamentLevelText, celebration.LevelBadge, celebration.BackgroundShield, celebration.BackgroundShieldBorders })
+                part.transform.SetParent(celebration.CelebrationAlpha.transform, false);
+            celebration.CelebrationAlpha.gameObject.SetActive(false);
+            SceneBuilder.Watched[celebration.CelebrationAlpha.gameObject] = "closed";
             // The testers' panel (PauseMenu.DebugLogEntry shows it) and its dropdowns (their buttons show them) are saved hidden.
             var map = s.Get<MapSceneManager>();
             foreach (var hidden in new Component[] { map.DebugContainer.transform, map.DebugSkillSelection, map.DebugPerkSelection, map.DebugEventSelection })
@@ -309,6 +315,8 @@ public static class Scenes
         ["Unit.HitEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
         ["Unit.HitEffectAnimator_Simple"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
         ["Unit.BuffEffectAnimator"] = go => go.GetComponent<Animator>().DefaultState = "HitEffectsIdle",
+        // An unlock card's icon slots are saved hidden; the card shows as many as it has unlocks.
+        ["UnlockedFeature.VisualSlots"] = go => go.SetActive(false),
         // Each end-screen portrait sits in its own frame (an empty team slot hides the frame).
         ["UIBattleEndScreen.TeamPortraits"] = go => go.transform.SetParent(SceneBuilder.NewObject(go.name + " Frame", go.transform.parent, true).transform, false),
         // The map's fitting square: 1 unit wide before CreateMap scales it by the line count, 3.5 units per dot row.

@@ -41,14 +41,20 @@ public class DebugTests
         Assert.False(dropdown.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void BattlePanelWinEndsTheBattle()
+    // The map panel's travel mode takes the party to a fight; the battle starts and its panel is shown.
+    static Play InBattle()
     {
-        using var play = NewRun();
-        // The map panel's travel mode takes the party to a fight.
+        var play = NewRun();
         var fight = Object.FindObjectsOfType<MapDot>().OrderBy(d => d.GetInstanceID()).First(d => d.DotType == MapDotType.Fight && d.RowIndex > 0);
         play.Do("MapSceneManager.ToggleDebugTravelingMode", At(fight) + ".OnPointerClick", "BattlePreviewManager.StartFight");
         Assert.Contains("[Screen] DebugContainer opened", play.Do("PauseMenu.DebugLogEntry"));
+        return play;
+    }
+
+    [Fact]
+    public void BattlePanelWinEndsTheBattle()
+    {
+        using var play = InBattle();
 
         string end = play.Do("BattleSceneManager.DebugWin");
         Assert.Contains("Battle end called", end);
@@ -57,5 +63,24 @@ public class DebugTests
         Assert.Equal(1, PlayerLifetimeStats.instance.LifetimeBattleVictories);
         Assert.Contains("[Scene] Map", play.Do("UIBattleEndScreen.LeaveButtonClicked"));
         Assert.Equal(0, Run.FightsLostThisMap);
+    }
+
+    [Fact]
+    public void BattlePanelSkillsHitWhereAimed()
+    {
+        using var play = InBattle();
+        var me = UnitBattleManager.instance.ListOfTeams[0][0];
+        var enemy = Assert.Single(UnitBattleManager.instance.ListOfTeams[1]);
+
+        // Water on the tile right of the unit: the skill's selector starts on the unit and moves with the arrows.
+        play.Do("BattleSceneManager.DebugSpawnWater", "PlayerInputReceiver.MoveRight started", "PlayerInputReceiver.Confirm started");
+        var water = Object.FindObjectsOfType<DynamicTile>().Single();
+        Assert.Equal(DynamicTileType.Water, water.type);
+        Assert.Equal(me.transform.position + Vector3.right, water.transform.position);
+
+        // A knockout on the enemy clicked (the only one): the battle is won.
+        string log = play.Do("BattleSceneManager.DebugKill", At(enemy) + ".OnPointerClick");
+        Assert.True(enemy.Dead);
+        Assert.Contains("[Screen] VictoryBadge opened", log);
     }
 }

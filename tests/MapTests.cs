@@ -77,6 +77,7 @@ public class MapTests
                 if (next.DotType == kind) { goal = next; break; }
                 if (next.DotType == MapDotType.Fight || next.DotType == MapDotType.Shop) queue.Enqueue(next);
             }
+        Assert.NotNull(goal);
         var path = new List<int>();
         for (var d = goal; d != Here; d = from[d]) path.Insert(0, d.DotID);
         foreach (int id in path)
@@ -99,6 +100,8 @@ public class MapTests
         Assert.Equal(0, Here.DotID);
         Assert.Equal(Here.ThisDotLeadsTo.Select(l => l.Item1.DotID), Offered);
         Assert.All(MapSceneManager.instance.DotsPlayerCanTravelTo, d => Assert.Equal(MapDotType.Fight, d.DotType));
+        Assert.Contains("[Screen] LegendWindow closed", play.Do("MapSceneManager.ToggleMapLegend"));   // shown on a first run
+        Assert.False(PlayerPreferences.instance.LatestMapLegendToggle);
 
         // A dot the lines do not lead to yet takes no click.
         var further = MapSceneManager.instance.DotsPlayerCanTravelTo[0].ThisDotLeadsTo[0].Item1;
@@ -198,25 +201,29 @@ public class MapTests
         Assert.Equal(1, Run.ItemsBought);
         Assert.True(cheapest.SlotBought);
 
-        // Too little gold: an error, nothing taken.
+        // A reroll takes its cost, raises it and fills the slots anew.
         gold = Run.PlayerTotalGold;
-        int items = Run.PlayerInventory.Count(i => i != null);
-        var dear = wares.Where(s => !s.SlotBought).OrderBy(s => s.Price).Last();
-        Assert.True(dear.Price > gold);
+        int cost = shop.CurrentRerollCost;
+        Assert.True(gold >= cost);
+        play.Do("ShopManager.RerollItems");
+        Assert.Equal(gold - cost, Run.PlayerTotalGold);
+        Assert.True(shop.CurrentRerollCost > cost);
+        Assert.All(wares, w => Assert.False(w.SlotBought));
+
+        // Bought until the gold runs short; then too little gold: an error, nothing taken.
+        ShopSlot Cheapest() => wares.Where(s => !s.SlotBought).OrderBy(s => s.Price).First();
+        while (Cheapest().Price <= Run.PlayerTotalGold) play.Do(At(Cheapest()) + ".TryToBuyThis");
+        gold = Run.PlayerTotalGold;
+        int items = Run.PlayerInventory.Count(i => i != null), team = Run.HowManyCharactersAreInPlayerTeamOrRoster();
+        var dear = Cheapest();
         play.Do(At(dear) + ".TryToBuyThis");
         Assert.True(ErrorShown("UI.ERROR/NotEnoughGold"));
         Assert.Equal(gold, Run.PlayerTotalGold);
         Assert.False(dear.SlotBought);
         Assert.Equal(items, Run.PlayerInventory.Count(i => i != null));
+        Assert.Equal(team, Run.HowManyCharactersAreInPlayerTeamOrRoster());
 
-        // A reroll costs its price and raises it; leaving offers the lines on.
-        int cost = shop.CurrentRerollCost;
-        if (gold >= cost)
-        {
-            play.Do("ShopManager.RerollItems");
-            Assert.Equal(gold - cost, Run.PlayerTotalGold);
-            Assert.True(shop.CurrentRerollCost > cost);
-        }
+        // Left, the shop offers the lines on.
         Assert.Contains("[Screen] ShopMainObject closed", play.Do("ShopManager.CloseShop"));
         Assert.Equal(Here.ThisDotLeadsTo.Select(l => l.Item1.DotID), Offered);
         NoExceptions(play);

@@ -5,7 +5,6 @@ using System.Linq;
 using I2.Loc;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -40,6 +39,7 @@ public class MenuTests
 
         play.Do("MainMenu.CreditsButtonPressed");
         Assert.Contains("[Screen] CreditsPanel closed", play.Do("PlayerInputReceiver.CancelAction started"));
+        Assert.Contains("[Screen] PromoPanel opened", play.Do("MainMenu.FullGamePromoButtonInfoPressed"));
     }
 
     [Fact]
@@ -127,7 +127,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void PauseOpensOverMapAndBattleAndQuittingFromTheMapSavesTheRun()
+    public void PauseOpensOverTheMapAndQuittingFromItSavesTheRun()
     {
         using var play = new Play();
         play.Do("MainMenu.NewGameButtonPressed", "NewGameMenu.StartGame", "TreasureChest.OpenChest", "TreasureChest.SkipButtonPressed");

@@ -156,6 +156,7 @@ public class NewRunTests
         Assert.True(MainMenu.instance.ContinueGameButton.interactable);
         string log = play.Do("MainMenu.ContinueGameButtonPressed");
         // One Map load: the node the load restores is not replaced by a second one.
+        Console.Error.WriteLine("CONTDBG " + log);
         Assert.Single(log.Split('\n'), l => l == "[Scene] Map");
         Assert.Contains("[Log] Loaded game: 1 0 2 1 True 8", log);
         Assert.False(SaveManager.instance.LoadingOngoing);
