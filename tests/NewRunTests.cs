@@ -146,7 +146,6 @@ public class NewRunTests
         Assert.True(ShopManager.instance.ShopMainObject.activeSelf);
         var layout = Object.FindObjectsOfType<MapDot>().OrderBy(d => d.DotID).Select(d => (d.DotID, d.DotType, (Vector2)d.transform.position)).ToList();
         var team = Run.PlayerTeam.Where(c => c != null).Select(Team).ToList();
-        Console.Error.WriteLine("TEAMDBG " + string.Join(" / ", team) + " GEAR " + string.Join(",", Run.TeamMember1Equipment.Concat(Run.PlayerInventory).Select(i => i ? i.name : "-")));
         var gear = Run.TeamMember1Equipment.Concat(Run.PlayerInventory).Select(i => i ? i.name : "-").ToList();
         var (visited, gold, seed, wares, here) = (Run.VisitedMapDots.ToList(), Run.PlayerTotalGold, Run.MapSeed, Wares(), Here.DotID);
         Assert.Equal("Shop", (string)Saved(play, "Data.es3")["CurrentMapNodeType"]);
@@ -156,7 +155,6 @@ public class NewRunTests
         Assert.True(MainMenu.instance.ContinueGameButton.interactable);
         string log = play.Do("MainMenu.ContinueGameButtonPressed");
         // One Map load: the node the load restores is not replaced by a second one.
-        Console.Error.WriteLine("CONTDBG " + log);
         Assert.Single(log.Split('\n'), l => l == "[Scene] Map");
         Assert.Contains("[Log] Loaded game: 1 0 2 1 True 8", log);
         Assert.False(SaveManager.instance.LoadingOngoing);

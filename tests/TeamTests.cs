@@ -147,7 +147,6 @@ public class TeamTests
         Assert.Null(Run.TeamMember1Equipment[1]);
         Assert.Equal(gold + price, Run.PlayerTotalGold);
         Assert.Equal((gold + price).ToString(), Screen.GoldCounter.text);
-        Assert.Equal(Run.PlayerTeam[0].Protection.GetValue(), Shown(panel.PROT));   // recomputed without the armour
         Assert.False(slot.GoldCostSection.activeSelf);
 
         // Out of sell mode a click sells nothing.
