@@ -308,6 +308,8 @@ public static class Scenes
     {
         // The goblins stand in the scene (saved active); their lines fade in and out by alpha.
         ["GoblinNPC.SponsorGoblin"] = go => go.SetActive(true), ["GoblinNPC.AccountantGoblin"] = go => go.SetActive(true),
+        // A text tooltip's child tooltips (a skill's buffs, a tile's effects): slots in its container, each with its text.
+        ["BasicTooltip.ChildTooltipContainer"] = go => { var t = go.transform.parent.GetComponent<BasicTooltip>(); Children(go, 4, slot => { t.ChildTooltips.Add((RectTransform)slot.transform); Children(slot, 1, text => t.ChildTooltipTexts.Add(text.AddComponent<TextMeshProUGUI>())); }); },
         ["TooltipManager.CharacterChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
         ["TooltipManager.ObjectChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
         ["ShopManager.RepliesParent"] = go => Children(go, 4, r => { r.AddComponent<TextMeshProUGUI>(); r.AddComponent<CanvasGroup>(); }),
