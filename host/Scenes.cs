@@ -310,6 +310,8 @@ public static class Scenes
         ["GoblinNPC.SponsorGoblin"] = go => go.SetActive(true), ["GoblinNPC.AccountantGoblin"] = go => go.SetActive(true),
         // A text tooltip's child tooltips (a skill's buffs, a tile's effects): slots in its container, each with its text.
         ["BasicTooltip.ChildTooltipContainer"] = go => { var t = go.transform.parent.GetComponent<BasicTooltip>(); Children(go, 4, slot => { t.ChildTooltips.Add((RectTransform)slot.transform); Children(slot, 1, text => t.ChildTooltipTexts.Add(text.AddComponent<TextMeshProUGUI>())); }); },
+        // Its mini icons (a skill's targeting, area ...), each opening a tooltip of its own.
+        ["BasicTooltip.IconLinkParent"] = go => { var t = go.transform.parent.GetComponent<BasicTooltip>(); Children(go, 6, slot => { var link = slot.AddComponent<TooltipIconLink>(); link.Icon = slot.AddComponent<Image>(); t.IconLinksInThisTooltip.Add(link); }); },
         ["TooltipManager.CharacterChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
         ["TooltipManager.ObjectChildTooltipContainer"] = go => Children(go, 8, slot => Children(slot, 1, text => text.AddComponent<TextMeshProUGUI>())),
         ["ShopManager.RepliesParent"] = go => Children(go, 4, r => { r.AddComponent<TextMeshProUGUI>(); r.AddComponent<CanvasGroup>(); }),

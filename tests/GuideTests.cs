@@ -153,6 +153,11 @@ public class GuideTests
         var button = UIBattleSceneManager.instance.SkillButtons.First(b => b.CurrentSkill && b.CurrentSkill.CausesBuffOnTarget);
         var bleeding = button.CurrentSkill.CausesBuffOnTarget.GetDescription()[0].Replace("\n", "\\n");
         Assert.Contains(": " + bleeding, play.Do(At(button) + ".OnPointerEnter", "texts"));   // the buff as the skill tooltip's child
+        var icon = TooltipManager.instance.ActiveTooltips[0].IconLinksInThisTooltip.First(l => l.gameObject.activeSelf);   // e.g. its targeting
+        play.Do(At(icon) + ".OnPointerEnter");
+        Assert.Equal(2, TooltipManager.instance.ActiveTooltips.Count);   // the icon's tooltip stacked on the skill's
+        play.Do(At(icon) + ".OnPointerExit");
+        Assert.Single(TooltipManager.instance.ActiveTooltips);
         Assert.DoesNotContain(bleeding, play.Do(At(button) + ".OnPointerExit", "texts"));
 
         var foe = Foe;
@@ -160,7 +165,7 @@ public class GuideTests
         Assert.True(Shown(play.Do(At(foe) + ".OnPointerEnter", "texts")));
         Assert.False(Shown(play.Do(At(foe) + ".OnPointerExit", "texts")));
 
-        play.Do("PauseMenu.TogglePauseMenu", "OptionsMenu.ToggleOptionsMenu", "OptionsMenu.TooltipsNeedClickToggle.OnPointerClick", "OptionsMenu.ToggleOptionsMenu", "PauseMenu.TogglePauseMenu");
+        play.Do("PauseMenu.TogglePauseMenu", "PauseMenu.OpenOptions", "OptionsMenu.TooltipsNeedClickToggle.OnPointerClick", "PauseMenu.OpenOptions", "PauseMenu.TogglePauseMenu");
         Assert.True(PlayerPreferences.instance.BattlefieldTooltipsNeedClick);
         Assert.False(Shown(play.Do(At(foe) + ".OnPointerEnter", "texts")));
         Assert.True(Shown(play.Do(At(foe) + ".OnPointerClick", "texts")));
