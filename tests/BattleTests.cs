@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class BattleTests
@@ -24,14 +25,7 @@ public class BattleTests
         if (debugmode)
             play.Do("MainMenu.OptionsButtonPressed", "OptionsMenu.ToggleAdvancedGameplayOptions", "OptionsMenu.DebugToggle.OnPointerClick", "OptionsMenu.ToggleOptionsMenu");
         play.Do("MainMenu.NewGameButtonPressed", "NewGameMenu.StartGame", "TreasureChest.OpenChest");
-        var chest = TreasureChest.instance;
-        for (int n = 0; n < 8; n++)
-        {
-            var reward = chest.RewardSlots.FirstOrDefault(r => r.gameObject.activeSelf && r.ThisButton.interactable);
-            if (reward == null) break;
-            play.Do(At(reward) + ".ThisWasClicked");
-            if (chest.DiscoverBackground.activeSelf) play.Do(At(chest.DiscoverSlots[0]) + ".ThisWasClicked");
-        }
+        play.TakeAll();
         play.Do(onMap);
         var fight = MapSceneManager.instance.DotsPlayerCanTravelTo.First(d => d.DotType == MapDotType.Fight);
         Assert.Contains("[Scene] Battle", play.Do(At(fight) + ".OnPointerClick", "BattlePreviewManager.StartFight"));
@@ -42,7 +36,6 @@ public class BattleTests
     }
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     static Vector2Int Tile(Unit u) => Vector2Int.RoundToInt(u.transform.position);
 

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class DebugTests
@@ -18,7 +19,6 @@ public class DebugTests
     }
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     [Fact]
     public void MapPanelGivesGoldAndTeachesTheTeamTheChosenSkill()

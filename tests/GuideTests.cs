@@ -8,12 +8,12 @@ using I2.Loc;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class GuideTests
 {
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     static string Tip(string term) => "TutorialBoxPrefab(Clone): " + LocalizationManager.GetTranslation(term);
 
@@ -31,14 +31,7 @@ public class GuideTests
     {
         var play = new Play();
         play.Do(new[] { "MainMenu.NewGameButtonPressed" }.Concat(settings).Concat(new[] { "NewGameMenu.StartGame", "TreasureChest.OpenChest" }).ToArray());
-        var chest = TreasureChest.instance;
-        for (int n = 0; n < 8; n++)
-        {
-            var reward = chest.RewardSlots.FirstOrDefault(r => r.gameObject.activeSelf && r.ThisButton.interactable);
-            if (reward == null) break;
-            play.Do(At(reward) + ".ThisWasClicked");
-            if (chest.DiscoverBackground.activeSelf) play.Do(At(chest.DiscoverSlots[0]) + ".ThisWasClicked");
-        }
+        play.TakeAll();
         return play;
     }
 

@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class MapTests
@@ -22,12 +23,11 @@ public class MapTests
     {
         var play = new Play();
         play.Do("MainMenu.NewGameButtonPressed", "NewGameMenu.StartGame", "TreasureChest.OpenChest");
-        TakeAll(play);
+        play.TakeAll();
         return play;
     }
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     static MapDot Dot(int id) => Object.FindObjectsOfType<MapDot>().Single(d => d.DotID == id);
 
@@ -48,19 +48,6 @@ public class MapTests
         Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.name.StartsWith("ErrorMessagePrefab") && t.text == LocalizationManager.GetTranslation(term));
 
     static JObject Saved(Play play) => JObject.Parse(File.ReadAllText(Path.Combine(play.SaveDir, "Data.es3")));
-
-    // Clicks each reward of an open chest (of a discover reward, its first option) until none is left.
-    static void TakeAll(Play play)
-    {
-        var chest = TreasureChest.instance;
-        for (int n = 0; n < 8; n++)
-        {
-            var reward = chest.RewardSlots.FirstOrDefault(r => r.gameObject.activeSelf && r.ThisButton.interactable);
-            if (reward == null) return;
-            play.Do(At(reward) + ".ThisWasClicked");
-            if (chest.DiscoverBackground.activeSelf) play.Do(At(chest.DiscoverSlots[0]) + ".ThisWasClicked");
-        }
-    }
 
     // Walks to the nearest dot of this kind along dots passed without a choice: a fight (the battle is another job's; its
     // end brings the party back to the map through EnterMapScene) or a shop (left again). Returns the dot reached.

@@ -6,6 +6,7 @@ using I2.Loc;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class MenuTests
@@ -16,7 +17,6 @@ public class MenuTests
     static JObject Saved(Play play, string file) => JObject.Parse(File.ReadAllText(Path.Combine(play.SaveDir, file)));
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     [Fact]
     public void ContinueNeedsARunSaveOfThisEditionAndQuitSavesThePreferences()

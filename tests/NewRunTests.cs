@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class NewRunTests
@@ -21,7 +22,6 @@ public class NewRunTests
     static JObject Saved(Play play, string file) => JObject.Parse(File.ReadAllText(SaveFile(play, file)));
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     [Fact]
     public void ALockedCharacterBlocksTheStartAndAnUnlockedOneStartsTheRunWithTheChosenSettings()

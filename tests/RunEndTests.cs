@@ -6,6 +6,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class RunEndTests
@@ -24,7 +25,6 @@ public class RunEndTests
     static bool Unlocked(string achievement) => new Steamworks.Data.Achievement(achievement).State;
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     // The map panel's travel mode: the party jumps to the first unvisited dot of this kind.
     static void TravelTo(Play play, MapDotType kind)

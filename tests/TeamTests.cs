@@ -5,6 +5,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Object = UnityEngine.Object;
 
 public class TeamTests
@@ -19,14 +20,7 @@ public class TeamTests
     {
         var play = new Play();
         play.Do("MainMenu.NewGameButtonPressed", "NewGameMenu.StartGame", "TreasureChest.OpenChest");
-        var chest = TreasureChest.instance;
-        for (int n = 0; n < 8; n++)
-        {
-            var reward = chest.RewardSlots.FirstOrDefault(r => r.gameObject.activeSelf && r.ThisButton.interactable);
-            if (reward == null) break;
-            play.Do(At(reward) + ".ThisWasClicked");
-            if (chest.DiscoverBackground.activeSelf) play.Do(At(chest.DiscoverSlots[0]) + ".ThisWasClicked");
-        }
+        play.TakeAll();
         Assert.NotNull(Run.TeamMember1Equipment[0]);
         Assert.NotNull(Run.TeamMember1Equipment[1]);
         if (team) play.Do("ProgressManager.DebugResetTeam");
@@ -34,7 +28,6 @@ public class TeamTests
     }
 
     // "Type[i]": how the host names the i-th active object of a type.
-    static string At(Component c) => c.GetType().Name + "[" + Array.IndexOf(Object.FindObjectsOfType(c.GetType()).OrderBy(o => o.GetInstanceID()).ToArray(), c) + "]";
 
     // A drag with the pointer: what a slot holds, dropped on a slot or a character's panel.
     static string Drag(Play play, DragDropSlot from, Component onto)
