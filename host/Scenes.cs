@@ -77,6 +77,10 @@ public static class Scenes
             var goblin = s.Get<GoblinNPC>();
             goblin.AccountantGoblin.transform.SetParent(ui.StatsTabContents.transform, false);
             goblin.AccountantText.transform.SetParent(goblin.AccountantGoblin.transform, false);
+            // The character and object popups are saved closed; the tooltip manager opens them on a hover.
+            var tooltips = s.Get<TooltipManager>();
+            tooltips.CharacterTooltip.gameObject.SetActive(false);
+            tooltips.ObjectTooltip.gameObject.SetActive(false);
             // Each level-up option button picks its own option.
             var options = s.Get<CharacterLevelUpRewardScript>().RewardOptions;
             for (int i = 0; i < options.Count; i++) options[i].ChoiseID = i;
@@ -330,6 +334,15 @@ public static class Scenes
         ["CharDetailsUI.ConfirmDialog"] = go => go.transform.SetParent(Sibling(go, "GearMenu"), false),
         ["CharDetailsUI.RenamingField"] = go => go.transform.SetParent(Sibling(go, "GearMenu"), false),
         ["CharDetailsUI.RetireText"] = go => go.transform.SetParent(Sibling(go, "GearMenu"), false),
+        // A details panel's HP and MP texts and bars sit in its bar section, the other stat texts in its stat section.
+        ["CharDetailsUI.HP"] = go => go.transform.SetParent(Sibling(go, "HPMPBarSection"), false),
+        ["CharDetailsUI.MP"] = go => go.transform.SetParent(Sibling(go, "HPMPBarSection"), false),
+        ["CharDetailsUI.HPBar"] = go => go.transform.SetParent(Sibling(go, "HPMPBarSection"), false),
+        ["CharDetailsUI.MPBar"] = go => go.transform.SetParent(Sibling(go, "HPMPBarSection"), false),
+        ["CharDetailsUI.STR"] = StatText(StatTypes.STR), ["CharDetailsUI.AGI"] = StatText(StatTypes.AGI), ["CharDetailsUI.WIS"] = StatText(StatTypes.WIS),
+        ["CharDetailsUI.VIT"] = StatText(StatTypes.VIT), ["CharDetailsUI.PDMG"] = StatText(StatTypes.PhysicalDamage), ["CharDetailsUI.KB"] = StatText(StatTypes.KnockbackChance),
+        ["CharDetailsUI.AP"] = StatText(StatTypes.AP), ["CharDetailsUI.CRIT"] = StatText(StatTypes.CriticalChance), ["CharDetailsUI.MP_2nd"] = StatText(StatTypes.MP),
+        ["CharDetailsUI.MDMG"] = StatText(StatTypes.MagicDamage), ["CharDetailsUI.HP_2nd"] = StatText(StatTypes.HP), ["CharDetailsUI.PROT"] = StatText(StatTypes.Protection),
         ["MapGenerator.MapLimits"] = go => ((RectTransform)go.transform).sizeDelta = new Vector2(1f, 56f),
     };
 
@@ -370,6 +383,16 @@ public static class Scenes
         for (int i = 0; i < parent.childCount; i++) if (parent.GetChild(i).name == name) return parent.GetChild(i);
         return parent;
     }
+
+    // A stat text sits in the stat section in a holder that describes its stat on a hover (TooltippableStat, as CharacterTooltip finds it).
+    static Action<GameObject> StatText(StatTypes stat) => go =>
+    {
+        var holder = SceneBuilder.NewObject(go.name + " Stat", Sibling(go, "StatSection"), true).AddComponent<TooltippableStat>();
+        holder.stat = stat;
+        holder.ParentCharDetailsUI = go.transform.parent.GetComponent<CharDetailsUI>();
+        holder.ThisBelongsToCharacterTooltip = go.transform.parent.GetComponent<CharacterTooltip>() != null;
+        go.transform.SetParent(holder.transform, false);
+    };
 
     static void Children(GameObject parent, int count, Action<GameObject> shape)
     {

@@ -112,6 +112,17 @@ public class GuideTests
     }
 
     [Fact]
+    public void TheStartingGearTooltipInTheNewGameMenuClosesWhenThePointerLeaves()
+    {
+        using var play = new Play();
+        play.Do("MainMenu.NewGameButtonPressed");
+        Assert.Contains("TextFields0: ", play.Do("RewardSlot[0].OnPointerEnter", "texts"));
+        var left = play.Do("RewardSlot[0].OnPointerExit", "texts");
+        Assert.DoesNotContain("[Exception]", left);
+        Assert.DoesNotContain("TextFields0: ", left);
+    }
+
+    [Fact]
     public void TheCombatLogRecordsTheAttack()
     {
         using var play = NewRun();
