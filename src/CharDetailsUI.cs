@@ -73,6 +73,7 @@ public class CharDetailsUI : MonoBehaviour {
             LevelUpButton.gameObject.SetActive(false);
             LevelUpOutline.SetActive(false);
             PortraitBackground.color = new Color(0.175f, 0.175f, 0.175f);
+            PortraitSlot.UpdateSlotWithCharacter(null);
             return;
         }
         NameRace.gameObject.SetActive(true);

@@ -294,18 +294,21 @@ public class DEBUGTOOLS1 : MonoBehaviour
         switch (dot.DotType)
         {
             case MapDotType.Fight:
+                ProgressManager.instance.ExtraEnemyUnitsFromChallenge.Clear();
                 ProgressManager.instance.CurrentBattleMap = GetRandomNormalMap();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Normal);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Normal);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.EliteFight:
+                ProgressManager.instance.ExtraEnemyUnitsFromChallenge.Clear();
                 ProgressManager.instance.CurrentBattleMap = GetRandomNormalMap();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Elite);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Elite);
                 BattlePreviewManager.instance.ToggleMainBattlePreview();
                 break;
             case MapDotType.BossFight:
+                ProgressManager.instance.ExtraEnemyUnitsFromChallenge.Clear();
                 ProgressManager.instance.CurrentBattleMap = GetRandomMapForBossFight();
                 ProgressManager.instance.CreateEnemyTeam(FightType.Boss);
                 BattlePreviewManager.instance.InitializeNewFightDetails(FightType.Boss);

@@ -171,6 +171,7 @@ public class TeamTests
         Assert.DoesNotContain(fired, Run.PlayerRoster);
         Assert.Equal(gold + price, Run.PlayerTotalGold);
         Assert.False(panel.NameRace.gameObject.activeInHierarchy);
+        Assert.False(panel.PortraitSlot.Contains.gameObject.activeSelf);   // nothing left to drag
         Assert.DoesNotContain("Grim", play.Do("texts"));
     }
 
