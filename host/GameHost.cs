@@ -44,6 +44,7 @@ public class GameHost
         for (int i = 0; i < max && !Application.QuitRequested; i++)
         {
             EngineLoop.RunFrame();
+            NoteTexts();
             if (!EngineLoop.IsWaiting) break;
         }
     }
@@ -51,7 +52,7 @@ public class GameHost
     public void Wait(float seconds)
     {
         int frames = Mathf.RoundToInt(seconds / EngineLoop.FixedStep);
-        for (int i = 0; i < frames && !Application.QuitRequested; i++) EngineLoop.RunFrame();
+        for (int i = 0; i < frames && !Application.QuitRequested; i++) { EngineLoop.RunFrame(); NoteTexts(); }
     }
 
     // One line of input: "Type.Method args", "Type[i].Method args", "Type.Field.Method args", "wait SECONDS" or "texts"; then frames run until idle.
@@ -59,6 +60,7 @@ public class GameHost
     {
         var words = Split(line);
         if (words.Count == 0) return;
+        shownBefore = new HashSet<string>(Texts());
         try
         {
             if (words[0] == "texts") { foreach (var t in Texts()) Out.WriteLine(t); }
@@ -73,6 +75,22 @@ public class GameHost
         }
         RunUntilIdle();
         ReportChanges();
+        var stillShown = new HashSet<Component>(ShownTexts().Select(t => t.text));
+        foreach (var t in shownDuring) if (!stillShown.Contains(t.text)) Out.WriteLine("[Shown] " + t.line);
+        shownDuring.Clear();
+        shownBefore = null;
+    }
+
+    // Texts that show and fade within one command (an error, a notification, floating damage, a goblin's line): every
+    // tenth frame of a command (0.2 s; the shortest of them shows for half a second) notes the texts that were not
+    // shown at its start, in the order they appear; those whose text component shows nothing at its end print.
+    HashSet<string> shownBefore;
+    readonly List<(Component text, string line)> shownDuring = new List<(Component, string)>();
+    int framesRun;
+    void NoteTexts()
+    {
+        if (shownBefore == null || ++framesRun % 10 != 0) return;
+        foreach (var t in ShownTexts()) if (shownBefore.Add(t.line)) shownDuring.Add(t);
     }
 
     // "[Screen] CreditsPanel opened", "[Screen] ContinueGameButton disabled", "[Audio] MusicPlayer plays MainMenuMusic":
@@ -92,9 +110,11 @@ public class GameHost
     }
 
     // What the screen shows: "object: text" for every active, non-empty text component.
-    public List<string> Texts()
+    public List<string> Texts() => ShownTexts().Select(t => t.line).ToList();
+
+    List<(Component text, string line)> ShownTexts()
     {
-        var r = new List<string>();
+        var r = new List<(Component, string)>();
         foreach (var typeName in new[] { "TMPro.TMP_Text", "UnityEngine.UI.Text" })
         {
             var type = typeof(TMPro.TMP_Text).Assembly.GetType(typeName);
@@ -103,7 +123,7 @@ public class GameHost
             foreach (var o in Object.FindObjectsOfType(type).OrderBy(o => o.GetInstanceID()))
             {
                 var s = text.GetValue(o) as string;
-                if (!string.IsNullOrEmpty(s) && !Faded(((Component)o).transform)) r.Add(o.name + ": " + s.Replace("\n", "\\n"));
+                if (!string.IsNullOrEmpty(s) && !Faded(((Component)o).transform)) r.Add(((Component)o, o.name + ": " + s.Replace("\n", "\\n")));
             }
         }
         return r;

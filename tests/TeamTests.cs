@@ -40,23 +40,6 @@ public class TeamTests
 
     static int Shown(TMP_Text text) => int.Parse(text.text);
 
-    // Every text the screen shows at any frame while the lines run (an error or a goblin's line shows for a few seconds).
-    static List<string> ShownWhile(Play play, params string[] lines)
-    {
-        var watch = new GameObject("Watch").AddComponent<Watch>();
-        watch.Host = play.Host;
-        play.Do(lines);
-        Object.Destroy(watch.gameObject);
-        return watch.Seen;
-    }
-
-    class Watch : MonoBehaviour
-    {
-        public GameHost Host;
-        public readonly List<string> Seen = new List<string>();
-        void Update() { foreach (var t in Host.Texts()) if (!Seen.Contains(t)) Seen.Add(t); }
-    }
-
     [Fact]
     public void DragAndDropEquipsTheCharacterDroppedOn()
     {
@@ -217,8 +200,8 @@ public class TeamTests
         Assert.Equal(2, hero.LevelUpBonusesPicked);
         var offered = hero.RewardOptionsForNextLevelup[0][1];
         Assert.True(LevelUp.SkipButton.activeSelf);
-        var shown = ShownWhile(play, At(LevelUp.RewardOptions[1]) + ".ThisWasClicked");
-        Assert.Contains("ErrorMessagePrefab(Clone): " + I2.Loc.LocalizationManager.GetTranslation("UI.ERROR/TooManySkills"), shown);
+        var shown = play.Do(At(LevelUp.RewardOptions[1]) + ".ThisWasClicked");
+        Assert.Contains("[Shown] ErrorMessagePrefab(Clone): " + I2.Loc.LocalizationManager.GetTranslation("UI.ERROR/TooManySkills"), shown);
         Assert.Equal(4, hero.Skills.Count);
 
         // Forgotten from the gear menu, the first skill makes room; the picked skill is learned.
@@ -249,8 +232,8 @@ public class TeamTests
         for (int i = 0; i < 4; i++) play.Do("MapSceneManager.DebugLearnSkill " + i);   // a tester's button
         DoubleClick(play, Screen.InventoryVisualization[1]);
         Assert.True(Screen.ConsumableItemModeActive);
-        var shown = ShownWhile(play, At(panel.PortraitSlot) + ".OnPointerClick");
-        Assert.Contains("ErrorMessagePrefab(Clone): " + I2.Loc.LocalizationManager.GetTranslation("UI.ERROR/TooManySkills"), shown);
+        var shown = play.Do(At(panel.PortraitSlot) + ".OnPointerClick");
+        Assert.Contains("[Shown] ErrorMessagePrefab(Clone): " + I2.Loc.LocalizationManager.GetTranslation("UI.ERROR/TooManySkills"), shown);
         Assert.NotNull(Run.PlayerInventory[1]);
         Assert.Equal(4, hero.Skills.Count);
         Assert.False(Screen.ConsumableItemModeActive);
@@ -263,7 +246,7 @@ public class TeamTests
         play.Do("PlayerProgressUI.OpenPlayerProgressUI");
         var mvp = Run.GetMostValuableCharacterInTeamOrRoster();
 
-        var shown = ShownWhile(play, "PlayerProgressUI.SwitchToStatsProgressTab");
+        var shown = play.Do("PlayerProgressUI.SwitchToStatsProgressTab");
         Assert.True(Screen.StatsTabContents.activeInHierarchy);
         string stats = Screen.Stats_MainDetails.text;
         Assert.Contains("Tournament level <color=#FFECA8>1</color>", stats);
@@ -271,7 +254,7 @@ public class TeamTests
         Assert.Contains("Gold collected: <color=#FFECA8>" + Run.GoldCollected + "</color>", stats);
         Assert.Contains("Most valuable: <color=#FFECA8>" + mvp.CharName + "</color>", stats);
         Assert.Contains("Difficulty: <color=#FFECA8>Normal</color>", Screen.Stats_DifficultyDetails.text);
-        Assert.Contains(shown, t => t.StartsWith("AccountantText: <wave>"));
+        Assert.Contains("[Shown] AccountantText: <wave>", shown);
 
         Assert.Contains("[Screen] StatsTabContents closed", play.Do("PlayerProgressUI.SwitchToMainProgressTab"));
         Assert.DoesNotContain("Stats_MainDetails", play.Do("texts"));
