@@ -91,9 +91,9 @@ public class RunEndTests
         Assert.Equal(23, (int)profile["PlayerCurrentXP"]);   // 7400 + 88 × 1.4 − 7500
         Assert.Contains("LevelNumber: 3", log);
         // Level 3's unlocks: endless mode, rare equipment and the items unlocked at level 3 (beside the next glory level).
-        Assert.Contains("UI/END_Unlocks_EndlessMode", log);
-        Assert.Contains("UI/END_Unlocks_RareEquipment", log);
-        Assert.Contains("UI/END_Unlocks_NewItems", log);
+        Assert.Contains("Endless mode", log);
+        Assert.Contains("Rare equipment", log);
+        Assert.Contains("New items", log);
         var items = GlobalItemDatabase.instance.GetAllUnlockablesForLevel(3);
         Assert.NotEmpty(items);
         Assert.Equal(items.Count, Object.FindObjectsOfType<UnlockableVisual>().Length);
