@@ -35,8 +35,6 @@ public class BattleTests
         return play;
     }
 
-    // "Type[i]": how the host names the i-th active object of a type.
-
     static Vector2Int Tile(Unit u) => Vector2Int.RoundToInt(u.transform.position);
 
     static int Apart(Unit a, Unit b) { var d = Tile(a) - Tile(b); return Math.Max(Math.Abs(d.x), Math.Abs(d.y)); }

@@ -18,8 +18,6 @@ public class DebugTests
         return play;
     }
 
-    // "Type[i]": how the host names the i-th active object of a type.
-
     [Fact]
     public void MapPanelGivesGoldAndTeachesTheTeamTheChosenSkill()
     {

@@ -13,8 +13,6 @@ using Object = UnityEngine.Object;
 
 public class GuideTests
 {
-    // "Type[i]": how the host names the i-th active object of a type.
-
     static string Tip(string term) => "TutorialBoxPrefab(Clone): " + LocalizationManager.GetTranslation(term);
 
     static bool TipOnScreen() => Object.FindObjectsOfType<TutorialBox>().Any(b => b.BoxIsActive);

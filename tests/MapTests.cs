@@ -27,8 +27,6 @@ public class MapTests
         return play;
     }
 
-    // "Type[i]": how the host names the i-th active object of a type.
-
     static MapDot Dot(int id) => Object.FindObjectsOfType<MapDot>().Single(d => d.DotID == id);
 
     // Drags what one slot of the team panel holds onto another (inventory 0-23, team member i's gear 100*(i+1) + 0-3).

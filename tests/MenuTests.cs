@@ -16,8 +16,6 @@ public class MenuTests
 
     static JObject Saved(Play play, string file) => JObject.Parse(File.ReadAllText(Path.Combine(play.SaveDir, file)));
 
-    // "Type[i]": how the host names the i-th active object of a type.
-
     [Fact]
     public void ContinueNeedsARunSaveOfThisEditionAndQuitSavesThePreferences()
     {

@@ -21,8 +21,6 @@ public class NewRunTests
     static string SaveFile(Play play, string file) => Path.Combine(play.SaveDir, file);
     static JObject Saved(Play play, string file) => JObject.Parse(File.ReadAllText(SaveFile(play, file)));
 
-    // "Type[i]": how the host names the i-th active object of a type.
-
     [Fact]
     public void ALockedCharacterBlocksTheStartAndAnUnlockedOneStartsTheRunWithTheChosenSettings()
     {

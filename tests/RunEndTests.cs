@@ -24,8 +24,6 @@ public class RunEndTests
     static JObject Profile(Play play) => JObject.Parse(File.ReadAllText(Path.Combine(play.SaveDir, "Profile.es3")));
     static bool Unlocked(string achievement) => new Steamworks.Data.Achievement(achievement).State;
 
-    // "Type[i]": how the host names the i-th active object of a type.
-
     // The map panel's travel mode: the party jumps to the first unvisited dot of this kind.
     static void TravelTo(Play play, MapDotType kind)
     {

@@ -1,12 +1,10 @@
 // The team screen: equipment by drag and drop, selling, firing, level-up rewards and the run's statistics, as a player does them.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
 using static Play;
-using Object = UnityEngine.Object;
 
 public class TeamTests
 {
@@ -26,8 +24,6 @@ public class TeamTests
         if (team) play.Do("ProgressManager.DebugResetTeam");
         return play;
     }
-
-    // "Type[i]": how the host names the i-th active object of a type.
 
     // A drag with the pointer: what a slot holds, dropped on a slot or a character's panel.
     static string Drag(Play play, DragDropSlot from, Component onto)
