@@ -163,7 +163,7 @@ public class BattleSceneManager : MonoBehaviour
                 character.ThisUnit.ApplyBuff(buffToApply, null, 10, true);
             }
         }
-        else if (ProgressManager.instance.ActiveGloryLevelEffects.Contains(AdditionalGloryEffect.TeamDebuffed))
+        if (ProgressManager.instance.ActiveGloryLevelEffects.Contains(AdditionalGloryEffect.TeamDebuffed))
         {
             foreach (var character in ProgressManager.instance.PlayerTeam)
             {

@@ -18,13 +18,16 @@ public class BattleTests
 
     // A new run (debug mode switched on in the options first, if asked), the starting chest taken, the lines on the map
     // (a tester's tools), then the first fight dot's preview and its Fight button: the intro has played and the
-    // player's unit has the first turn.
-    static Play FirstFight(bool debugmode, params string[] onMap)
+    // player's unit has the first turn. The lines in the new-game menu, if given, come before its start button.
+    static Play FirstFight(bool debugmode, params string[] onMap) => FirstFight(new Play(), debugmode, onMap);
+
+    static Play FirstFight(Play play, bool debugmode, string[] onMap, params string[] inNewGameMenu)
     {
-        var play = new Play();
         if (debugmode)
             play.Do("MainMenu.OptionsButtonPressed", "OptionsMenu.ToggleAdvancedGameplayOptions", "OptionsMenu.DebugToggle.OnPointerClick", "OptionsMenu.ToggleOptionsMenu");
-        play.Do("MainMenu.NewGameButtonPressed", "NewGameMenu.StartGame", "TreasureChest.OpenChest");
+        play.Do("MainMenu.NewGameButtonPressed");
+        play.Do(inNewGameMenu);
+        play.Do("NewGameMenu.StartGame", "TreasureChest.OpenChest");
         play.TakeAll();
         play.Do(onMap);
         var fight = MapSceneManager.instance.DotsPlayerCanTravelTo.First(d => d.DotType == MapDotType.Fight);
@@ -134,6 +137,19 @@ public class BattleTests
         Assert.Equal(fightDot, MapSceneManager.instance.CurrentDot.DotID);
         Assert.Equal(1, (int)Saved(play)["FightsWon"]);
         Assert.Equal(0, Run.FightsLostThisMap);
+    }
+
+    [Fact]
+    public void AtGloryLevel13TheEnemyStartsTheFightBuffedAndTheTeamDebuffed()
+    {
+        // A profile that has won glory level 12; the new run raised to level 13, which holds every lower level's effects.
+        using var play = new Play();
+        File.WriteAllText(Path.Combine(play.SaveDir, "Profile.es3"), "{\"PlayerProgressLevel\": 10, \"HighestGloryLevelWon\": 12}");
+        play.Host.Start(play.SaveDir);
+        FirstFight(play, false, new string[0], Enumerable.Repeat("NewGameMenu.AdditionalGlory.ScrollUp", 12).ToArray());
+        Assert.Equal(13, Run.GloryLevel);
+        Assert.Contains(Foe.ActiveBuffs, b => !b.Debuff);
+        Assert.Contains(Turns.UnitWithTurn.ActiveBuffs, b => b.Debuff);
     }
 
     [Fact]
