@@ -94,10 +94,10 @@ public partial class AI : MonoBehaviour
 					int drainAmount = Mathf.RoundToInt((float)damage * 0.01f * (float)skill.SpecialEffectStrength);
 					int gainedMana = Current_ControlledAIUnit.ClampManaAdjustmentAmount(drainAmount);
 					int lostMana = Target.ClampManaAdjustmentAmount(-drainAmount);
-					// Both clamped amounts are summed: the caster's gain is positive and the
-					// target's loss comes back as a negative count, with both clamps going through
-					// the units' own rules.
-					value += AIValues.Mana_BonusPerPoint_Value * (float)(gainedMana + lostMana);
+					// Both clamped amounts are counted: the caster's gain is positive and the
+					// target's loss comes back as a negative count, so it is subtracted, with both
+					// clamps going through the units' own rules.
+					value += AIValues.Mana_BonusPerPoint_Value * (float)(gainedMana - lostMana);
 					break;
 				}
 				case SkillSpecialInteraction.KillUnit:
