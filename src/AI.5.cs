@@ -866,11 +866,11 @@ public partial class AI : MonoBehaviour
             IssueWithPath = PathFindingIssue.IceOnPath;
 
             bool IceTrap = false;
-            Vector2Int PreviousNode = StartingLocation;
+            Vector2Int PreviousNode = StartingLocation + ArenaBottomLeft;
 
             foreach (var item in PathAndPenalty.Item1)
             {
-                Vector2Int ThisNode = new Vector2Int(item.x, item.y);
+                Vector2Int ThisNode = new Vector2Int(item.x, item.y) + ArenaBottomLeft;
                 if (BattleMapManager.instance.IsThereDynamicTileOfTypeOnTile(ThisNode, DynamicTileType.Ice) != null)
                 {
                    
