@@ -28,8 +28,18 @@ public class AnimatedMinotaur : MonoBehaviour
             .Append(AnimatedMaterial.DOFloat(0f, ShaderSquishID, 3.5f).SetEase(Ease.InOutSine));
     }
 
+    private void OnEnable()
+    {
+        ActiveSequence?.Play();
+    }
+
     private void OnDisable()
     {
-        ActiveSequence.Kill();
+        ActiveSequence?.Pause();
+    }
+
+    private void OnDestroy()
+    {
+        ActiveSequence?.Kill();
     }
 }

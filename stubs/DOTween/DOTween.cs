@@ -80,5 +80,8 @@ namespace DG.Tweening
             }
             TweenManager.Despawn(t);
         }
+
+        public static T Play<T>(this T t) where T : Tween { if (t != null && t.active) t.isPlaying = true; return t; }
+        public static T Pause<T>(this T t) where T : Tween { if (t != null && t.active) t.isPlaying = false; return t; }
     }
 }

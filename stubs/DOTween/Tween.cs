@@ -13,7 +13,7 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        internal bool active = true, creationLocked, startupDone, playedOnce, delayComplete = true, isComplete, autoKill = true;
+        internal bool active = true, isPlaying = true, creationLocked, startupDone, playedOnce, delayComplete = true, isComplete, autoKill = true;
         internal float delay, elapsedDelay, duration, position;
         internal int loops = 1, completedLoops;
         internal LoopType loopType;
@@ -187,7 +187,7 @@ namespace DG.Tweening.Core
         internal const float Eps = 0.0001f;
         internal static readonly List<Tween> roots = new List<Tween>();
         static DOTweenComponent runner;
-        static readonly Func<bool> waitCheck = () => roots.Exists(t => t.active && t.loops != -1);
+        static readonly Func<bool> waitCheck = () => roots.Exists(t => t.active && t.isPlaying && t.loops != -1);
 
         static TweenManager()
         {
@@ -212,7 +212,7 @@ namespace DG.Tweening.Core
             if (deltaTime <= 0f) return;
             foreach (var t in roots.ToArray())
             {
-                if (!t.active) continue;
+                if (!t.active || !t.isPlaying) continue;
                 t.creationLocked = true;
                 float dt = deltaTime;
                 if (!t.delayComplete)
