@@ -722,7 +722,9 @@ public class AudioManager : MonoBehaviour
             // fade ran.
             if (TrackToSwitch == MusicPlayer.clip)
             {
+                OnGoingTrackSwitch = null;
                 PlayMusic("Map");
+                yield break;
             }
         }
         // Clear the handle so PlayMusic does not try to stop a coroutine that has already ended.
