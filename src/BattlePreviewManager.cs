@@ -862,6 +862,7 @@ public class BattlePreviewManager : MonoBehaviour
             return;
         }
 
+        ToggleSpecialRulesSectionVisibility(true);
         for (int i = 0; i < this.SpecialRuleVisuals.Count; i++)
         {
             if (i < RuleCount)
