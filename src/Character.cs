@@ -716,8 +716,8 @@ public class Character : ScriptableObject, ITooltippable
         }
 
         // The added count is clamped so the list ends at most 4 long. Example: 3 existing and 2
-        // rolled gives a loop of 4.
-        MaxSkills = Mathf.Clamp(MaxSkills + Skills.Count, 0, 4);
+        // rolled gives a loop of 1.
+        MaxSkills = Mathf.Clamp(MaxSkills, 0, Mathf.Max(0, 4 - Skills.Count));
         for (int i = 0; i < MaxSkills; i++)
         {
             RandomVariable = Random.value;
@@ -974,6 +974,7 @@ public class Character : ScriptableObject, ITooltippable
         float InitTotalWeight = InitSTRWeight + InitAGIWeight + InitWISWeight + InitVITWeight;
 
         int Safeguard = 0;
+        int InitialAmount = amount;
 
         while (amount > 0)
         {
@@ -1002,9 +1003,9 @@ public class Character : ScriptableObject, ITooltippable
                 amount -= 1;
             }
             // This bounds the loop when every stat is at its minimum. amount then stops shrinking,
-            // so Safeguard passes amount + 10 and ends the loop.
+            // so Safeguard passes the requested amount + 10 and ends the loop.
             Safeguard += 1;
-            if (Safeguard > amount + 10)
+            if (Safeguard > InitialAmount + 10)
             {
                 break;
             }
@@ -1385,6 +1386,7 @@ public class Character : ScriptableObject, ITooltippable
     public void RemovePerkAtIndex(int index)
     {
         // Stat modifiers from the perk are removed before the perk itself leaves the list.
+        if (Perks[index].StatEffects != null)
         foreach (Perk.StatEffect s in Perks[index].StatEffects)
         {
             Stat PerkStat = GetStatVariable(s.stat);
@@ -1395,6 +1397,7 @@ public class Character : ScriptableObject, ITooltippable
 
     public void RemovePerk(Perk perk)
     {
+        if (perk.StatEffects != null)
         foreach (Perk.StatEffect s in perk.StatEffects)
         {
             Stat PerkStat = GetStatVariable(s.stat);
@@ -1510,8 +1513,8 @@ public class Character : ScriptableObject, ITooltippable
 
         Perks.Add(perk);
 
-        // StatEffects may be null on some perks. RemovePerk and RemovePerkAtIndex iterate them
-        // without this check.
+        // StatEffects may be null on some perks. RemovePerk and RemovePerkAtIndex check for this
+        // too.
         if(perk.StatEffects != null)
         {
             foreach (Perk.StatEffect s in perk.StatEffects)
