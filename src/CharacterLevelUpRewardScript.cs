@@ -615,7 +615,7 @@ public class CharacterLevelUpRewardScript : MonoBehaviour
                 ErrorMessaging.instance.ShowErrorMessage((Vector2)Camera.main.WorldToScreenPoint(RewardOptions[id].transform.position), LocalizationManager.GetTranslation("UI.ERROR/TooManySkills"));
                 return;
             }
-            else if (CurrentCharacter.DoesCharacterHaveThisSkill(id))
+            else if (CurrentCharacter.DoesCharacterHaveThisSkill(CurrentCharacter.RewardOptionsForNextLevelup[0][id]))
             {
                 ErrorMessaging.instance.ShowErrorMessage((Vector2)Camera.main.WorldToScreenPoint(RewardOptions[id].transform.position), LocalizationManager.GetTranslation("UI.ERROR/SkillAlreadyKnown"));
                 return;

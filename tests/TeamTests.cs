@@ -211,6 +211,24 @@ public class TeamTests
     }
 
     [Fact]
+    public void ASkillRewardTheCharacterAlreadyKnowsIsRefusedAndTheRewardKept()
+    {
+        using var play = NewRun();
+        var hero = Run.PlayerTeam[0];
+        play.Do("ProgressManager.GiveXPToTeamUnit 0 480", "PlayerProgressUI.OpenPlayerProgressUI");
+        play.Do(At(Screen.TeamVisualization[0]) + ".HandleLevelUp");
+        for (int i = 0; i < 6; i++) play.Do(At(LevelUp.RewardOptions[0]) + ".ThisWasClicked");   // levels 2 and 3: stats
+
+        // Level 4 offers skills; the second one is learned meanwhile (a tester's button), then picked.
+        var offered = hero.RewardOptionsForNextLevelup[0][1];
+        play.Do("MapSceneManager.DebugLearnSkill " + GlobalSkillList.instance.AllSkills.FindIndex(s => s.ID == offered));
+        int known = hero.Skills.Count;
+        var shown = play.Do(At(LevelUp.RewardOptions[1]) + ".ThisWasClicked");
+        Assert.Contains("[Shown] ErrorMessagePrefab(Clone): " + I2.Loc.LocalizationManager.GetTranslation("UI.ERROR/SkillAlreadyKnown"), shown);
+        Assert.Equal((known, 2), (hero.Skills.Count, hero.LevelUpBonusesPicked));
+    }
+
+    [Fact]
     public void AConsumableIsUsedOnTheCharacterItIsGivenTo()
     {
         using var play = NewRun();
