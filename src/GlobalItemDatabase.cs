@@ -258,7 +258,7 @@ public class GlobalItemDatabase : MonoBehaviour
             else if (category == 10)
             {
                 // The special getters can return null when nothing matches within their attempt
-                // limit. Reading ItemID here would then throw when AvoidThese is set.
+                // limit. A null result ends the loop and is returned as is.
                 itemToReturn = GetRandomSpecialWeapon(rarity);
             }
             else if (category == 11)
@@ -270,7 +270,7 @@ public class GlobalItemDatabase : MonoBehaviour
                 itemToReturn = GetRandomInstantiatedStatBoostItem(rarity);
             }
 
-        } while (AvoidThese != null && AvoidThese.Contains(itemToReturn.ItemID));
+        } while (AvoidThese != null && itemToReturn != null && AvoidThese.Contains(itemToReturn.ItemID));
 
 
         return itemToReturn;
