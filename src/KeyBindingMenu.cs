@@ -56,7 +56,7 @@ public class KeyBindingMenu : MonoBehaviour
     {
         try
         {
-            ES3Settings settings = new ES3Settings("Keybindings.es3", (ES3Settings)null); ES3.DeleteFile();
+            ES3Settings settings = new ES3Settings("Keybindings.es3", (ES3Settings)null); ES3.DeleteFile(settings);
             //serialize the keybindings as a json
             var rebinds = Player1KeyBindings.SaveBindingOverridesAsJson();
             ES3.Save<string>("rebinds", rebinds, settings);

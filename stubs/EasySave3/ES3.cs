@@ -93,7 +93,7 @@ public static class ES3
 
     public static void DeleteFile(string filePath, ES3Settings settings) { DeleteFile(new ES3Settings(filePath, settings)); }
 
-    static void DeleteFile(ES3Settings settings)
+    public static void DeleteFile(ES3Settings settings)
     {
         if (settings.location == Location.File) { if (File.Exists(settings.FullPath)) File.Delete(settings.FullPath); }
         else cache.Remove(settings.path);
