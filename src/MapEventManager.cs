@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using I2.Loc;
 using TMPro;
@@ -1028,7 +1029,7 @@ public class MapEventManager : MonoBehaviour
             }
             
             CharactersVisualized.Add(character);
-            ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(null, character);
+            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(null, character);
             ShowOutcomeInObjectSlot(EventInteractions.None, null);
         } 
         
@@ -1040,7 +1041,7 @@ public class MapEventManager : MonoBehaviour
             }
             
             ItemsVisualized.Add(item);
-            ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(item);
+            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(item);
             ShowOutcomeInObjectSlot(EventInteractions.None, null);
         }
 
@@ -1078,7 +1079,7 @@ public class MapEventManager : MonoBehaviour
                             int goldValue = Mathf.RoundToInt(item.InternalValue * GlobalVariables.SellPriceMultiplier);
                             // The gold icon is set up in the current slot before
                             // ShowOutcomeInObjectSlot moves past it.
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue);
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue);
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             
@@ -1086,7 +1087,7 @@ public class MapEventManager : MonoBehaviour
                         }
 
                         // add the item to relevant visuals
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(item); 
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(item); 
 
                         // add the item to player inventory
                         ProgressManager.instance.AddToInventory(item);
@@ -1102,14 +1103,14 @@ public class MapEventManager : MonoBehaviour
                         {
                             // if absolutely no room, give gold
                             int goldValue = Mathf.RoundToInt(itemBasedOnCategory.InternalValue * GlobalVariables.SellPriceMultiplier);
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue);
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue);
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             break;
                         }
 
                         // add item to relevant visuals
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(itemBasedOnCategory); 
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(itemBasedOnCategory); 
                         
                         // add the item to player inventory
                         ProgressManager.instance.AddToInventory(itemBasedOnCategory);
@@ -1124,14 +1125,14 @@ public class MapEventManager : MonoBehaviour
                         {
                             // if absolutely no room, give gold
                             int goldValue = Mathf.RoundToInt(itemBasedOnCategorySpecificRarity.InternalValue * GlobalVariables.SellPriceMultiplier);
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue);
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue);
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             break;
                         }
 
                         // add item to relevant visuals
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(itemBasedOnCategorySpecificRarity); 
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(itemBasedOnCategorySpecificRarity); 
                         
                         // add the item to player inventory
                         ProgressManager.instance.AddToInventory(itemBasedOnCategorySpecificRarity);
@@ -1147,14 +1148,14 @@ public class MapEventManager : MonoBehaviour
                         {
                             // if absolutely no room, give gold
                             int goldValue = Mathf.RoundToInt(itemBasedOnID.InternalValue * GlobalVariables.SellPriceMultiplier);
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue);
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue);
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             break;
                         }
                         
                         // add item to relevant visuals:
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(itemBasedOnID);
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(itemBasedOnID);
                         
                         // add the item to player inventory:
                         ProgressManager.instance.AddToInventory(itemBasedOnID);
@@ -1183,14 +1184,14 @@ public class MapEventManager : MonoBehaviour
                         {
                             // if absolutely no room, give gold
                             int goldValue = Mathf.RoundToInt(itemInObjectChoice.InternalValue * GlobalVariables.SellPriceMultiplier);
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue); // we initialize a general object for instance
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue); // we initialize a general object for instance
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             break;
                         }
 
                         // add item to relevant visuals:
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(itemInObjectChoice);
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(itemInObjectChoice);
                         
                         // add the item to player inventory:
                         ProgressManager.instance.AddToInventory(itemInObjectChoice);
@@ -1207,7 +1208,7 @@ public class MapEventManager : MonoBehaviour
                         {
                             // if absolutely no room, give gold
                             int goldValue = Mathf.RoundToInt(randomCharacter.CharacterValue * GlobalVariables.SellPriceMultiplier);
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue); // we initialize a general object for instance
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue); // we initialize a general object for instance
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             break;
@@ -1218,7 +1219,7 @@ public class MapEventManager : MonoBehaviour
                         randomCharacter.Team = 0;
                         
                         // add item to relevant visuals:
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(null, randomCharacter);
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(null, randomCharacter);
                         
                         // add the character to player team or roster:
                         ProgressManager.instance.AddToTeamOrRoster(randomCharacter);
@@ -1231,7 +1232,7 @@ public class MapEventManager : MonoBehaviour
                         {
                             // if absolutely no room, give gold
                             int goldValue = Mathf.RoundToInt(CurrentlyChosenCharacter.CharacterValue * GlobalVariables.SellPriceMultiplier);
-                            ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(goldValue); // we initialize a general object for instance
+                            ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(goldValue); // we initialize a general object for instance
                             ProgressManager.instance.AdjustPlayerGold(goldValue);
                             ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                             break;
@@ -1241,7 +1242,7 @@ public class MapEventManager : MonoBehaviour
                         CurrentlyChosenCharacter.Team = 0;
                         
                         // add item to relevant visuals:
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(null, CurrentlyChosenCharacter);
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(null, CurrentlyChosenCharacter);
                         
                         // add the character to player team or roster:
                         ProgressManager.instance.AddToTeamOrRoster(CurrentlyChosenCharacter);
@@ -1253,14 +1254,14 @@ public class MapEventManager : MonoBehaviour
                         break;
                     
                     case EventInteractions.GoldGain:
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(eventInteraction.InteractionValue);
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(eventInteraction.InteractionValue);
                         
                         ProgressManager.instance.AdjustPlayerGold(eventInteraction.InteractionValue);
                         ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
                         break;
                     
                     case EventInteractions.GoldGainMultipliedByTournamentLevel:
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeWithGold(eventInteraction.InteractionValue * Mathf.Clamp(ProgressManager.instance.CurrentTournamentLevel, 1 ,3));
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeWithGold(eventInteraction.InteractionValue * Mathf.Clamp(ProgressManager.instance.CurrentTournamentLevel, 1 ,3));
                         
                         ProgressManager.instance.AdjustPlayerGold(eventInteraction.InteractionValue * Mathf.Clamp(ProgressManager.instance.CurrentTournamentLevel, 1 ,3));
                         ShowOutcomeInObjectSlot(EventInteractions.GoldGain, null);
@@ -1377,7 +1378,7 @@ public class MapEventManager : MonoBehaviour
                         }
                         
                         VisualizeEffectedCharacter(CurrentlyChosenCharacter);
-                        ObjectChoicePrefabs[rewardsVisualized].InitializeThisChoice(null, null, perkInObjectChoice); // we initialize a general object for instance
+                        ObjectChoicePrefabs.ElementAtOrDefault(rewardsVisualized)?.InitializeThisChoice(null, null, perkInObjectChoice); // we initialize a general object for instance
                         
                         // gain the thing 
                         // make sure the character has room for a new perk
@@ -1636,7 +1637,7 @@ public class MapEventManager : MonoBehaviour
                         break;
                     
                     case EventInteractions.TECHNICAL_MakeSureChosenCharacterHasRoomForTwoPerks:
-                        for (int i = 0; i <= CurrentlyChosenCharacter.Perks.Count + 1 - GlobalVariables.MaxPerks; i++)
+                        for (int i = 0, n = CurrentlyChosenCharacter.Perks.Count + 1 - GlobalVariables.MaxPerks; i <= n; i++)
                         {
                             CurrentlyChosenCharacter.RemoveRandomPerk();
                         }
