@@ -42,7 +42,13 @@ public class Notifications : MonoBehaviour
     }
     public void ShowNotification(Vector2 position, string text, int size = 0)
     {
-        // Dequeue throws when all four pooled texts are still showing.
+        // Grow the pool when all pooled texts are still showing.
+        if (NotificationQueue.Count == 0)
+        {
+            GameObject ExtraNotification = Instantiate(NotificationPrefab, NotificationsParent.transform);
+            ExtraNotification.transform.position = NotificationMessageDefaultLocation;
+            NotificationQueue.Enqueue(ExtraNotification.GetComponent<TextMeshProUGUI>());
+        }
         TextMeshProUGUI NewNotification = NotificationQueue.Dequeue();
         CanvasGroup Alpha = NewNotification.GetComponent<CanvasGroup>();
         Alpha.alpha = 0;
@@ -68,7 +74,8 @@ public class Notifications : MonoBehaviour
                 .OnKill(()=>
                 {
                     // Also returns the text to the pool when the tween is killed before finishing.
-                    NotificationQueue.Enqueue(NewNotification);
+                    if (!NotificationQueue.Contains(NewNotification))
+                        NotificationQueue.Enqueue(NewNotification);
                     NewNotification.transform.position = NotificationMessageDefaultLocation;
                 } );
         }
