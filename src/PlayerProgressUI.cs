@@ -739,6 +739,10 @@ public class PlayerProgressUI : MonoBehaviour
 
     public void FadeInInventoryOpenButton()
     {
+        InventoryOpenButton_Canvas.DOKill();
+        GoldCounterObject_Canvas.DOKill();
+        GoldCounterTextField_Canvas.DOKill();
+
         // Skipped when the button is already fully shown, so the fade does not restart from zero.
         if (InventyOpenButton.activeSelf && InventoryOpenButton_Canvas.alpha == 1)
             return;

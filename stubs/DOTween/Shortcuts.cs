@@ -36,6 +36,15 @@ namespace DG.Tweening
             => Make(target, () => target.color, v => target.color = v, endValue, duration,
                 (a, b, f) => new Color(a.r + (b.r - a.r) * f, a.g + (b.g - a.g) * f, a.b + (b.b - a.b) * f, a.a + (b.a - a.a) * f));
 
+        // Kills the tweens started on this component (not those nested in a sequence); returns how many.
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            int n = 0;
+            foreach (var t in Core.TweenManager.roots.ToArray())
+                if (t is Tweener tw && tw.active && tw.target == (UnityEngine.Object)target) { tw.Kill(complete); n++; }
+            return n;
+        }
+
         public static Tweener DOFloat(this Material target, float endValue, int propertyID, float duration)
             => Make(target, () => target.GetFloat(propertyID), v => target.SetFloat(propertyID, v), endValue, duration);
     }

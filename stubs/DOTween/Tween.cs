@@ -28,7 +28,7 @@ namespace DG.Tweening
     // A tween from the value found when it starts to an end value; begin() reads the start value and returns the setter of progress 0..1.
     public class Tweener : Tween
     {
-        readonly UnityEngine.Object target;
+        internal readonly UnityEngine.Object target;
         readonly Func<Action<float>> begin;
         Action<float> setAt;
 
