@@ -2194,11 +2194,18 @@ public class ProgressManager : MonoBehaviour
                 shuffleColl.Add(i);
             }
             HelperMethods.Shuffle(shuffleColl);
+            bool anyworked = false;
             for (int i = 0; i < shuffleColl.Count; i++) {
+                if (returnable[shuffleColl[i]] >= min) {
+                    continue;
+                }
                 bool worked = ValueAdjustWithIncreasingCostAvailability(shuffleColl[i], ref pointsToUse);
                 if (worked) {
-                    return returnable;
+                    anyworked = true;
                 }
+            }
+            if (!anyworked) {
+                return returnable;
             }
         }
 
