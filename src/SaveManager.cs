@@ -13,7 +13,7 @@ public class SaveManager : MonoBehaviour
     //bool variables
     public bool SavingEnabled;
     /// <summary>
-    /// True from the start of LoadGame until SecondFrameLoadTasks finishes. Other systems read it
+    /// True from the start of LoadGame until SecondFrameLoadTasks finishes or the load fails. Other systems read it
     /// to avoid acting on half-loaded state.
     /// </summary>
     public bool LoadingOngoing;
@@ -207,6 +207,7 @@ public class SaveManager : MonoBehaviour
         {
             // Any exception stops the load at that point. Values already assigned stay, and the
             // rest keep their previous contents.
+            LoadingOngoing = false;
             Debug.LogWarning("!!! WARNING !!! UNABLE TO LOAD GAME: " + e);
             LogWriter.instance.AddToLog("!!! WARNING !!! UNABLE TO LOAD GAME: " + e, true);
         }
