@@ -204,7 +204,7 @@ public class ShopManager : MonoBehaviour
         ProgressionList.ForEach(x => totals += x);
         float multiplier = 1 / totals;
 
-        ProgressionList.ForEach(x => x *= multiplier);
+        for (int i = 0; i < ProgressionList.Count; i++) ProgressionList[i] *= multiplier;
 
         List<float> RoundingList = new List<float>();
 
