@@ -386,7 +386,7 @@ public class TooltipManager : MonoBehaviour
         // between the popup and a world-space opener. Openers with a RectTransform get zero and
         // are offset by their own size further below.
         Vector2 pivotEndMod = new Vector2(0.02f, 0.05f);
-        GameObject Owner = Opener.ReturnOwnerObject();
+        GameObject Owner = Opener != null ? Opener.ReturnOwnerObject() : null;
         RectTransform tipRect = null;
         if (Opener != null) // null when we purposely update stored tooltip for 2d characters
             tipRect = Owner.GetComponent<RectTransform>();
