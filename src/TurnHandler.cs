@@ -254,7 +254,7 @@ public class TurnHandler : MonoBehaviour
                 {
                     // Counter becomes the index of the first unit in team 1 with Race 113, and the
                     // taunts are anchored to that unit. If no such unit exists, Counter equals the
-                    // team size and indexing with it throws.
+                    // team size and no taunt is shown.
                     int Counter = 0;
                     foreach (Unit emperor in UnitBattleManager.instance.ListOfTeams[1])
                     {
@@ -264,7 +264,11 @@ public class TurnHandler : MonoBehaviour
                         Counter++;
                     }
 
-                    if (TurnNumber == 1)
+                    if (Counter >= UnitBattleManager.instance.ListOfTeams[1].Count)
+                    {
+                        // No unit remains to anchor the taunts.
+                    }
+                    else if (TurnNumber == 1)
                     {
                         TextTaunts.instance.ShowTaunt(Camera.main.WorldToScreenPoint(UnitBattleManager.instance.ListOfTeams[1][Counter].transform.position), Vector2.zero, LocalizationManager.GetTranslation("TAUNTS/Emperor_FinalFight_0", true, 0, true, false, null, null, true), TextTaunts.instance.GetDefaultColorForTauntType(TauntType.Emperor), 0.7f, 5, 1);
                         // Each taunt adds 4.7 seconds to the delay before the first unit's turn.
@@ -446,10 +450,11 @@ public class TurnHandler : MonoBehaviour
 
                 RemoveRemovableUnits();
 
-                // A unit with extra turns left is dealt again at the same UnitTurnIndex, before
-                // end-of-turn actions and before the index advances.
+                // A unit with extra turns left is dealt again at its current index in TurnOrder,
+                // before end-of-turn actions and before the index advances.
                 if (UnitWithTurn.TurnsLeft > 0 && !UnitWithTurn.Dead)
                 {
+                    UnitTurnIndex = TurnOrder.IndexOf(UnitWithTurn);
                     ChangeStateImmediately(TurnState.DealPlayerTurn);
                     break;
                 }
