@@ -97,6 +97,7 @@ public class TutorialBox : MonoBehaviour
     /// </summary>
     public void InstantlyCloseThisBox()
     {
+        StopAllCoroutines();
         if(ActiveTween != null) ActiveTween.Kill();
         transform.position = RestingLocation;
         BoxIsActive = false;

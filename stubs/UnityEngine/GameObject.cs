@@ -186,6 +186,7 @@ namespace UnityEngine
             return EngineLoop.Start(this, routine);
         }
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
+        public void StopAllCoroutines() => EngineLoop.StopCoroutinesOf(this);
     }
 
     public class ScriptableObject : Object
