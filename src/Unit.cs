@@ -1876,6 +1876,7 @@ public class Unit : MonoBehaviour, ITooltipOpener, IPointerClickHandler, IPointe
     if (Dead)
     {
       ClearBuffs();
+      BuffsToRemove.Clear();
     }
 
     // Expired buffs are removed from ActiveBuffs before DeactivateOnApplyBuff runs. Effects
