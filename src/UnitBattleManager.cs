@@ -1419,14 +1419,15 @@ public class UnitBattleManager : MonoBehaviour
     {
         yield return new WaitForSeconds(2f);
 
-        deadunit.AdjustSortingOrder(50);
+        if (deadunit.Dead)
+            deadunit.AdjustSortingOrder(50);
 
         while (AnimationController.instance.AreThereImportantAnimationsRunning())
         {
             yield return null;
         }
 
-        if (deadunit != null)
+        if (deadunit != null && deadunit.Dead)
         {
             deadunit.transform.position = new Vector3Int(Mathf.RoundToInt(deadunit.transform.position.x), Mathf.RoundToInt(deadunit.transform.position.y), 10);
         }
