@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Left out of the build (src/Game.csproj; see the README): code moved unchanged from AI_MainFlow.cs. It repeats the
-// AI turn that is built (HandleAI in AI.6.cs, HandleAIActionProcessingCoroutine in AI.7.cs) with names that exist
-// nowhere in the project (BattleUIManager, InventoryHandler, Audio_Manager, UI_Manager, Sound, UIState,
-// WeaponCategory, SkillType, UsefulValues, EvaluateAIMove, AIActions, SkillTargetingInformation, Skill.SkillRange,
-// Character.Allowed_Turns, ...).
+// AI turn that is built (HandleAI in AI_TurnStart.cs, HandleAIActionProcessingCoroutine in AI_ActionProcessing.cs)
+// with names that exist nowhere in the project (BattleUIManager, InventoryHandler, Audio_Manager, UI_Manager, Sound,
+// UIState, WeaponCategory, SkillType, UsefulValues, EvaluateAIMove, AIActions, SkillTargetingInformation,
+// Skill.SkillRange, Character.Allowed_Turns, ...).
 public partial class AI : MonoBehaviour
 {
     IEnumerator StartAITurnNextFrame(Unit AIUnit)
