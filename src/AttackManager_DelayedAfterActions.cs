@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// Left out of the build (src/Game.csproj; see the README): code moved unchanged from AttackManager.3.cs. It repeats
-// what the built code does (ProcessAfterActions in AttackManager.5.cs; MakeUnitBleed in ProcessResultOfAttack) with
-// names that exist nowhere in the project (BattleMapManager.GetUnitAtLocation, CombatLog.CreateLogEntryForMisc,
-// UnitBattleManager.CreateBlood, CharacterDatabase, Character.RatingPower/RatingResil/RatingAgility/
-// UpdateCharacterStats/Ally/IsAlly, Unit.CreateSummon).
+// Left out of the build (src/Game.csproj; see the README): code moved unchanged from AttackManager_Resolution.cs. It
+// repeats what the built code does (ProcessAfterActions in AttackManager_AfterActions.cs; MakeUnitBleed in
+// ProcessResultOfAttack) with names that exist nowhere in the project (BattleMapManager.GetUnitAtLocation,
+// CombatLog.CreateLogEntryForMisc, UnitBattleManager.CreateBlood, CharacterDatabase, Character.RatingPower/RatingResil/
+// RatingAgility/UpdateCharacterStats/Ally/IsAlly, Unit.CreateSummon).
 public partial class AttackManager : MonoBehaviour
 {
     private sealed partial class AttackResolution
