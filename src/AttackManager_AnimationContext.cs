@@ -22,10 +22,10 @@ public partial class AttackManager : MonoBehaviour
             flight.Context = this;
             // Dequeue throws if the pool is empty. The missile only returns to the pool through
             // code outside this method.
-            flight.Missile = td.MissilePool.Dequeue();
+            flight.Missile = manager.MissilePool.Dequeue();
             float travelDurationMultiplier = 0.25f;
             flight.Missile.color = attack.MissileColor;
-            flight.Missile.GetComponent<TrailRenderer>().material.SetColor(td.MissileMaterialAddColorProperty, attack.MissileColor);
+            flight.Missile.GetComponent<TrailRenderer>().material.SetColor(manager.MissileMaterialAddColorProperty, attack.MissileColor);
             float travelDistance = Vector2.Distance(StartLocation, TargetLocation);
             flight.MissileTrail = flight.Missile.GetComponent<TrailRenderer>();
             float trailTime = 0.2f;
@@ -36,25 +36,25 @@ public partial class AttackManager : MonoBehaviour
             switch (attack.ShowMissileAnimationType)
             {
                 case 1:
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     break;
                 case 2:
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     trailWidth = 1f;
                     break;
                 case 3:
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     trailWidth = 2f;
                     break;
                 case 4:
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     travelDurationMultiplier *= 1.3f;
                     trailWidth = 3f;
                     break;
                 case 10:
                 {
                     //The missile flies back from the target to the start
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     // The endpoints are swapped before the missile is placed and rotated, so the
                     // position, facing and travel all follow the reversed path.
                     Vector2 swap = StartLocation;
@@ -64,7 +64,7 @@ public partial class AttackManager : MonoBehaviour
                 }
                 case 11:
                 {
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     Vector2 swap = StartLocation;
                     StartLocation = TargetLocation;
                     TargetLocation = swap;
@@ -72,19 +72,19 @@ public partial class AttackManager : MonoBehaviour
                     break;
                 }
                 case 20:
-                    flight.Missile.sprite = td.Missile2;
+                    flight.Missile.sprite = manager.Missile2;
                     trailTime = 0.1f;
                     travelDurationMultiplier *= 1.3f;
                     trailWidth = 2f;
                     break;
                 case 21:
-                    flight.Missile.sprite = td.Missile2;
+                    flight.Missile.sprite = manager.Missile2;
                     trailTime = 0.1f;
                     travelDurationMultiplier *= 1.3f;
                     trailWidth = 1f;
                     break;
                 default:
-                    flight.Missile.sprite = td.Missile1;
+                    flight.Missile.sprite = manager.Missile1;
                     break;
             }
 
@@ -127,7 +127,7 @@ public partial class AttackManager : MonoBehaviour
             shot.ProcessActionsAfterAnimationIsFinished = true;
             float processActionsDelay = 0f;
             shot.WaitUntilAnimationIsGone = null;
-            shot.Beam = td.BeamPool.Dequeue();
+            shot.Beam = manager.BeamPool.Dequeue();
             shot.BeamMaterial = shot.Beam.material;
 
             switch (attack.ShowMissileAnimationType)
@@ -156,7 +156,7 @@ public partial class AttackManager : MonoBehaviour
                     shot.WaitUntilAnimationIsGone = AnimationType.Knockback;
                     // Only type 115 sets a scroll speed on the beam material. Other types leave
                     // whatever value the material already holds.
-                    shot.BeamMaterial.SetVector(td.UVScrollSpeedInt, new Vector2(0f, 1.5f));
+                    shot.BeamMaterial.SetVector(manager.UVScrollSpeedInt, new Vector2(0f, 1.5f));
                     break;
                 case 150:
                     beamSpeed = 18f;
@@ -192,9 +192,9 @@ public partial class AttackManager : MonoBehaviour
             // Types that resolve early start the delay at the same time as the beam. The delay may
             // end before the beam does.
             if (!shot.ProcessActionsAfterAnimationIsFinished)
-                td.StartCoroutine(ProcessActionsAfterDelay(processActionsDelay));
+                manager.StartCoroutine(ProcessActionsAfterDelay(processActionsDelay));
 
-            td.StartCoroutine(shot.AnimateBeam(beamSpeed, beamDuration));
+            manager.StartCoroutine(shot.AnimateBeam(beamSpeed, beamDuration));
         }
 
         internal IEnumerator ProcessActionsAfterDelay(float delay)
@@ -266,7 +266,7 @@ public partial class AttackManager : MonoBehaviour
             // diagonal. The result is clamped to 0.15–1 s, so zero passed tiles still gives a 0.15
             // s dash.
             charge.ChargeDuration = Mathf.Clamp((tileMoveDuration * charge.TilesPassedCount - totalSpeedup) * diagonalMultiplier, 0.15f, 1f);
-            charge.ActiveChargeSounds = td.StartCoroutine(charge.PlayChargeSounds());
+            charge.ActiveChargeSounds = manager.StartCoroutine(charge.PlayChargeSounds());
 
             charge.Attacker.transform.DOMove(chargeTargetPosition, charge.ChargeDuration)
                 .OnStart(() => AnimationController.instance.AddToImportantAnimationList(AnimationType.Attack))

@@ -14,7 +14,7 @@ public partial class AttackManager : MonoBehaviour
     /// </summary>
     private sealed class AttackRun
     {
-        internal readonly AttackManager td;
+        internal readonly AttackManager manager;
         internal readonly AttackDetails attack;
         internal bool PreActionPhase;
         internal int DamageToBeDone;
@@ -27,10 +27,10 @@ public partial class AttackManager : MonoBehaviour
         internal readonly AttackResolution Resolution = new AttackResolution();
         internal readonly AttackAnimationContext Animation = new AttackAnimationContext();
 
-        internal AttackRun(AttackManager td, AttackDetails attack, bool PreActionPhase = false, int DamageToBeDone = 0, int BonusDistanceToKB = 0,
+        internal AttackRun(AttackManager manager, AttackDetails attack, bool PreActionPhase = false, int DamageToBeDone = 0, int BonusDistanceToKB = 0,
             List<Buff> AttachTheseToTarget = null, UnityAction CallThisAfterDamage = null, bool CombatLogCreated = false, Func<int, int> CalculateCrit = null)
         {
-            this.td = td;
+            this.manager = manager;
             this.attack = attack;
             this.PreActionPhase = PreActionPhase;
             this.DamageToBeDone = DamageToBeDone;
@@ -51,7 +51,7 @@ public partial class AttackManager : MonoBehaviour
     {
         internal AttackRun run;
 
-        internal AttackManager td => run.td;
+        internal AttackManager manager => run.manager;
         internal AttackDetails attack => run.attack;
         internal bool PreActionPhase => run.PreActionPhase;
         internal int DamageToBeDone { get => run.DamageToBeDone; set => run.DamageToBeDone = value; }
@@ -61,14 +61,12 @@ public partial class AttackManager : MonoBehaviour
         internal bool CombatLogCreated { get => run.CombatLogCreated; set => run.CombatLogCreated = value; }
 
         // Applies the crit multiplier when the attack crits.
-        internal int tf(int damage) => run.CalculateCrit(damage);
-        internal void tx(int KnockbackAmountWithAdditions) => run.Animation.ApplyKnockbackToAnotherEnemy(KnockbackAmountWithAdditions);
-        internal void KnockbackForCollision(int KnockbackAmountWithAdditions) => tx(KnockbackAmountWithAdditions);
+        internal int CalculateCrit(int damage) => run.CalculateCrit(damage);
+        internal void KnockbackForCollision(int KnockbackAmountWithAdditions) => run.Animation.ApplyKnockbackToAnotherEnemy(KnockbackAmountWithAdditions);
         // The skill's interactions after the hit; they go on to AfterSpecialInteractionStep.
-        internal void tg() => run.Process.HandleSpecialSkillInteraction();
+        internal void SpecialInteractionStep() => run.Process.HandleSpecialSkillInteraction();
         internal void AfterSpecialInteractionStep() => run.Resolution.ProcessResultOfAttack();
         internal AttackDetails CreateAttack() => run.Resolution.MakeTornadoCopyAttack();
-        internal static IEnumerator waitsec(float delay, UnityAction NextMethod) => DelayDamage(delay, NextMethod);
         // Hit sounds and effects, then the interactions and the result.
         internal void ApplyAttackResults() => run.Resolution.ProcessHitRelatedThings(run.Resolution.ContinueAfterHit);
         internal void RunWhenReady(UnityAction action) => action();
@@ -77,8 +75,6 @@ public partial class AttackManager : MonoBehaviour
     private sealed partial class AttackProcess : AttackStep { }
     private sealed partial class AttackResolution : AttackStep { }
     private sealed partial class AttackAnimationContext : AttackStep { }
-
-    internal static IEnumerator kj(float delay, UnityAction NextMethod) => DelayDamage(delay, NextMethod);
 
     // A sub-attack copy of the given attack, with its own after-action list.
     private AttackDetails CloneAttackDetails(AttackDetails source) => new AttackRun(this, source).Resolution.MakeTornadoCopyAttack();
@@ -91,7 +87,7 @@ public partial class AttackManager : MonoBehaviour
 
         internal void OnMissileArrived()
         {
-            Context.td.OnMissileArrived(MissileTrail, Missile, Context.ApplyAttackResults);
+            Context.manager.OnMissileArrived(MissileTrail, Missile, Context.ApplyAttackResults);
         }
     }
 
@@ -114,7 +110,7 @@ public partial class AttackManager : MonoBehaviour
 
         internal IEnumerator AnimateBeam(float speed, float duration)
         {
-            return Context.td.GrowAndShrinkBeam(Attacker, Defender, speed, duration, Beam, this, UpdateAngleAndDistance, Context.FinishMissileAnimation);
+            return Context.manager.GrowAndShrinkBeam(Attacker, Defender, speed, duration, Beam, this, UpdateAngleAndDistance, Context.FinishMissileAnimation);
         }
     }
 
@@ -141,8 +137,8 @@ public partial class AttackManager : MonoBehaviour
         internal void OnChargeFinished()
         {
             if (ActiveChargeSounds != null)
-                Context.td.StopCoroutine(ActiveChargeSounds);
-            Context.td.StepAttackerBack(Attacker, ChargeEndPosition, Context.ResolveChargeHit, Context.FinishChargeMove);
+                Context.manager.StopCoroutine(ActiveChargeSounds);
+            Context.manager.StepAttackerBack(Attacker, ChargeEndPosition, Context.ResolveChargeHit, Context.FinishChargeMove);
         }
     }
 }

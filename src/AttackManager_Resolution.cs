@@ -24,9 +24,9 @@ public partial class AttackManager : MonoBehaviour
         /// </summary>
         internal void ProcessResultOfAttack()
         {
-            // DamageToBeDone is passed through tf before anything reads it. Every later branch
+            // DamageToBeDone is passed through CalculateCrit before anything reads it. Every later branch
             // (damage, heal, no-change) depends on the sign of this value, not the raw one.
-            DamageToBeDone = tf(DamageToBeDone);
+            DamageToBeDone = CalculateCrit(DamageToBeDone);
             bool TurnsAlreadyConsumed = false;
 
             // A unit with ZeroTurnSkillsLongerCooldowns spends no turns on its first non-default
@@ -257,7 +257,7 @@ public partial class AttackManager : MonoBehaviour
                 CombatLogCreated = true;
                
                 attack.TargetUnit.AdjustMP(StolenManaAmount);
-                td.StartCoroutine(FloatingCombatText.instance.NewFloatingText(StolenManaAmount.ToString(), "mana",
+                manager.StartCoroutine(FloatingCombatText.instance.NewFloatingText(StolenManaAmount.ToString(), "mana",
                    attack.TargetUnit.transform.position, attack.TargetUnit.gameObject));
             }
 
@@ -359,16 +359,16 @@ public partial class AttackManager : MonoBehaviour
                     }
                     if (attack.BasedOnSkill && attack.BasedOnSkill)
                     {
-                        if (td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackTarget)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackPlusRandomKBIfCollission)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackAllEnemiesInSameDirection)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnCharges)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnCurrentAP)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnTargetHP)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.RandomDirectionKnockback)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.RandomDirectionKnockbackAllEnemies)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.RangedKnockbackBasedOnDistance)
-                        || td.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnDistanceMinus1))
+                        if (manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackTarget)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackPlusRandomKBIfCollission)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackAllEnemiesInSameDirection)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnCharges)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnCurrentAP)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnTargetHP)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.RandomDirectionKnockback)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.RandomDirectionKnockbackAllEnemies)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.RangedKnockbackBasedOnDistance)
+                        || manager.DoesSkillHaveThisInteraction(attack.BasedOnSkill, SkillSpecialInteraction.KnockbackBasedOnDistanceMinus1))
                         {
                             TornadoKB = false;
                         }
@@ -485,10 +485,10 @@ public partial class AttackManager : MonoBehaviour
 
             if (attack.KnockbackAmount > 0 && !attack.PreventKnockback)
             {
-                // BonusDistanceToKB is added both to the animation and to tx, so the visual and
+                // BonusDistanceToKB is added both to the animation and to KnockbackForCollision, so the visual and
                 // the real knockback distance stay the same.
                 UnitBattleManager.instance.ShowKnockbackAnimation(attack.AttackingUnit, attack.TargetUnit, attack.KnockbackAmount + BonusDistanceToKB);
-                tx(attack.KnockbackAmount + BonusDistanceToKB);
+                KnockbackForCollision(attack.KnockbackAmount + BonusDistanceToKB);
             }
 
             if (attack.UnitInitiated)
@@ -503,14 +503,14 @@ public partial class AttackManager : MonoBehaviour
 
             if (UnitBattleManager.instance.UnitDeathEffectsToActivate.Count > 0)
             {
-                td.StartCoroutine(UnitBattleManager.instance.ActivateUnitDeathEffects());
+                manager.StartCoroutine(UnitBattleManager.instance.ActivateUnitDeathEffects());
             }
 
             // The Attack entry in the important-animation list is cleared right away, or after the
             // after-actions finish, so the turn flow waits for the queued effects.
             if (attack.AfterActionsToProcess.Count > 0)
             {
-                td.StartCoroutine(td.ProcessAfterActions(attack, DamageToBeDone, BonusDistanceToKB));
+                manager.StartCoroutine(manager.ProcessAfterActions(attack, DamageToBeDone, BonusDistanceToKB));
             }
             else
             {
@@ -560,12 +560,12 @@ public partial class AttackManager : MonoBehaviour
 
         internal void ContinueAfterHit()
         {
-            tg();
+            SpecialInteractionStep();
         }
 
         /// <summary>
         /// Plays hit sounds, location and impact effects and shader effects, then calls NextAction.
-        /// If HitDelay is set, the call goes through kj.
+        /// If HitDelay is set, the call goes through DelayDamage.
         /// </summary>
         internal void ProcessHitRelatedThings(UnityAction NextAction)
         {
@@ -612,7 +612,7 @@ public partial class AttackManager : MonoBehaviour
                 }
 
                 
-                td.PlayAnimationAtLocation(attack.LocationAnimationType, Location, SkillVFXColor, SkillVFXColorAdd, SkillVFXColorAddColor);
+                manager.PlayAnimationAtLocation(attack.LocationAnimationType, Location, SkillVFXColor, SkillVFXColorAdd, SkillVFXColorAddColor);
             }
 
             if (attack.TargetUnit != null)
@@ -641,11 +641,11 @@ public partial class AttackManager : MonoBehaviour
                 }
                 if (!attack.PreventImpactAnimation && attack.ShowImpactBlood)
                 {
-                    // The impact tier uses the same tf-corrected damage. Objects that are damaged
+                    // The impact tier uses the same CalculateCrit-corrected damage. Objects that are damaged
                     // always use the object impact. Otherwise the damage is compared to the big
                     // and then medium limits, then to any positive amount, and zero or healing
                     // counts as a block.
-                    int CorrectedDamageForBlood = tf(DamageToBeDone);
+                    int CorrectedDamageForBlood = CalculateCrit(DamageToBeDone);
                     if (CorrectedDamageForBlood > 0 && attack.TargetUnit.Object)
                     {
                         attack.TargetUnit.ShowSimpleHitAnimation(5);
@@ -724,7 +724,7 @@ public partial class AttackManager : MonoBehaviour
 
             if (attack.HitDelay > 0)
             {
-                td.StartCoroutine(AttackManager.kj(attack.HitDelay, NextAction));
+                manager.StartCoroutine(DelayDamage(attack.HitDelay, NextAction));
             }
             else
             {

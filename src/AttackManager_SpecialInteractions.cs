@@ -207,7 +207,7 @@ public partial class AttackManager : MonoBehaviour
                                             newAttack.ShowMissileAnimationType = 115;
                                         }
 
-                                        td.HandleAttack(newAttack);
+                                        manager.HandleAttack(newAttack);
 
                                         break;
                                     }
@@ -472,7 +472,7 @@ public partial class AttackManager : MonoBehaviour
                                         newAttack.TargetUnit = newUnitInTile;
                                         newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                        td.HandleAttack(newAttack);
+                                        manager.HandleAttack(newAttack);
                                     }
                                 }
                             }
@@ -527,7 +527,7 @@ public partial class AttackManager : MonoBehaviour
                                         newAttack.MissileColor = attack.MissileColor;
                                         newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                        td.HandleAttack(newAttack);
+                                        manager.HandleAttack(newAttack);
                                     }
                                 }
                             }
@@ -558,7 +558,7 @@ public partial class AttackManager : MonoBehaviour
                                         addLevel = attack.BasedOnSkill.VFXAddColorLevel;
                                         add = attack.BasedOnSkill.VFXAddColor;
                                     }
-                                    td.PlayAnimationAtLocation(attack.BasedOnSkill.SpecialCaseVFX, castPosition, basic, addLevel, add);
+                                    manager.PlayAnimationAtLocation(attack.BasedOnSkill.SpecialCaseVFX, castPosition, basic, addLevel, add);
                                 }
 
                                 for (int aX = 0 - testInt; aX <= testInt; aX++)
@@ -576,7 +576,7 @@ public partial class AttackManager : MonoBehaviour
                                             newAttack.TargetUnit = newUnitInTile;
                                             newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                            td.HandleAttack(newAttack);
+                                            manager.HandleAttack(newAttack);
                                         }
                                     }
                                 }
@@ -629,7 +629,7 @@ public partial class AttackManager : MonoBehaviour
                                     newAttack.AfterActionsToProcess.Add(SkillSpecialInteraction.HealingBasedOnDamage);
                                 }
 
-                                td.HandleAttack(newAttack);
+                                manager.HandleAttack(newAttack);
                             }
 
                             DamageToBeDone = 0;
@@ -671,7 +671,7 @@ public partial class AttackManager : MonoBehaviour
                                         newAttack.TargetUnit = newUnitInTile;
                                         newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                        td.HandleAttack(newAttack);
+                                        manager.HandleAttack(newAttack);
                                     }
 
                                 }
@@ -715,7 +715,7 @@ public partial class AttackManager : MonoBehaviour
                                 newAttack.ShowMissileAnimationType = attack.ShowMissileAnimationType;
                                 newAttack.MissileColor = attack.MissileColor;
 
-                                td.HandleAttack(newAttack);
+                                manager.HandleAttack(newAttack);
                             }
 
                             DamageToBeDone = 0;
@@ -764,7 +764,7 @@ public partial class AttackManager : MonoBehaviour
                                     newAttack.TargetUnit = newUnitInTile;
                                     newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                    td.HandleAttack(newAttack);
+                                    manager.HandleAttack(newAttack);
                                 }
 
                                 if (targetTile == lastTile)
@@ -787,7 +787,7 @@ public partial class AttackManager : MonoBehaviour
                                 newAttack.TargetUnit = unitInTile;
                                 newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                td.HandleAttack(newAttack);
+                                manager.HandleAttack(newAttack);
                             }
 
                             break;
@@ -814,7 +814,7 @@ public partial class AttackManager : MonoBehaviour
                                     newAttack.TargetUnit = newUnitInTile;
                                     newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                    td.HandleAttack(newAttack);
+                                    manager.HandleAttack(newAttack);
                                 }
                                 else
                                 {
@@ -849,7 +849,7 @@ public partial class AttackManager : MonoBehaviour
                                     newAttack.TargetUnit = newUnitInTile;
                                     newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                    td.HandleAttack(newAttack);
+                                    manager.HandleAttack(newAttack);
                                 }
                                 else
                                 {
@@ -1369,7 +1369,7 @@ public partial class AttackManager : MonoBehaviour
                                     newAttack.TargetUnit = unitieInBlood;
                                     newAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                                    td.HandleAttack(newAttack);
+                                    manager.HandleAttack(newAttack);
                                 }
                             }
 
@@ -1436,7 +1436,7 @@ public partial class AttackManager : MonoBehaviour
                             othersHealManaAttack.ManaBurn = -loopInt * attack.BasedOnSkill.SpecialEffectStrength;
                             othersHealManaAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                            td.HandleAttack(othersHealManaAttack);
+                            manager.HandleAttack(othersHealManaAttack);
 
                             break;
 
@@ -1548,7 +1548,7 @@ public partial class AttackManager : MonoBehaviour
                             healManaAttack.ManaBurn = -amountOfElements * attack.BasedOnSkill.SpecialEffectStrength;
                             healManaAttack.LoggingType = CombatLogType.OmitSkillName;
 
-                            td.HandleAttack(healManaAttack);
+                            manager.HandleAttack(healManaAttack);
 
                             break;
 
@@ -2190,7 +2190,7 @@ public partial class AttackManager : MonoBehaviour
 
                                 string v_message = LocalizationManager.GetTranslation("BATTLE.ERROR/NoBlood");
                                 string v_effect = "lighterror";
-                                td.StartCoroutine(FloatingCombatText.instance.NewFloatingText(v_message, v_effect, (Vector3Int)specialPosition, td.gameObject));
+                                manager.StartCoroutine(FloatingCombatText.instance.NewFloatingText(v_message, v_effect, (Vector3Int)specialPosition, manager.gameObject));
 
                                 break;
                             }
@@ -2483,7 +2483,7 @@ public partial class AttackManager : MonoBehaviour
                                 // On a predicted collision, a second knockback in a random
                                 // direction is queued 0.03s later, with the target as its own
                                 // source.
-                                td.StartCoroutine(UnitBattleManager.instance.KnockbackAnimationWithDelay(0.03f, attack.TargetUnit, attack.TargetUnit, attack.BasedOnSkill.SpecialEffectStrength + BonusDistanceToKB, (Vector2)attack.TargetUnit.transform.position + (Vector2)UnitBattleManager.instance.GetRandomDirection()));
+                                manager.StartCoroutine(UnitBattleManager.instance.KnockbackAnimationWithDelay(0.03f, attack.TargetUnit, attack.TargetUnit, attack.BasedOnSkill.SpecialEffectStrength + BonusDistanceToKB, (Vector2)attack.TargetUnit.transform.position + (Vector2)UnitBattleManager.instance.GetRandomDirection()));
                             }
 
                             UnitBattleManager.instance.ShowKnockbackAnimation(attack.AttackingUnit, attack.TargetUnit, attack.BasedOnSkill.SpecialEffectStrength + BonusDistanceToKB);
@@ -2636,7 +2636,7 @@ public partial class AttackManager : MonoBehaviour
                                 disapperarusUnit.UnitHasBeenRemovedFromGame = true;
                                 UnitBattleManager.instance.KillUnit(disapperarusUnit, attack.AttackingUnit?.CharacterDetails);
 
-                                td.StartCoroutine(disapperarusUnit.FadeAwayUnit(1, false));
+                                manager.StartCoroutine(disapperarusUnit.FadeAwayUnit(1, false));
                             }
 
                             break;
@@ -2903,7 +2903,7 @@ public partial class AttackManager : MonoBehaviour
             {
                 if (attack.SpecialInteractionDelay > 0)
                 {
-                    td.StartCoroutine(waitsec(attack.SpecialInteractionDelay, () => AfterSpecialInteractionStep()));
+                    manager.StartCoroutine(DelayDamage(attack.SpecialInteractionDelay, () => AfterSpecialInteractionStep()));
                 }
                 else
                 {
