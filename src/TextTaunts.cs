@@ -73,20 +73,20 @@ public class TextTaunts : MonoBehaviour
         NewTaunt.transform.position = mainposition + adjustment;
 
         // Only the newest taunt is tracked, so ClearActiveTaunt stops just that one.
-        bool Returned = false;
         ActiveTaunt = DOTween.Sequence();
         ActiveTaunt.Append(NewTaunt.transform.DOScale(scale, 0.5f)).Join(TauntGroup.DOFade(1, 0.5f))
             .AppendInterval(duration).Append(TauntGroup.DOFade(0, 1)).OnComplete(() =>
         {
             NewTaunt.transform.position = TauntMessageDefaultLocation;
             NewTaunt.SetText("");
-            if (!Returned) { Returned = true; TauntQueue.Enqueue(NewTaunt); }
+            TauntQueue.Enqueue(NewTaunt);
             ActiveTaunt = null;
         }).OnKill(() =>
         {
             NewTaunt.transform.position = TauntMessageDefaultLocation;
             NewTaunt.SetText("");
-            if (!Returned) { Returned = true; TauntQueue.Enqueue(NewTaunt); }
+            if (!TauntQueue.Contains(NewTaunt))
+                TauntQueue.Enqueue(NewTaunt);
             ActiveTaunt = null;
         });
     }
