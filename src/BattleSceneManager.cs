@@ -90,10 +90,10 @@ public class BattleSceneManager : MonoBehaviour
                 // Animator is turned off for every unit, including those with no character
                 // details, before the null check below.
                 unit.UnitAnimator.enabled = false;
-                unit.CharacterDetails.ActivitiesOnEnteringBattle();
                 Character characterDetails = unit.CharacterDetails;
                 if (characterDetails == null)
                     continue;
+                unit.CharacterDetails.ActivitiesOnEnteringBattle();
 
                 if (characterDetails.DoesCharacterHaveThisSpeciality(CharacterSpeciality.BattleStart1Skeleton))
                 {

@@ -140,6 +140,12 @@ public class MapTests
         Assert.Contains("[Screen] MainBattlePreview closed", play.Do("BattlePreviewManager.ToggleMainBattlePreview"));
         Assert.Contains("[Screen] MainBattlePreview opened", play.Do(At(Here) + ".OnPointerClick"));
 
+        // The reward chest's hint, closed mid-fade and opened again, fades out on the next click.
+        var chest = preview.RewardChestVisual;
+        chest.ThisWasClicked();
+        play.Do("BattlePreviewManager.ToggleMainBattlePreview", At(Here) + ".OnPointerClick", At(chest) + ".ThisWasClicked");
+        Assert.Equal(0f, chest.RewardChestVisualizationCounter);
+
         // The mistake StartFight checks: gear in a slot that cannot hold it. A harness (as a shop or event gives it) lets
         // the armor slot take the sword, which swaps the armor into the weapon slot.
         var harness = GlobalItemDatabase.instance.GetSpecificItemBasedOnID(Rarity.Legendary, 3202);
